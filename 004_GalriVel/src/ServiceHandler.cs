@@ -18,7 +18,7 @@ namespace GalriVel
         /// replaces everything after the last slash, so without it the "secure" segment would be
         /// lost.
         /// </summary>
-        string endpoint = "https://api.wellness.example/Backend.svc/secure/";
+        string endpoint = Environment.GetEnvironmentVariable("DALVETIA_ENDPOINT") ?? "https://api.wellness.example/Backend.svc/secure/";
         /// <summary>
         /// Filled on first access to Instance. The constructor is public, so callers can still
         /// create separate objects that do not share this one.
