@@ -10,7 +10,7 @@ using Android.Gms.Analytics;
 using Android.Text;
 using Android.Views.Animations;
 using Android.Views;
-using GalriVel.Filters;
+using static GalriVel.Filters;
 using GalriVel;
 using DalvaNix.SwipeListViewLib;
 using DalveTia.Activities;

@@ -8,7 +8,7 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using GalriVel;
-using GalriVel.Filters;
+using static GalriVel.Filters;
 using System.Threading.Tasks;
 using AndroidHUD;
 using DalveTia.Activities;

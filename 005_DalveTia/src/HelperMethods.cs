@@ -29,6 +29,9 @@ namespace DalveTia
 	 */
 	public static class HelperMethods
     {
+		/// <summary>Which daily reminder the alarm posts (the "NotificationId" extra).</summary>
+		public enum NotificationAction { Hydration = 100, Weight = 101, Both = 102 }
+
 		public static bool isExit=false;
 		/**
 		 * Detect the availability of the internet connection
@@ -68,7 +71,7 @@ namespace DalveTia
 		}
 
 
-		public static bool IsNetworkConnectionOn(Context context, bool isShowAlert = false)
+		public static bool IsNetworkConnectionOn(this Context context, bool isShowAlert = false)
 		{
 			ConnectivityManager cm = (ConnectivityManager)context.GetSystemService(Context.ConnectivityService);
 			NetworkInfo ni = cm.ActiveNetworkInfo;

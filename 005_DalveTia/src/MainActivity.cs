@@ -319,7 +319,7 @@ namespace DalveTia
  				return;
  
  			//check if network connection off
- 			if (!HelperMethods.IsNetworkConnectionOn(this, isToShowAlertMsg: false))
+ 			if (!HelperMethods.IsNetworkConnectionOn(this, isShowAlert: false))
  			{
  				RunOnUiThread(() =>
  				{
@@ -359,7 +359,7 @@ namespace DalveTia
 			if (LoginHelper.ValidLoginExists())
 			{
 				//Connect to WS to get notifications for all days
-                if (HelperMethods.IsNetworkConnectionOn(this, isToShowAlertMsg: false))
+                if (HelperMethods.IsNetworkConnectionOn(this, isShowAlert: false))
                 {
                     ThreadPool.QueueUserWorkItem(o => UserDefaultsHelper.GetNotificationsFromServer());
                 }
@@ -392,7 +392,7 @@ namespace DalveTia
             if (loginDisabled)
 			{
 				//check if network connection off
-				if (!HelperMethods.IsNetworkConnectionOn(this, isToShowAlertMsg: false))
+				if (!HelperMethods.IsNetworkConnectionOn(this, isShowAlert: false))
 				{
 					RunOnUiThread(() =>
 					{
@@ -479,7 +479,7 @@ namespace DalveTia
 							GlobalBundle.goalSettings = loginReturn.GoalSettings;
 
 							//If logged in than get all unread notification
-							if (HelperMethods.IsNetworkConnectionOn(this, isToShowAlertMsg: false))
+							if (HelperMethods.IsNetworkConnectionOn(this, isShowAlert: false))
 							{
 								ThreadPool.QueueUserWorkItem(o => UserDefaultsHelper.GetNotificationsFromServer());
 							}
@@ -513,7 +513,7 @@ namespace DalveTia
 		void GetDeviceToken()
 		{
             //check if network connection off
-			if (!HelperMethods.IsNetworkConnectionOn(this, isToShowAlertMsg: false))
+			if (!HelperMethods.IsNetworkConnectionOn(this, isShowAlert: false))
 			{
                 RunOnUiThread(() =>
                 {

@@ -3,7 +3,7 @@ using GalriVel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GalriVel.Filters;
+using static GalriVel.Filters;
 using Android.Content.PM;
 using GalriVel.Delegate;
 using Android.Locations;
@@ -945,7 +945,7 @@ namespace DalveTia
 		/// back one hour. For example, 10:25 becomes 10:19 and then 09:19. 10:05 falls in the slot
 		/// that began at 09:59, gives 10:59 and then 09:59. 10:59 gives 09:59.
 		/// </summary>
-		public static DateTime GetStartTime(DateTime currentTime)
+		public static DateTime GetStartTime(this DateTime currentTime)
 		{
 			int minute = 59;
 
@@ -2122,7 +2122,7 @@ namespace DalveTia
                 
             }
 
-            var startDate = HelperMethods.GetStartTime(sDate);
+            var startDate = GetStartTime(sDate);
 
             var measurementsFromDB = DatabaseHelper.GetMeasurementsFromStartDate(startDate);
 

@@ -13,7 +13,7 @@ using Android.Widget;
 
 using GalriVel;
 using GalriVel.DatabaseObjects;
-using GalriVel.Filters;
+using static GalriVel.Filters;
 using DalveTia.Activities;
 using DalveTia.Helpers;
 using DalveTia.Services;

@@ -9,7 +9,7 @@ using Android.Widget;
 using System.Timers;
 using System.Collections.Generic;
 using GalriVel;
-using GalriVel.Filters;
+using static GalriVel.Filters;
 using System.Threading;
 
 namespace DalveTia

@@ -6,7 +6,7 @@ using AndroidHUD;
 using System.Collections.Generic;
 using GalriVel;
 using System.Linq;
-using GalriVel.Filters;
+using static GalriVel.Filters;
 using Android.Views;
 using Android.Widget;
 using System.Threading;
@@ -93,7 +93,7 @@ namespace DalveTia
 		/// </summary>
 		void LoadData ()
 		{
-			if(HelperMethods.IsNetworkConnectionOn(isActionProceeding: true)) { 
+			if(HelperMethods.IsNetworkConnectionOn(isShowAlert: true)) { 
 			BoardMsgFilter boardFilter = new BoardMsgFilter { 
 				GroupId = this.groupId,
 				NoWindowFilter = true
@@ -190,7 +190,7 @@ namespace DalveTia
 		/// here run off the UI thread.
 		/// </summary>
 		public void RemoveBoardMessage(long id) {
-			if(HelperMethods.IsNetworkConnectionOn(isActionProceeding: true)) { 
+			if(HelperMethods.IsNetworkConnectionOn(isShowAlert: true)) { 
 			try
 			{
 				AndHUD.Shared.Show(this.Activity, "Removing message...");
@@ -269,7 +269,7 @@ namespace DalveTia
 
 		void OnSendButtonClick (object sender, EventArgs e)
 		{	
-			if(HelperMethods.IsNetworkConnectionOn(isActionProceeding: true)) { 
+			if(HelperMethods.IsNetworkConnectionOn(isShowAlert: true)) { 
 			string messageAlert = CheckMessageIsValid ();
 
 			if (string.IsNullOrEmpty (messageAlert)) {
