@@ -42,7 +42,7 @@ namespace Pivotal.Core.Droid
         /// </summary>
         public static UUID GetServiceSettingUuid(string deviceName)
         {
-            if(Pivotal.Core.Shared.BluetoothHelper.IsScale(deviceName))
+            if(Pivotal.Core.BluetoothHelper.IsScale(deviceName))
                 return ScaleSettingsServiceUuid;
 
             return UUID_SERVICE;
@@ -50,7 +50,7 @@ namespace Pivotal.Core.Droid
 
         public static UUID GetCharacteristicSettingUuid(string deviceName)
         {
-            if (Pivotal.Core.Shared.BluetoothHelper.IsScale(deviceName))
+            if (Pivotal.Core.BluetoothHelper.IsScale(deviceName))
                 return ScaleSettingsCharacteristicUuid;
 
             return UUID_CHARACTERISTIC_COMMUNICATION;
@@ -58,7 +58,7 @@ namespace Pivotal.Core.Droid
 
         public static UUID GetDescriptiorUuid(string deviceName)
         {
-            if (Pivotal.Core.Shared.BluetoothHelper.IsScale(deviceName))
+            if (Pivotal.Core.BluetoothHelper.IsScale(deviceName))
                 return UUID_DESCRIPTOR_DATA_SCALE;
 
             return UUID_DESCRIPTOR_CONFIGURATION;
@@ -66,7 +66,7 @@ namespace Pivotal.Core.Droid
 
         public static UUID GetDeviceIinformationServiceUuid(string deviceName)
         {
-            if (Pivotal.Core.Shared.BluetoothHelper.IsScale(deviceName))
+            if (Pivotal.Core.BluetoothHelper.IsScale(deviceName))
                 return UUID_SCALE_SERVICE_DEVICE_INFORMATION;
 
             return UUID_DEVICE_INFORMATION;
@@ -78,7 +78,7 @@ namespace Pivotal.Core.Droid
         /// </summary>
         public static UUID GetMesurementServiceUuid(string deviceName)
         {
-            if (Pivotal.Core.Shared.BluetoothHelper.IsScale(deviceName))
+            if (Pivotal.Core.BluetoothHelper.IsScale(deviceName))
                 return UUID_SCALE_SERVICE_DATA;
 
             return UUID_SERVICE;
@@ -86,7 +86,7 @@ namespace Pivotal.Core.Droid
         
         public static UUID GetMesurementCharacteristicUuid(string deviceName)
         {
-            if (Pivotal.Core.Shared.BluetoothHelper.IsScale(deviceName))
+            if (Pivotal.Core.BluetoothHelper.IsScale(deviceName))
                 return UUID_SCALE_CHARACTERISTIC_COMMUNICATION;
 
             return UUID_CHARACTERISTIC_COMMUNICATION;
@@ -94,7 +94,7 @@ namespace Pivotal.Core.Droid
 
         public static UUID GetDeviceIinformationCharacteristicUuid(string deviceName)
         {
-            if (Pivotal.Core.Shared.BluetoothHelper.IsScale(deviceName))
+            if (Pivotal.Core.BluetoothHelper.IsScale(deviceName))
                 return UUID_SCALE_CHARACTERISTIC_SYSTEMID;
 
             return UUID_CHARACTERISTIC_SYSTEMID;

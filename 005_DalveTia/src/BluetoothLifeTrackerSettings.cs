@@ -178,7 +178,7 @@ namespace DalveTia
             if (GlobalBundle.loginReturn.User.Devices != null && GlobalBundle.loginReturn.User.Devices.Count > 0)
             {
                 // If several bands are registered, the last one of the Lifetracker type is used.
-                var castDevice = GlobalBundle.loginReturn.User.Devices.LastOrDefault(i => i.DeviceTypeId == (int)DeviceType.Lifetracker);
+                var castDevice = GlobalBundle.loginReturn.User.Devices.LastOrDefault(i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band);
                 // If devices exist but none is a Lifetracker, ownDeviceCode keeps its earlier
                 // value instead of being cleared.
                 if (castDevice != null)

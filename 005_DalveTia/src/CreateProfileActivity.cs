@@ -145,7 +145,7 @@ namespace DalveTia
                     {
                     // This call runs off the UI thread. Any exception it throws goes to the catch,
                     // which shows ex.Message to the user.
-                    var alreadyTaken = ServiceHandler.Instance.IsEmailTaken(email, (int)CallerApps.Rent);
+                    var alreadyTaken = ServiceHandler.Instance.IsEmailTaken(email, GlobalBundle.CallerApp);
                     if (alreadyTaken)
                     {
                         RunOnUiThread(()=>

@@ -429,7 +429,7 @@ namespace DalveTia
 			{
 				try
 				{
-					if (ServiceHandler.Instance.IsUsernameTaken(username, CallerApps.WorkoutLivingApp))
+					if (ServiceHandler.Instance.IsUsernameTaken(username, GlobalBundle.CallerApp))
 					{
 						this.RunOnUiThread(() =>
 						{
@@ -477,7 +477,7 @@ namespace DalveTia
 
 						try
 						{
-							loginReturn = ServiceHandler.Instance.RegisterUserDevice(GlobalBundle.newUser, CallerApps.WorkoutLivingApp);
+							loginReturn = ServiceHandler.Instance.RegisterUserDevice(GlobalBundle.newUser, GlobalBundle.CallerApp);
 							if (loginReturn == null)
 							{
 								AndHUD.Shared.Dismiss(null);

@@ -110,7 +110,7 @@ namespace DalveTia
 	public class DailyHydration : DailyMeasurement
 	{
 		// Note: This list is not populated on WEEKLY TAB, need SetDay SDK call
-		public List<ObbeTecBusiness.Tables.DbDailyMeasurement> HourBasedMeasurements;
+		public List<DbDailyMeasurement> HourBasedMeasurements;
 
 		public DailyHydration()
 		{
@@ -125,7 +125,7 @@ namespace DalveTia
 
 	public class DailySleep : DailyMeasurement
 	{
-		public List<ObbeTecBusiness.Tables.DbDailyMeasurement> SleepPerEpoch;
+		public List<DbDailyMeasurement> SleepPerEpoch;
 
 		public DailySleep()
 		{
@@ -140,7 +140,7 @@ namespace DalveTia
 
 	public class DailySteps : DailyMeasurement
 	{
-		public List<ObbeTecBusiness.Tables.DbDailyMeasurement> StepsPerHour;
+		public List<DbDailyMeasurement> StepsPerHour;
 
 		public DailySteps()
 		{

@@ -62,7 +62,7 @@ namespace DalveTia
                                     // An epoch counts as active only when its step value reaches
                                     // MigStepsPerTimeEpoch. Each such epoch adds 20, so 9 active
                                     // epochs give 180.
-                                    int acivityCount = dbMeasurementsActivity.Count(m => m.Value >= Pivotal.Core.Global.MigStepsPerTimeEpoch);
+                                    int acivityCount = dbMeasurementsActivity.Count(m => m.Value >= GalriVel.Global.MigStepsPerTimeEpoch);
 
                                         dailyTotal = acivityCount * 20;
                                 }

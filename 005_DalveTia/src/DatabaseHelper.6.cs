@@ -581,7 +581,7 @@ namespace DalveTia
 			var result = new DbMeasurement () 
 			{ 
 				MeasurementTypeId = (short)DBEnums.MeasurementType.MealsServings, 
-				MeasurementSubtypeId =  (short)DBEnums.MealServingType.Grain, 
+				MeasurementSubtypeId =  (short)DBEnums.MeasureSubtype.Grains, 
 				SynchronizationTime = date, 
 				Value = 0 
 			};
@@ -589,7 +589,7 @@ namespace DalveTia
 			try 
 			{
 				var connection = new SQLiteConnection(connectionString, false);
-				var results = connection.Query<DbMeasurement>("SELECT * FROM DbMeasurement Where MeasurementTypeId=? and MeasurementSubtypeId=?",(short)DBEnums.MeasurementType.MealsServings, (short)DBEnums.MealServingType.Grain);
+				var results = connection.Query<DbMeasurement>("SELECT * FROM DbMeasurement Where MeasurementTypeId=? and MeasurementSubtypeId=?",(short)DBEnums.MeasurementType.MealsServings, (short)DBEnums.MeasureSubtype.Grains);
 				// The newest reading at or before the given time is taken. The comparison is
 				// inclusive.
 				var measurements = results.Where (m => m.SynchronizationTime <= date).OrderByDescending (m => m.SynchronizationTime).ToList ();
@@ -623,7 +623,7 @@ namespace DalveTia
 			var result = new DbMeasurement () 
 			{ 
 				MeasurementTypeId = (short)DBEnums.MeasurementType.MealsServings, 
-				MeasurementSubtypeId =  (short)DBEnums.MealServingType.Fruit,  
+				MeasurementSubtypeId =  (short)DBEnums.MeasureSubtype.Fruits,  
 				SynchronizationTime = date, 
 				Value = 0 
 			};
@@ -631,7 +631,7 @@ namespace DalveTia
 			try 
 			{
 				var connection = new SQLiteConnection(connectionString, false);
-				var results = connection.Query<DbMeasurement>("SELECT * FROM DbMeasurement Where MeasurementTypeId=? and MeasurementSubtypeId=?",(short)DBEnums.MeasurementType.MealsServings, (short)DBEnums.MealServingType.Fruit);
+				var results = connection.Query<DbMeasurement>("SELECT * FROM DbMeasurement Where MeasurementTypeId=? and MeasurementSubtypeId=?",(short)DBEnums.MeasurementType.MealsServings, (short)DBEnums.MeasureSubtype.Fruits);
 				// The newest reading at or before the given time is taken, the same way as for
 				// grain.
 				var measurements = results.Where (m => m.SynchronizationTime <= date).OrderByDescending (m => m.SynchronizationTime).ToList ();

@@ -92,7 +92,7 @@ namespace DalveTia
 			if(DateTime.TryParseExact(Convert.ToString(GlobalBundle.localUser.RegistrationDate), UserDefaultsHelper.DATE_FORMAT_FROM_SERVER, CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out registrationDateParsed)) {
 				registrationDate = registrationDateParsed.ToLocalTime();
 			} else {
-				registrationDate = PCLBusiness.Converter.parseDateTimeFromString(Convert.ToString (GlobalBundle.localUser.RegistrationDate));
+				registrationDate = Converter.parseDateTimeFromString(Convert.ToString (GlobalBundle.localUser.RegistrationDate));
 				registrationDate = registrationDate.ToLocalTime();
 			}
 		}

@@ -26,6 +26,9 @@ namespace DalveTia
         /// </summary>
         public static List<string> bandNames = new List<string> { "LifeTracker1", "PivotalTracker1" };
         public static Login login;
+        // The app and device type every login names (the other logins send "1" and 2).
+        public static CallerApps CallerApp = CallerApps.ObbeTec;
+        public static byte AccessDeviceType = 2;
         public static DBEnums.DeviceType deviceType;
         public static LoginReturn loginReturn;
         public static bool isProfileChanged = false;

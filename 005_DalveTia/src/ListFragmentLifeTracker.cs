@@ -167,7 +167,7 @@ namespace DalveTia
 				
 			}
 
-			if (GlobalBundle.loginReturn.User.Devices.Count(s => s.DeviceTypeId == (int) LifeDeviceTypes.Band) > 0)
+			if (GlobalBundle.loginReturn.User.Devices.Count(s => s.DeviceTypeId == (int) DBEnums.DeviceType.Band) > 0)
 			{						
 				Intent intent = new Intent(Activity, typeof(LifeTrackerActivity));
 				StartActivity (intent);
@@ -268,7 +268,7 @@ namespace DalveTia
 					List<Device> devices = GlobalBundle.loginReturn.User.Devices;
 					// If the user owns several bands, the last one in the list is synced. With no
 					// band nothing starts and isSyncing stays true.
-					Device device = devices.LastOrDefault(c => c.DeviceTypeId == (int)LifeDeviceTypes.Band);
+					Device device = devices.LastOrDefault(c => c.DeviceTypeId == (int)DBEnums.DeviceType.Band);
 					if (device != null)
 					{
 						BluetoothHelper.GlobalBandBluetoothManager.DeviceId = device.DeviceCode;
@@ -390,7 +390,7 @@ namespace DalveTia
 		{
 			List<Device> users = GlobalBundle.loginReturn.User.Devices;
 			// Last() throws if the user has no band, unlike LastOrDefault in SynBandClick.
-			Device device = users.Last(c => c.DeviceTypeId == (int)LifeDeviceTypes.Band);
+			Device device = users.Last(c => c.DeviceTypeId == (int)DBEnums.DeviceType.Band);
 			int currentUserId = GlobalBundle.loginReturn.Session.UserId;
 			// Battery comes only from records flagged isEnd. The last flagged record wins, and it
 			// stays 0 if no record is flagged.
@@ -714,7 +714,7 @@ namespace DalveTia
 		private bool HasBand()
 		{
 			List<Device> owneddevices = GlobalBundle.loginReturn.User.Devices;
-			return owneddevices.Any(device => device.DeviceTypeId == (int)LifeDeviceTypes.Band);
+			return owneddevices.Any(device => device.DeviceTypeId == (int)DBEnums.DeviceType.Band);
 		}
 
 		public override void OnDestroy()

@@ -53,7 +53,7 @@ namespace DalveTia
 			dyOfWeek = day;
 			progress = prog;
 			dailyBasedMeasurements = DatabaseHelper.GetDailyBasedMeasurements
-				(HealthMeasureClass.VitalityScore, dyOfWeek);
+				((int)DBEnums.MeasurementType.Sleep, dyOfWeek);
 			if (sleepChartView != null) {
 				sleepChartView.UpdateSleepChart (dailyBasedMeasurements, day);
 			}
@@ -79,7 +79,7 @@ namespace DalveTia
 
 			daySleepChart = view.FindViewById<FrameLayout>(Resource.Id.fragSleepListChart);
 			dailyBasedMeasurements = DatabaseHelper.GetDailyBasedMeasurements
-				(HealthMeasureClass.VitalityScore, dyOfWeek);
+				((int)DBEnums.MeasurementType.Sleep, dyOfWeek);
 			sleepChartView = new SleepChartView (parent,dailyBasedMeasurements, dyOfWeek);
 			daySleepChart.AddView (sleepChartView);
 			view.Click += ListFragmentClick;

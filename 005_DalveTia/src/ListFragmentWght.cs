@@ -212,7 +212,7 @@ namespace DalveTia
 								
 								fragment.RenderJustFlower(DateTime.Now);
 								progress.WeightValue = newWeightValue.ToString();
-								DBUser user = GalriVel.Converter.ToDBContract(GlobalBundle.localUser);
+								DBUser user = Converter.ToDBContract(GlobalBundle.localUser);
         			
 		        				try
 		        				{
@@ -241,7 +241,7 @@ namespace DalveTia
 								
 								fragment.RenderJustFlower(DateTime.Now);
 								progress.WeightValue = newWeightValue.ToString();
-								DBUser user = GalriVel.Converter.ToDBContract(GlobalBundle.localUser);
+								DBUser user = Converter.ToDBContract(GlobalBundle.localUser);
         			
 		        				try
 		        				{

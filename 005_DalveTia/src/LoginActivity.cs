@@ -182,8 +182,8 @@ namespace DalveTia
             {
                 Email = emailEditText.Text.Trim().ToLower(),
                 OtherTruth = passwordEditText.Text,
-                CallerApp = Convert.ToString((Int32)CallerApp.MobileDevice),
-                AppAccessDeviceType = (Byte)AppAccessDeviceType.Android,
+                CallerApp = Convert.ToString((Int32)GlobalBundle.CallerApp),
+                AppAccessDeviceType = GlobalBundle.AccessDeviceType,
             };
 
             var tokenDevice = UserDefaultsHelper.GetDeviceToken();

@@ -225,7 +225,7 @@ namespace DalveTia
                {
                   // The weight band is 20 kg either side of the last logged weight, converted to
                   // the imperial number for pounds.
-                  weightRange = (int)Math.Round(GalriVel.MeasurementsHelper.GetImperialWeightNumber(20));
+                  weightRange = (int)Math.Round(MeasurementsHelper.GetImperialWeightNumber(20));
                }
                else
                {
@@ -289,7 +289,7 @@ namespace DalveTia
                     {
                         // Value is read without a null check, so a weight entry must already exist
                         // for today.
-                        currentWeight = GalriVel.DatabaseHelper.GetLastWeightForDate(DateTime.Now).Value;
+                        currentWeight = DatabaseHelper.GetLastWeightForDate(DateTime.Now).Value;
 
                         int maxWeight;
                         if(unit == "Metric")
@@ -302,7 +302,7 @@ namespace DalveTia
                         }
                         else
                         {
-                            maxWeight = (int)Math.Floor(GalriVel.MeasurementsHelper.GetImperialWeightNumber((float)currentWeight) - weightRange);
+                            maxWeight = (int)Math.Floor(MeasurementsHelper.GetImperialWeightNumber((float)currentWeight) - weightRange);
                             if (maxWeight < 3) maxWeight = 3;
                         }
 
@@ -338,7 +338,7 @@ namespace DalveTia
                 }
                 else if (e.Action == MotionEventActions.Move && IsToday && isActive)
                 {
-                    currentWeight = GalriVel.DatabaseHelper.GetLastWeightForDate(DateTime.Now).Value;
+                    currentWeight = DatabaseHelper.GetLastWeightForDate(DateTime.Now).Value;
 
                     int minWeight; int maxWeight;
                     if (unit == "Metric")
@@ -346,19 +346,19 @@ namespace DalveTia
                         minWeight = (int)Math.Floor(currentWeight - weightRange);
                         if (minWeight < 1) minWeight = 1;
                         maxWeight = (int)Math.Floor(currentWeight + weightRange);
-                        if (maxWeight > GalriVel.MeasurementsHelper.MAX_METRIC_WEIGHT)
+                        if (maxWeight > MeasurementsHelper.MAX_METRIC_WEIGHT)
                         {
-                            maxWeight = GalriVel.MeasurementsHelper.MAX_METRIC_WEIGHT;
+                            maxWeight = MeasurementsHelper.MAX_METRIC_WEIGHT;
                         }
                     }
                     else
                     {
-                        minWeight = (int)Math.Floor(GalriVel.MeasurementsHelper.GetImperialWeightNumber((float)currentWeight) - weightRange);
+                        minWeight = (int)Math.Floor(MeasurementsHelper.GetImperialWeightNumber((float)currentWeight) - weightRange);
                         if (minWeight < 3) minWeight = 3;
-                        maxWeight = (int)Math.Floor(GalriVel.MeasurementsHelper.GetImperialWeightNumber((float)currentWeight) + weightRange);
-                        if (maxWeight > GalriVel.MeasurementsHelper.MAX_IMPERIAL_WEIGHT)
+                        maxWeight = (int)Math.Floor(MeasurementsHelper.GetImperialWeightNumber((float)currentWeight) + weightRange);
+                        if (maxWeight > MeasurementsHelper.MAX_IMPERIAL_WEIGHT)
                         {
-                            maxWeight = GalriVel.MeasurementsHelper.MAX_IMPERIAL_WEIGHT;
+                            maxWeight = MeasurementsHelper.MAX_IMPERIAL_WEIGHT;
                         }
                     }
 
@@ -448,8 +448,8 @@ namespace DalveTia
                         }
                         else
                         {
-                            if (hydrationValue > GalriVel.MeasurementsHelper.GetMetricHydrationNumber(24))
-                                hydrationValue = (int)Math.Round(GalriVel.MeasurementsHelper.GetMetricHydrationNumber(24));
+                            if (hydrationValue > MeasurementsHelper.GetMetricHydrationNumber(24))
+                                hydrationValue = (int)Math.Round(MeasurementsHelper.GetMetricHydrationNumber(24));
                         }
 
                         TextViewToChange.Text = unit == "Metric" ? hydrationValue.ToString() + " ml" : hydrationValue.ToString() + " oz";

@@ -59,8 +59,8 @@ namespace Pivotal.Core.Helpers { }
 namespace Pivotal.Core.Model { }
 namespace Pivotal.Core.SystemControl { }
 namespace Pivotal.Core.utility { }
-namespace Pivotal.Data { }
 namespace Pivotal.Foundation { }
 namespace Pivotal.GalteDor { }
 namespace Pivotal.Mobile.SharedCommunication { }
 namespace SwipeMenuListView { }
+namespace Pivotal.Data { }

@@ -492,9 +492,9 @@ namespace DalveTia
         {
             ((NotificationsActivity)this.activity).HandleNotificationDeleted(positionOnListView);
             //user has not accepted to join event/population, try again next time he is online
-            var notificationTobeDeleted = UserDefaultsHelper.GetStringForKey(UserDefaultsHelper.Delete_Notifications_Key + GalriVel.GlobalBundle.localUser.UserId);
+            var notificationTobeDeleted = UserDefaultsHelper.GetStringForKey(UserDefaultsHelper.Delete_Notifications_Key + GlobalBundle.localUser.UserId);
             notificationTobeDeleted += notificationId + ";";
-            UserDefaultsHelper.SetStringForKey(UserDefaultsHelper.Delete_Notifications_Key + GalriVel.GlobalBundle.localUser.UserId, notificationTobeDeleted);
+            UserDefaultsHelper.SetStringForKey(UserDefaultsHelper.Delete_Notifications_Key + GlobalBundle.localUser.UserId, notificationTobeDeleted);
 
         }
     }

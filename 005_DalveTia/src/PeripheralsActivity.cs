@@ -351,7 +351,7 @@ namespace DalveTia
             Device newDevice = new Device {
                     DeviceId = 0,
                     DeviceCode = _deviceCode,
-                    DeviceTypeId = (int)DBEnums.DeviceType.LifeTrackerCrystal
+                    DeviceTypeId = (int)DBEnums.DeviceType.Band
                 };
             GlobalBundle.newUser = new User {
 					Devices = new System.Collections.Generic.List<Device> { newDevice }

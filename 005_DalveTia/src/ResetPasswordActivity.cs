@@ -154,7 +154,7 @@ namespace DalveTia
 				if (userEmail != string.Empty) {
 					Task.Factory.StartNew (() => {
 						try {
-							LoginReturn loginResponse = ServiceHandler.Instance.ResetPassword (this.userEmail, this.userToken, this.newPassword.Text.Trim(), ((int)AppEnumerations.CallerApp.CoachMobile).ToString (), UserDefaultsHelper.GetDeviceToken (), "2");
+							LoginReturn loginResponse = ServiceHandler.Instance.ResetPassword (this.userEmail, this.userToken, this.newPassword.Text.Trim(), ((int)GlobalBundle.CallerApp).ToString (), UserDefaultsHelper.GetDeviceToken (), "2");
 
 							if (loginResponse == null || loginResponse.Session == null) {
 								RunOnUiThread (() => {
@@ -175,7 +175,7 @@ namespace DalveTia
 							var loginDetail = new Login () {
 								Email = this.userEmail,
 								OtherTruth = this.newPassword.Text,
-								CallerApp = ((int)AppEnumerations.CallerApp.CoachMobile).ToString (),
+								CallerApp = ((int)GlobalBundle.CallerApp).ToString (),
 								AppAccessDeviceType = (byte)2
 							};
 

@@ -312,10 +312,10 @@ namespace DalveTia
 				List<Device> devices = GlobalBundle.loginReturn.User.Devices;
 				for (int i = 0; i < devices.Count; i++) {
 					Device device = devices [i];
-					if (device.DeviceTypeId == (int)Pivotal.Data.DBEnums.DeviceType.Band) {
+					if (device.DeviceTypeId == (int)DBEnums.DeviceType.Scale) {
 						scaleMac = device.DeviceCode;
 					}
-					if (device.DeviceTypeId == (int)Pivotal.Data.DBEnums.DeviceType.Tracker) {
+					if (device.DeviceTypeId == (int)DBEnums.DeviceType.Band) {
 						trackerMac = device.DeviceCode;
 					}
 				}
@@ -454,7 +454,7 @@ namespace DalveTia
 			string deviceMac = string.Empty;
 			if (devices != null && devices.Count > 0) {
 				for (int i = 0; i < devices.Count; i++) {
-					if (devices [i].DeviceTypeId == (int)Pivotal.Data.DBEnums.DeviceType.Tracker) {
+					if (devices [i].DeviceTypeId == (int)DBEnums.DeviceType.Band) {
 						ownDeviceCode = devices [i].DeviceCode;
 						deviceMac = devices [i].bluetoothAddress;
 						break;
@@ -605,7 +605,7 @@ namespace DalveTia
 				// The replacement search excludes the last Tracker entry, while
 				// ResetTimeButtonClick uses the first one. Those differ only when several trackers
 				// are listed.
-				var lastOrDefaultBand = devices.LastOrDefault (i => i.DeviceTypeId == (int)Pivotal.Data.DBEnums.DeviceType.Tracker);
+				var lastOrDefaultBand = devices.LastOrDefault (i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band);
 				if (lastOrDefaultBand != null) {
 					ownDeviceCode = lastOrDefaultBand.DeviceCode;
 				}
@@ -827,7 +827,7 @@ namespace DalveTia
 			string scaleMac = string.Empty;
 			if (devices != null && devices.Count > 0) {
 				for (int i = 0; i < devices.Count; i++) {
-					if (devices [i].DeviceTypeId == (int)Pivotal.Data.DBEnums.DeviceType.Band) {
+					if (devices [i].DeviceTypeId == (int)DBEnums.DeviceType.Scale) {
 						ownDeviceCode = devices [i].DeviceCode;
 						scaleMac = devices [i].DeviceCode;
 						break;

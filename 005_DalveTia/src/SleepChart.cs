@@ -239,7 +239,7 @@ namespace DalveTia
 
                 StartDeepSleep = null;
 
-                string selectedDateAlarmTime = GalriVel.DatabaseHelper.GetAlarmTimeForDate(selectedDate);
+                string selectedDateAlarmTime = DatabaseHelper.GetAlarmTimeForDate(selectedDate);
 
                 // An hour of -1 means no usable alarm, which disables alarm matching below. A
                 // malformed string also leaves the hour at -1 unless its first part parses.

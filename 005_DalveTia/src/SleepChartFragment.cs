@@ -207,7 +207,7 @@ namespace DalveTia
             // Show dialog
             if (Activity != null && !Activity.IsFinishing)
             {
-                var TheDevice = GlobalBundle.loginReturn.User.Devices.Where(i => i.DeviceTypeId == (int)DBEnums.DevicesType.Sleep).FirstOrDefault();
+                var TheDevice = GlobalBundle.loginReturn.User.Devices.Where(i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band).FirstOrDefault();
                 // The offer is shown only when the user has no sleep device and the stored flag is
                 // the string "true". Any other value, such as "false", hides it.
                 if (TheDevice == null && UserDefaultsHelper.GetStringForKey(UserDefaultsHelper.NeedToShowSleepDialog).Equals("true"))

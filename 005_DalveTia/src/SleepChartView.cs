@@ -296,7 +296,7 @@ namespace DalveTia
 				if (listDevice == null || listDevice.Count < 0) {
 					return;
 				}
-				Device device = listDevice.LastOrDefault (c => c.DeviceTypeId == (int)DeviceTypeValue.Living);
+				Device device = listDevice.LastOrDefault (c => c.DeviceTypeId == (int)DBEnums.DeviceType.Band);
 				DbLifeTracker currentLifeTracker = DatabaseHelper.GetCurrentLifeTracker ();
 				// Fetches only when no tracker is stored locally, a Living device with a code
 				// exists (the last one listed is used) and the network is reachable.

@@ -32,7 +32,7 @@ namespace DalveTia
 
 		public void InitializeComponents ()
 		{
-			var measurements = DatabaseHelper.GetDailyBasedMeasurements ((int)LifeTrackerMeasurementType.Hydration, date);
+			var measurements = DatabaseHelper.GetDailyBasedMeasurements ((int)DBEnums.MeasurementType.Hydration, date);
 
 			hydrationLevels = new List<float>();
 			foreach (var d in measurements)

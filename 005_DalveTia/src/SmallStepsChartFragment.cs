@@ -57,7 +57,7 @@ namespace DalveTia
 		/// Initialize remaining components
 		/// </summary>
 		public void InitializeComponents(DateTime dt){
-			var filteredMeasurements = DatabaseHelper.GetDailyBasedMeasurements ((int)AppEnumerations.MeasurementType.Steps, date);
+			var filteredMeasurements = DatabaseHelper.GetDailyBasedMeasurements ((int)DBEnums.MeasurementType.Steps, date);
 			stepsLevels = new List<float> ();
 			foreach (var m in filteredMeasurements) {
 				stepsLevels.Add (m.Value);
@@ -106,7 +106,7 @@ namespace DalveTia
 		public void UpdateSmallStepsChartFragment(DateTime dt)
 		{
 			date = dt;
-			var filteredMeasurements =  DatabaseHelper.GetDailyBasedMeasurements((int)AppEnumerations.MeasurementType.Steps, date);
+			var filteredMeasurements =  DatabaseHelper.GetDailyBasedMeasurements((int)DBEnums.MeasurementType.Steps, date);
 			stepsLevels = new List<float> ();
 			foreach (var m in filteredMeasurements) {
 				stepsLevels.Add (m.Value);

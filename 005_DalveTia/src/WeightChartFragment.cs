@@ -411,7 +411,7 @@ namespace DalveTia
 				var isManual = DatabaseHelper.GetLastWeightForDate(selectedDate).MeasurementSubtypeId;
 				// Manual entries keep the orange color and a different bar width, so they look
 				// distinct from scale readings.
-				if (isManual == (int)DBEnums.MeasurementSubType.MSTWeightManual && isManual != null)
+				if (isManual != (int)DBEnums.MeasureSubtype.Scale)
 				{
 					chartProgressBarMain.SetMainColor(Resources.GetColor(Resource.Color.ORANGE_COLOR));
 					chartProgressBarMain.SetBarPaintWidthForManualWeight(false);
@@ -516,7 +516,7 @@ namespace DalveTia
 				}
 
 				var height = user.Height;
-				var gender = user.Gender == (int)UserGenders.Male ? true : false;
+				var gender = user.Gender == (int)DBEnums.Gender.Male ? true : false;
 				var age = user.Age;
 
 				// A fat value of 0 or above 100 is treated as missing. Resetting it to 0 makes the

@@ -637,15 +637,15 @@ namespace DalveTia.Activities
                                             // listDevice holds at most one scale. A new
                                             // confirmation replaces the earlier entry instead of
                                             // adding a second one.
-                                            if (this.listDevice.Any(i => i.DeviceTypeId == (int)DbDevice.DeviceType.Scale))
+                                            if (this.listDevice.Any(i => i.DeviceTypeId == (int)DBEnums.DeviceType.Scale))
                                             {
-                                                this.listDevice = this.listDevice.Where(i => i.DeviceTypeId != (int)DbDevice.DeviceType.Scale).ToList();
+                                                this.listDevice = this.listDevice.Where(i => i.DeviceTypeId != (int)DBEnums.DeviceType.Scale).ToList();
 
                                                 this.listDevice.Add(new GalriVel.Device
                                                 {
                                                     DeviceId = 0,
                                                     DeviceCode = this.deviceCode,
-                                                    DeviceTypeId = (int)DbDevice.DeviceType.Scale
+                                                    DeviceTypeId = (int)DBEnums.DeviceType.Scale
                                                 });
                                             }
                                             else
@@ -654,7 +654,7 @@ namespace DalveTia.Activities
                                                 {
                                                     DeviceId = 0,
                                                     DeviceCode = this.deviceCode,
-                                                    DeviceTypeId = (int)DbDevice.DeviceType.Scale
+                                                    DeviceTypeId = (int)DBEnums.DeviceType.Scale
                                                 });
                                             }
                                         }
@@ -918,15 +918,15 @@ namespace DalveTia.Activities
                                             this.addScaleButton.Enabled = true;
                                             // listDevice holds at most one band. A new
                                             // confirmation replaces the earlier one.
-                                            if (this.listDevice.Any(i => i.DeviceTypeId == (int)DbDevice.DeviceType.Band))
+                                            if (this.listDevice.Any(i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band))
                                             {
-                                                this.listDevice = this.listDevice.Where(i => i.DeviceTypeId != (int)DbDevice.DeviceType.Band).ToList();
+                                                this.listDevice = this.listDevice.Where(i => i.DeviceTypeId != (int)DBEnums.DeviceType.Band).ToList();
 
                                                 this.listDevice.Add(new GalriVel.Device
                                                     {
                                                         DeviceId = 0,
                                                         DeviceCode = this.deviceCode,
-                                                        DeviceTypeId = (int)DbDevice.DeviceType.Band
+                                                        DeviceTypeId = (int)DBEnums.DeviceType.Band
                                                     });
                                             }
                                             else
@@ -935,7 +935,7 @@ namespace DalveTia.Activities
                                                     {
                                                         DeviceId = 0,
                                                         DeviceCode = this.deviceCode,
-                                                        DeviceTypeId = (int)DbDevice.DeviceType.Band
+                                                        DeviceTypeId = (int)DBEnums.DeviceType.Band
                                                     });
                                             }
                                         }

@@ -255,7 +255,7 @@ namespace DalveTia.Activities
         /// </summary>
         private bool CheckInternetConnectionOn()
         {
-            if (!Pivotal.Core.Droid.Common.HelperMethods.IsNetworkConnectionOn(this, false))
+            if (!HelperMethods.IsNetworkConnectionOn(this, false))
             {
                 RunOnUiThread(delegate
                 {

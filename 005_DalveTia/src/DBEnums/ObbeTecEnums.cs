@@ -53,6 +53,9 @@ namespace DBEnums
     {
         Metric = 1,
         Imperial = 2,
+        // Steps and values that have no unit.
+        Count = 3,
+        Value = 4
     }
 
     //Device type
@@ -102,7 +105,14 @@ namespace DBEnums
         NutritionFruit = 8,
         NutritionDairy = 9,
         NutritionVegetable = 10,
-        NutritionProtein = 11
+        NutritionProtein = 11,
+        // Other names the code uses for the same goals.
+        Calories = CalorieBurn,
+        Grain = NutritionGrain,
+        Fruit = NutritionFruit,
+        Dairy = NutritionDairy,
+        Vegatable = NutritionVegetable,
+        Protein = NutritionProtein
     }
 
     public enum GoalSubtype : byte
@@ -125,7 +135,14 @@ namespace DBEnums
         SleepMinutes = 7,
         SleepMovement = 8,
         Fat = 9,
-        Nutrition = 10
+        Nutrition = 10,
+        // Other names the code uses for the same types.
+        Food = Nutrition,
+        MealsServings = Nutrition,
+        Water = Hydration,
+        StepCount = Steps,
+        CaloriesBurn = Calories,
+        SleepState = Sleep
     }
 
     public enum MeasureSubtype : byte
@@ -141,7 +158,20 @@ namespace DBEnums
         Fruits = 6,
         Dairy = 7,
         Vegetables = 8,
-        Proteins = 9
+        Proteins = 9,
+        // Other names the code uses for the same subtypes.
+        Grain = Grains,
+        Fruit = Fruits,
+        Vegatable = Vegetables,
+        Protein = Proteins
+    }
+
+    /// <summary>Sleep movement subtypes as the int codes stored with a sleep measurement.</summary>
+    public static class SleepMovements
+    {
+        public const int Light = (int)MeasureSubtype.Light;
+        public const int Medium = (int)MeasureSubtype.Medium;
+        public const int Deep = (int)MeasureSubtype.Deep;
     }
 
     public enum CallerApp : byte

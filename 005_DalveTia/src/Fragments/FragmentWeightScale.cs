@@ -466,7 +466,7 @@ namespace DalveTia.Fragments
                                                                                          measurementsToRegister))
                                 {
                                     var AnyOtherDeviceExcludeMeasurement =
-                                    GlobalBundle.loginReturn.User.Devices.LastOrDefault(d => d.DeviceTypeId == (int)DeviceType.ScaleMeasurement);
+                                    GlobalBundle.loginReturn.User.Devices.LastOrDefault(d => d.DeviceTypeId == (int)DBEnums.DeviceType.Scale);
 
                                     // The sync date moves forward only when the user has no
                                     // ScaleMeasurement device.

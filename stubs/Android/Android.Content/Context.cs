@@ -77,8 +77,6 @@ namespace Android.Content
 
         public string GetString(int resId) => Resources.GetString(resId);
 
-        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
-
         public virtual object GetSystemService(string name)
         {
             if (name == LayoutInflaterService)

@@ -1,0 +1,11 @@
+// Stands in for Android.Content.IServiceConnection: told when a bound service connects or disconnects.
+using Android.OS;
+
+namespace Android.Content
+{
+    public interface IServiceConnection : Android.Runtime.IJavaObject
+    {
+        void OnServiceConnected(ComponentName name, IBinder service);
+        void OnServiceDisconnected(ComponentName name);
+    }
+}
