@@ -117,8 +117,8 @@ namespace Pivotal.Core.Droid
 				}
 				switch (GetWorkingTask())
 				{
-					case BluetoothConstant.BluetoothTask.WriteAndReadData:
-					case BluetoothConstant.BluetoothTask.ReadWeightValueFromScale:
+					case BluetoothConstant.BluetoothTask.READ_MEASUREMENT:
+					case BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE:
 						if (!isDoneTask)
 						{
 							if (actionFailed != null)
@@ -169,7 +169,7 @@ namespace Pivotal.Core.Droid
 		{
 			string deviceCode = string.Empty;
 			/************DIFFERENCE Band and scale***** ****/
-			if(deviceType == BluetoothConstant.DeviceType.Scale){
+			if(deviceType == BluetoothConstant.DeviceType.SCALE){
 				//With scale we use MAC address to get Device Code (BluetoothId)
 				deviceCode = macAddress.ToUpper();
 			}
@@ -197,7 +197,7 @@ namespace Pivotal.Core.Droid
 				currentConnectGatt = e.Gatt;
 				switch (GetWorkingTask ())
 				{
-					case BluetoothConstant.BluetoothTask.Connect:
+					case BluetoothConstant.BluetoothTask.SEARCH_AND_KEEP_CONNECTION:
 						if (ignoredDeviceList != null && ignoredDeviceList.Count > 0 && ignoredDeviceList.Contains(deviceCode))
 						{
 							IsScanningForDevice = true;
@@ -211,7 +211,7 @@ namespace Pivotal.Core.Droid
 							currentDeviceId = deviceCode;
 						}
 						break;
-					case BluetoothConstant.BluetoothTask.Scanning:
+					case BluetoothConstant.BluetoothTask.SCAN_FOR_DEVICE:
 						/* Scanning for device information*/
                         
 						if ((string.IsNullOrEmpty(BluetoothId) && deviceCode == DeviceId) || (macAddress == BluetoothId))
@@ -227,16 +227,16 @@ namespace Pivotal.Core.Droid
 							StartScanningForDevices();
 						}
 						break;
-					case BluetoothConstant.BluetoothTask.WriteAndReadData:
-					case BluetoothConstant.BluetoothTask.ReadWeightValueFromScale:
+					case BluetoothConstant.BluetoothTask.READ_MEASUREMENT:
+					case BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE:
 						switch (deviceType)
 						{
-							case BluetoothConstant.DeviceType.Band:
+							case BluetoothConstant.DeviceType.BAND:
 								if(!isDoneTask){// stop read data if has recived data
 									GetBandMesurementValue(e, deviceType);
 								}
 							break;
-							case BluetoothConstant.DeviceType.Scale:
+							case BluetoothConstant.DeviceType.SCALE:
 								GetScaleMesurementValue(e, deviceType);
 						    break;
 						}
@@ -428,8 +428,8 @@ namespace Pivotal.Core.Droid
 			deviceName = e.Gatt.Device.Name;
 			switch (GetWorkingTask ())
 			{
-				case BluetoothConstant.BluetoothTask.WriteAndReadData:
-				case BluetoothConstant.BluetoothTask.ReadWeightValueFromScale:
+				case BluetoothConstant.BluetoothTask.READ_MEASUREMENT:
+				case BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE:
 					// unit setting
 					if(settings != null){ // unit Setting band not set
 						
@@ -442,13 +442,13 @@ namespace Pivotal.Core.Droid
 					}
 				
 					// added for reading weight
-					if(GetWorkingTask()!= BluetoothConstant.BluetoothTask.ReadWeightValueFromScale){
+					if(GetWorkingTask()!= BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE){
 						// read weight value do not need timeout
 						StopTimer("DroidDeviceBluetooth_ServiceDiscovered");
 					}else{
 						//call ConnectedEvent. Because, some mg device can't recive call actionConnectedDevice
 						if(actionConnectedDevice != null){
-							actionConnectedDevice(DeviceId, BluetoothId, BluetoothConstant.DeviceType.Scale);
+							actionConnectedDevice(DeviceId, BluetoothId, BluetoothConstant.DeviceType.SCALE);
 						}
 					}
 					var service2 = e.Gatt.GetService(BLEGlobal.GetMesurementServiceUuid(deviceName));
@@ -461,18 +461,18 @@ namespace Pivotal.Core.Droid
 						}
 					}
 				break;
-				case BluetoothConstant.BluetoothTask.Connect: // just we have deviceId and need to ConnectToDevice only
-				case BluetoothConstant.BluetoothTask.Scanning:
+				case BluetoothConstant.BluetoothTask.SEARCH_AND_KEEP_CONNECTION: // just we have deviceId and need to ConnectToDevice only
+				case BluetoothConstant.BluetoothTask.SCAN_FOR_DEVICE:
 					System.Console.WriteLine("DroidDeviceBluetooth_ServiceDiscovered:"+GetWorkingTask());
 					BluetoothConstant.DeviceType deviceType = BluetoothHelper.GetDeviceType(deviceName);
 					// A scale is identified by its MAC address, so it skips the device-information
 					// read that a band needs for its system id.
-					if(deviceType == BluetoothConstant.DeviceType.Scale){
+					if(deviceType == BluetoothConstant.DeviceType.SCALE){
 						//Should stop full flow.No need to GetDeviceInformation and unsubcrice notify for Scale
 						currentConnectGatt = e.Gatt;
 						currentDeviceId = e.Gatt.Device.Address;
 						StopTimer("DroidDeviceBluetooth_ServiceDiscovered 1");
-						if (GetWorkingTask() == BluetoothConstant.BluetoothTask.Scanning){
+						if (GetWorkingTask() == BluetoothConstant.BluetoothTask.SCAN_FOR_DEVICE){
 							actionDiscoveredDevice(currentDeviceId); // notify pm-sdk. To shar
 						}else{
 							//send method actionConnectedDevice when get mac address. This method very important.
@@ -497,7 +497,7 @@ namespace Pivotal.Core.Droid
 						}
 					}                
 					break;
-				case BluetoothConstant.BluetoothTask.SetDeviceSetting:
+				case BluetoothConstant.BluetoothTask.WRITE_DATA_TO_DEVICE:
 					System.Console.WriteLine("DroidDeviceBluetooth_ServiceDiscovered:"+GetWorkingTask());
 					var service3 = e.Gatt.GetService(BLEGlobal.GetServiceSettingUuid(deviceName));
 					if (service3 != null)
@@ -551,8 +551,8 @@ namespace Pivotal.Core.Droid
 				// During a read the settings write is only a prelude; finishing here would
 				// disconnect and report success with no data.
 				switch (GetWorkingTask()){
-					case BluetoothConstant.BluetoothTask.WriteAndReadData:
-					case BluetoothConstant.BluetoothTask.ReadWeightValueFromScale:
+					case BluetoothConstant.BluetoothTask.READ_MEASUREMENT:
+					case BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE:
 						//must be return. If being continued, WriteAndReadData will get an exception: Read data failed  
 						return;
 				}
@@ -568,7 +568,7 @@ namespace Pivotal.Core.Droid
 			StopScanningForDevices();
 			// On a scale read the connection stays open, because weight notifications still have
 			// to arrive.
-			if(GetWorkingTask() != BluetoothConstant.BluetoothTask.ReadWeightValueFromScale){
+			if(GetWorkingTask() != BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE){
 				// not disconnect - waiting get weight
 				DisconnectAllDevices ();
 			}
@@ -666,7 +666,7 @@ namespace Pivotal.Core.Droid
 				character = service.GetCharacteristic(uuidCharacter);
 			}
 			switch (GetWorkingTask ()){
-				case BluetoothConstant.BluetoothTask.SetDeviceSetting:
+				case BluetoothConstant.BluetoothTask.WRITE_DATA_TO_DEVICE:
 					if (character != null) {
 						character.SetValue (value);
 						// Writes without response give no acknowledgement from the device, only
@@ -675,8 +675,8 @@ namespace Pivotal.Core.Droid
 						gatt.WriteCharacteristic (character);
 					}
 					break;
-				case BluetoothConstant.BluetoothTask.WriteAndReadData:
-				case BluetoothConstant.BluetoothTask.ReadWeightValueFromScale:
+				case BluetoothConstant.BluetoothTask.READ_MEASUREMENT:
+				case BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE:
 					if (gatt != null && character != null)
 					{
 						var s = getBluetoothGattService(gatt, uuidService);
@@ -695,7 +695,7 @@ namespace Pivotal.Core.Droid
 
 		public void ReadWeightValue(){
 			StartTimerToHandelTimedOut (20000);
-			SetWorkingTask(BluetoothConstant.BluetoothTask.ReadWeightValueFromScale);
+			SetWorkingTask(BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE);
 			if (listRawMeasurement != null) 
 				listRawMeasurement.Clear ();
 			else 
@@ -721,7 +721,7 @@ namespace Pivotal.Core.Droid
 			if(listRawMeasurement != null) listRawMeasurement.Clear();
 			else listRawMeasurement = new List<MeasurementRecord>();
 			epochCounter = 0;
-			SetWorkingTask(BluetoothConstant.BluetoothTask.WriteAndReadData);
+			SetWorkingTask(BluetoothConstant.BluetoothTask.READ_MEASUREMENT);
 			EpochNumber = epochNum;
 			// The epoch count is clamped to 1..215, and any value below 1 becomes 3: 0 gives 3,
 			// 500 gives 215.
@@ -756,7 +756,7 @@ namespace Pivotal.Core.Droid
 		/// <param name="bluetoothIndentifier">Bluetooth indentifier.</param>
 		public void ScanningForDevicesWithBluetoothIdentifier(string bluetoothIndentifier)
 		{
-			SetWorkingTask(BluetoothConstant.BluetoothTask.Scanning);
+			SetWorkingTask(BluetoothConstant.BluetoothTask.SCAN_FOR_DEVICE);
 			IsScanningForDevice = false;
 			BluetoothId = bluetoothIndentifier;
 			DeviceId = string.Empty;
@@ -778,13 +778,13 @@ namespace Pivotal.Core.Droid
 				Console.WriteLine ("device is connected - continue to read data" + BluetoothId);
 				actionDiscoveredDevice(currentDeviceId);
 			}else{
-				SetWorkingTask(BluetoothConstant.BluetoothTask.Scanning);
+				SetWorkingTask(BluetoothConstant.BluetoothTask.SCAN_FOR_DEVICE);
 				this.IsScanningForDevice = false;
 				this.DeviceId = deviceIndentifier;
 				BluetoothId = GetStringForKey(this.DeviceId);
 				// A scale is looked up by MAC, so the identifier passed in is used as the
 				// BluetoothId itself.
-				if(scanningDeviceType == BluetoothConstant.DeviceType.Scale){
+				if(scanningDeviceType == BluetoothConstant.DeviceType.SCALE){
 					BluetoothId = deviceIndentifier;
 				}
 				this.StartScanningForDevices ();
@@ -807,7 +807,7 @@ namespace Pivotal.Core.Droid
 		{
 			IsScanningForDevice = false;
 			scanningDeviceType = deviceType;
-			SetWorkingTask(BluetoothConstant.BluetoothTask.Connect);
+			SetWorkingTask(BluetoothConstant.BluetoothTask.SEARCH_AND_KEEP_CONNECTION);
 			this.StartScanningForDevices();
 			
 		}
@@ -815,7 +815,7 @@ namespace Pivotal.Core.Droid
 		public void ContinueScanningForDevice(){
 			IsScanningForDevice = true;
 			StartTimerToHandelTimedOut (20000);
-			SetWorkingTask(BluetoothConstant.BluetoothTask.Connect);
+			SetWorkingTask(BluetoothConstant.BluetoothTask.SEARCH_AND_KEEP_CONNECTION);
 			this.StartScanningForDevices();
 		}
 		/// <summary>
@@ -869,7 +869,7 @@ namespace Pivotal.Core.Droid
 
 		}
 
-		private void StartTimerToHandelTimedOut(int timeout){
+		public void StartTimerToHandelTimedOut(int timeout){
 			isTimedOut = false;
 			IsFound = false;
 			// The old timer is disposed first so that only one Elapsed handler can fire per
@@ -923,7 +923,7 @@ namespace Pivotal.Core.Droid
 		{
 			StopScanningForDevices();
 			string error = "Band not found";
-			if (GetWorkingTask() == BluetoothConstant.BluetoothTask.ReadWeightValueFromScale) {
+			if (GetWorkingTask() == BluetoothConstant.BluetoothTask.READ_WEIGHT_VALUE) {
 				error = "Weight not recorded, please stand on Scale";
 			}
 			if (actionFailed != null)
@@ -934,13 +934,13 @@ namespace Pivotal.Core.Droid
 		bool isValidDeviceType(string name){
 			bool result = false;
 			switch (scanningDeviceType) {
-				case BluetoothConstant.DeviceType.Scale:
+				case BluetoothConstant.DeviceType.SCALE:
 					result = BluetoothHelper.IsScale (name);
 					break;
-				case BluetoothConstant.DeviceType.Band:
+				case BluetoothConstant.DeviceType.BAND:
 					result =  BluetoothHelper.IsBand (name);
 					break;
-				case BluetoothConstant.DeviceType.All:
+				case BluetoothConstant.DeviceType.ALL:
 					result = BluetoothHelper.IsScale (name) || BluetoothHelper.IsBand (name);
 					break;
 			}
@@ -978,13 +978,13 @@ namespace Pivotal.Core.Droid
 								currentDevice = device;
 								ConnectToDevice(device);
 							}
-						}else if(!string.IsNullOrEmpty(BluetoothId) && GetWorkingTask() == BluetoothConstant.BluetoothTask.Scanning){ 
+						}else if(!string.IsNullOrEmpty(BluetoothId) && GetWorkingTask() == BluetoothConstant.BluetoothTask.SCAN_FOR_DEVICE){ 
 							//case app have blt identifier but device name != mac address
 							IsScanningForDevice = true;
 							StartScanningForDevices();
 							
-						}else if(GetWorkingTask() == BluetoothConstant.BluetoothTask.Connect 
-						        || GetWorkingTask() == BluetoothConstant.BluetoothTask.Scanning){
+						}else if(GetWorkingTask() == BluetoothConstant.BluetoothTask.SEARCH_AND_KEEP_CONNECTION 
+						        || GetWorkingTask() == BluetoothConstant.BluetoothTask.SCAN_FOR_DEVICE){
 							ConnectToDevice(device);
 						}
 						                
@@ -1108,7 +1108,7 @@ namespace Pivotal.Core.Droid
 		{
             
 			skipHandleWriteDone = false;
-			SetWorkingTask(BluetoothConstant.BluetoothTask.SetDeviceSetting);
+			SetWorkingTask(BluetoothConstant.BluetoothTask.WRITE_DATA_TO_DEVICE);
 			this.settings = settings;
 			this.unitSettings = unitSettings;
 			if(unitSettings != null){

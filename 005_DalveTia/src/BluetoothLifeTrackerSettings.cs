@@ -121,7 +121,7 @@ namespace DalveTia
         {
             switch (response.StatusCode)
             {
-                case BluetoothConstant.BluetoothStatus._PROGRESS:
+                case BluetoothConstant.BluetoothStatus.SUCCESS:
                     {
                         parentActivity.RunOnUiThread(() =>
                         {
@@ -133,7 +133,7 @@ namespace DalveTia
                         });
                         break;
                     }
-                case BluetoothConstant.BluetoothStatus._NOTFOUND:
+                case BluetoothConstant.BluetoothStatus.FAILED:
                     {
                         parentActivity.RunOnUiThread(() =>
                         {
@@ -142,7 +142,7 @@ namespace DalveTia
                         });
                         break;
                     }
-                case BluetoothConstant.BluetoothStatus._SUCCESS:
+                case BluetoothConstant.BluetoothStatus.STATE_CHANGE:
                     {
                        parentActivity.RunOnUiThread(() =>
                        {

@@ -179,7 +179,7 @@ namespace DalveTia
                 // The last Band-type device is used; deviceId stays 0 if there is none or it has
                 // no id.
                 var device = GlobalBundle.localUser.Devices
-                    .LastOrDefault(i => i.DeviceTypeId == (int)BluetoothConstant.DeviceType.Band);
+                    .LastOrDefault(i => i.DeviceTypeId == (int)BluetoothConstant.DeviceType.BAND);
                 if (device != null && device.DeviceId.HasValue)
                 {
                     deviceId = device.DeviceId;
@@ -272,7 +272,7 @@ namespace DalveTia
                     && GlobalBundle.loginReturn.User.Devices != null)
             {
                 var device = GlobalBundle.loginReturn.User.Devices
-                    .LastOrDefault(i => i.DeviceTypeId == (int)BluetoothConstant.DeviceType.Band);
+                    .LastOrDefault(i => i.DeviceTypeId == (int)BluetoothConstant.DeviceType.BAND);
                 if (device != null)
                 {
                     ownDeviceCode = device.DeviceCode;
@@ -1001,7 +1001,7 @@ namespace DalveTia
             deviceMac = string.Empty;
             if (listDevices != null && listDevices.Count > 0)
             {
-                var device = listDevices.LastOrDefault(i => i.DeviceTypeId == (int)BluetoothConstant.DeviceType.Band);
+                var device = listDevices.LastOrDefault(i => i.DeviceTypeId == (int)BluetoothConstant.DeviceType.BAND);
                 if (device != null)
                 {
                     ownDeviceCode = device.DeviceCode;
@@ -1274,7 +1274,7 @@ namespace DalveTia
         {
             switch (response.StatusCode)
             {
-                case BluetoothConstant.BluetoothStatus.DataSet:
+                case BluetoothConstant.BluetoothStatus.SUCCESS:
                     RunOnUiThread(
                         () =>
                         {
@@ -1285,14 +1285,14 @@ namespace DalveTia
                             SaveToServer();
                         });
                     break;
-                case BluetoothConstant.BluetoothStatus.Fail:
+                case BluetoothConstant.BluetoothStatus.FAILED:
                     RunOnUiThread(() =>
                         {
                             AndHUD.Shared.Dismiss();
                             Toast.MakeText(this, "No band found. Please try again.", ToastLength.Long).Show();
                         });
                     break;
-                case BluetoothConstant.BluetoothStatus.Success:
+                case BluetoothConstant.BluetoothStatus.STATE_CHANGE:
                     RunOnUiThread(() =>
                     {
                         Toast.MakeText(this, "Saving...", ToastLength.Long).Show();
@@ -1375,7 +1375,7 @@ namespace DalveTia
             AndHUD.Shared.Show(this, "Please wait.", -1, MaskType.Clear);
 
             BluetoothHelper.GlobalBandBluetoothManager.SetSettingOnDevice
-                (SettingBytes, unitBytes, SaveSettingCallBack, BluetoothConstant.DeviceType.Band);
+                (SettingBytes, unitBytes, SaveSettingCallBack, BluetoothConstant.DeviceType.BAND);
         }
 
         #endregion

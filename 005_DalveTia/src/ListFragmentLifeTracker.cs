@@ -347,7 +347,7 @@ namespace DalveTia
 		{
 			switch (response.StatusCode)
 			{
-				case BluetoothConstant.BluetoothStatus.SyncDone:
+				case BluetoothConstant.BluetoothStatus.SUCCESS:
 					if (response.MeasurementData != null)
 					{
 						SynDataToServer(response.MeasurementData);
@@ -359,11 +359,11 @@ namespace DalveTia
 					}
                     break;
 
-				case BluetoothConstant.BluetoothStatus.SyncFail:
+				case BluetoothConstant.BluetoothStatus.FAILED:
 					SyncDataFailed();
 					break;
 
-				case BluetoothConstant.BluetoothStatus.WaitingForSyncing:
+				case BluetoothConstant.BluetoothStatus.STATE_CHANGE:
 					{
 						// Matches the exact status text from the band manager; any other waiting
 						// message is ignored.

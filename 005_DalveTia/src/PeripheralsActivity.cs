@@ -239,9 +239,9 @@ namespace DalveTia
         {
             // Found results go through FoundDevice; timeouts hide the progress overlay and stop
             // the search; other statuses are ignored.
-            if (response.StatusCode.Equals (BluetoothConstant.BluetoothStatus.DeviceFound)) {
+            if (response.StatusCode.Equals (BluetoothConstant.BluetoothStatus.SUCCESS)) {
                 FoundDevice (response.BluetoothId, response.DeviceId);
-            } else if (response.StatusCode.Equals (BluetoothConstant.BluetoothStatus.Timeout)) {
+            } else if (response.StatusCode.Equals (BluetoothConstant.BluetoothStatus.FAILED)) {
 
                 RunOnUiThread (() => {
                     AndHUD.Shared.Dismiss ();

@@ -426,15 +426,15 @@ namespace DalveTia
 			RunOnUiThread (delegate() {
 				AndHUD.Shared.Dismiss ();
 				switch (response.StatusCode) {
-				case BluetoothConstant.BluetoothStatus.Success:
+				case BluetoothConstant.BluetoothStatus.SUCCESS:
 					Toast.MakeText (this, "Time successufully reset!", ToastLength.Long).Show ();
 					break;
-				case BluetoothConstant.BluetoothStatus.ScanTimedOut:
+				case BluetoothConstant.BluetoothStatus.FAILED:
 					Toast.MakeText (this, "No band found. Please try again.", ToastLength.Long).Show ();
 					break;
 				// Stepping means a device was found and the write is in progress, so the HUD text
 				// changes to the reset step.
-				case BluetoothConstant.BluetoothStatus.Stepping:
+				case BluetoothConstant.BluetoothStatus.STATE_CHANGE:
 					AndHUD.Shared.Show (this, "Resetting time...", -1, MaskType.Clear);
 					break;
 				}
@@ -630,7 +630,7 @@ namespace DalveTia
 					// This is set before the search starts so that OnPause knows to stop it if the
 					// user leaves mid-scan.
 					findingBand2Replace = true;
-					BluetoothHelper.GlobalBandBluetoothManager.SearchAndKeepConnection (excludeDeviceIds, OnDeviceFound, BluetoothConstant.DeviceType.Band);
+					BluetoothHelper.GlobalBandBluetoothManager.SearchAndKeepConnection (excludeDeviceIds, OnDeviceFound, BluetoothConstant.DeviceType.BAND);
 				} catch (Exception ex) {
 					Console.WriteLine (ex.Message);
 				}
@@ -639,11 +639,11 @@ namespace DalveTia
 
 		public void OnDeviceFound (BluetoothResponse responseData) {
 			switch (responseData.StatusCode) {
-			case BluetoothConstant.BluetoothStatus.Success:
+			case BluetoothConstant.BluetoothStatus.SUCCESS:
 				Console.WriteLine ("Found device:" + responseData.BluetoothId + "  -- " + responseData.DeviceId);
 				FoundDevice (responseData.BluetoothId, responseData.DeviceId);
 				break;
-			case BluetoothConstant.BluetoothStatus.ScanTimedOut:
+			case BluetoothConstant.BluetoothStatus.FAILED:
 				RunOnUiThread (() => {
 					AndHUD.Shared.Dismiss ();
 					Toast.MakeText (this, "No band found. Please try again.", ToastLength.Long).Show ();
@@ -872,7 +872,7 @@ namespace DalveTia
 
 		void ResetScalseCallback (BluetoothResponse response) {
 			switch (response.StatusCode) {
-			case BluetoothConstant.BluetoothStatus.ScanTimedOut:
+			case BluetoothConstant.BluetoothStatus.FAILED:
 				RunOnUiThread (() => {
 					AndHUD.Shared.Dismiss ();
 					AlertDialog.Builder builder1 = new AlertDialog.Builder (this);
@@ -885,13 +885,13 @@ namespace DalveTia
 				});
 				break;
 			// Stepping means the scale was found. The HUD is replaced to show that.
-			case BluetoothConstant.BluetoothStatus.Stepping:
+			case BluetoothConstant.BluetoothStatus.STATE_CHANGE:
 				RunOnUiThread (() => {
 					AndHUD.Shared.Dismiss ();
 					AndHUD.Shared.Show (this, "Found device", -1, MaskType.Clear);
 				});
 				break;
-			case BluetoothConstant.BluetoothStatus.BluetoothOff:
+			case BluetoothConstant.BluetoothStatus.BLUETOOTH_OFF:
 				RunOnUiThread (() => {
 					AndHUD.Shared.Dismiss ();
 					AlertDialog.Builder builder2 = new AlertDialog.Builder (this);
@@ -903,7 +903,7 @@ namespace DalveTia
 					builder2.Show ();
 				});
 				break;
-			case BluetoothConstant.BluetoothStatus.Success:
+			case BluetoothConstant.BluetoothStatus.SUCCESS:
 				RunOnUiThread (() => {
 					AndHUD.Shared.Dismiss ();
 					AlertDialog.Builder builder3 = new AlertDialog.Builder (this);

@@ -8,6 +8,7 @@ namespace DalveTia.Activities
     using Android.Views;
     using Android.Widget;
     using Pivotal.Core;
+    using BluetoothHelper = DalveTia.BluetoothHelper;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -469,9 +470,9 @@ namespace DalveTia.Activities
         {
             switch (response.StatusCode)
             {
-                case BluetoothConstant.BluetoothStatus.Found:
+                case BluetoothConstant.BluetoothStatus.SUCCESS:
                     {
-                        if (response.DeviceType.Equals(BluetoothConstant.DeviceType.Band))
+                        if (response.DeviceType.Equals(BluetoothConstant.DeviceType.BAND))
                         {
                             // Once a band is confirmed, further band reports are ignored, while
                             // scale reports are always passed on. FoundScaleDevice removes scale
@@ -482,13 +483,13 @@ namespace DalveTia.Activities
                             }
 
                         }
-                        else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.Scale))
+                        else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.SCALE))
                         {
                             this.FoundScaleDevice(response.DeviceId);
                         }
                     }
                     break;
-                case BluetoothConstant.BluetoothStatus.Timeout:
+                case BluetoothConstant.BluetoothStatus.FAILED:
                     {
                         AndHUD.Shared.Dismiss(null);
                         // The scale flag is checked first. If both flags were set, only the scale
@@ -766,7 +767,7 @@ namespace DalveTia.Activities
 
                 switch (response.StatusCode)
                 {
-                    case BluetoothConstant.BluetoothStatus.Found:
+                    case BluetoothConstant.BluetoothStatus.SUCCESS:
 
                         // Only the first measurement is used. An empty list leaves the user's
                         // weight unchanged, but the scale is still shown as added.
@@ -795,7 +796,7 @@ namespace DalveTia.Activities
 
                         break;
 
-                    case BluetoothConstant.BluetoothStatus.Invalid:
+                    case BluetoothConstant.BluetoothStatus.FAILED:
                             
                         // An Invalid reading still shows the scale as added, but it clears the
                         // imperial weight instead of filling it in.
@@ -1052,7 +1053,7 @@ namespace DalveTia.Activities
                 // Only one device type is scanned at a time. The other Add button stays disabled
                 // until the scan ends or is cancelled.
                 this.addBandButton.Enabled = false;
-                this.ScanDevices(BluetoothConstant.DeviceType.Scale);
+                this.ScanDevices(BluetoothConstant.DeviceType.SCALE);
             }
             else
             {
@@ -1080,7 +1081,7 @@ namespace DalveTia.Activities
                 // The scale button stays disabled while a band scan runs. It is enabled again by a
                 // confirmation, a cancel or the delayed reset after a timeout.
                 this.addScaleButton.Enabled = false;
-                this.ScanDevices(BluetoothConstant.DeviceType.Band);
+                this.ScanDevices(BluetoothConstant.DeviceType.BAND);
             }
             else
             {

@@ -587,13 +587,13 @@ namespace DalveTia.Activities
             Action showMessageFailTextView;
             switch (response.StatusCode)
             {
-                case BluetoothConstant.BluetoothStatus.DeviceAvailable:
+                case BluetoothConstant.BluetoothStatus.SUCCESS:
                     {
-                        if (response.DeviceType.Equals(BluetoothConstant.DeviceType.Band))
+                        if (response.DeviceType.Equals(BluetoothConstant.DeviceType.BAND))
                         {
                             FoundBandDevice(response.BluetoothId, response.DeviceId);
                         }
-                        else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.Scale))
+                        else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.SCALE))
                         {
                             // The callback thread is held for one second before a found scale is
                             // processed.
@@ -603,9 +603,9 @@ namespace DalveTia.Activities
                     }
                     break;
 
-                case BluetoothConstant.BluetoothStatus.DeviceNotAvailable:
+                case BluetoothConstant.BluetoothStatus.FAILED:
                     {
-                        if (response.DeviceType.Equals(BluetoothConstant.DeviceType.Scale))
+                        if (response.DeviceType.Equals(BluetoothConstant.DeviceType.SCALE))
                         {
                             showMessageFailTextView = new Action(() =>
                             {
@@ -630,7 +630,7 @@ namespace DalveTia.Activities
                             });
                             RunOnUiThread(showMessageFailTextView);
                         }
-                        else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.Band))
+                        else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.BAND))
                         {
                             showMessageFailTextView = new Action(() =>
                             {
@@ -658,7 +658,7 @@ namespace DalveTia.Activities
                             // later.
                             mHandler.PostDelayed(ResetUIWhenAddBandFail, 5000);
                         }
-                        else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.Unassigned))
+                        else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.INVALID))
                         {
                             // An Unassigned result carries no device type, so the scan-in-progress
                             // flags decide which failure is reported. Each branch clears its own
@@ -706,7 +706,7 @@ namespace DalveTia.Activities
                         }
                     }
                     break;
-                case BluetoothConstant.BluetoothStatus.UpToDate:
+                case BluetoothConstant.BluetoothStatus.STATE_CHANGE:
                     break;
                 default:
                     break;
@@ -1290,7 +1290,7 @@ namespace DalveTia.Activities
                 RunOnUiThread(() =>
                 {
                     isScanningScale = true;
-                    ScanDevices(BluetoothConstant.DeviceType.Scale);
+                    ScanDevices(BluetoothConstant.DeviceType.SCALE);
                 });
             });
         }
@@ -1328,7 +1328,7 @@ namespace DalveTia.Activities
                 RunOnUiThread(() =>
                     {
                         isScaningBand = true;
-                        ScanDevices(BluetoothConstant.DeviceType.Band);
+                        ScanDevices(BluetoothConstant.DeviceType.BAND);
                     }
                 );
             });

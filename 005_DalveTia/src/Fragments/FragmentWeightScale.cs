@@ -328,7 +328,7 @@ namespace DalveTia.Fragments
                     var dataToSend = CommonBusiness.GetDataToSetupScale(currentUser.UserId.Value, height, currentUser.Gender.Value, age, 60, 95, weight, isMetric);
 
                     BluetoothHelper.GlobalBandBluetoothManager.DeviceId = device.DeviceCode;
-                    BluetoothHelper.GlobalBandBluetoothManager.ReadValueFromDevice(ReadScaleDataCallback, BluetoothConstant.BluetoothProgress.Weight, dataToSend);
+                    BluetoothHelper.GlobalBandBluetoothManager.ReadValueFromDevice(ReadScaleDataCallback, BluetoothConstant.BluetoothProgress.READ_WEIGHT_VALUE, dataToSend);
                 }
             });
         }
@@ -407,7 +407,7 @@ namespace DalveTia.Fragments
 
             switch (response.StatusCode)
             {
-                case BluetoothConstant.BluetoothStatus.Successful:
+                case BluetoothConstant.BluetoothStatus.SUCCESS:
 
                     // Only the first record in a successful response is used; the others are
                     // ignored.
@@ -504,12 +504,12 @@ namespace DalveTia.Fragments
                     }
 
                     break;
-                case BluetoothConstant.BluetoothStatus.Canceled:
+                case BluetoothConstant.BluetoothStatus.FAILED:
                     {
                         MessageWeightScaleNotRecord();
                     }
                     break;
-                case BluetoothConstant.BluetoothStatus.Info:
+                case BluetoothConstant.BluetoothStatus.STATE_CHANGE:
                     // These are matched as exact strings, so a change in wording from the
                     // Bluetooth manager would go unnoticed.
                     switch (response.StringMessage)
@@ -541,7 +541,7 @@ namespace DalveTia.Fragments
 
                     break;
 
-                case BluetoothConstant.BluetoothStatus.Progress:
+                case BluetoothConstant.BluetoothStatus.VALUE_CHANGE:
                     {
                         var newValue = response.Value;
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Android.App;
 using Android.Content;
+using Android.Content.Res;
 
 namespace Android.Util
 {
@@ -78,15 +79,11 @@ namespace Android.Util
             return v != null ? ResourceRef(v) ?? defaultValue : defaultValue;
         }
 
-        // "@type/name" or "@+id/name" → the resource id; null for a literal.
+        // "@type/name", "@+id/name" or "@android:type/name" → the resource id; null for a literal.
         public static int? ResourceRef(string v)
         {
-            if (v == null || !v.StartsWith("@") || v.StartsWith("@android:"))
-            {
-                return null;
-            }
-            int slash = v.IndexOf('/');
-            return AndroidHost.ResourceId(v.Substring(1, slash - 1).TrimStart('+'), v.Substring(slash + 1));
+            int id = AndroidHost.ResourceRef(v);
+            return id == 0 ? (int?)null : id;
         }
 
         public static string ResolveString(Context c, string v)
@@ -134,28 +131,14 @@ namespace Android.Util
             return (int)ResolveDimension(c, v, -2);
         }
 
-        // "#RGB", "#RRGGBB", "#AARRGGBB" or "@color/x" → ARGB.
+        // "#RRGGBB", "#AARRGGBB" or "@color/x" → ARGB.
         public static int? ResolveColor(Context c, string v)
         {
             if (string.IsNullOrEmpty(v))
             {
                 return null;
             }
-            if (v.StartsWith("@android:"))
-            {
-                return null;
-            }
-            if (v.StartsWith("@color/"))
-            {
-                return c.Resources.GetColor(ResourceRef(v).Value).ToArgb();
-            }
-            string hex = v.TrimStart('#');
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                hex = string.Concat(hex.Select(ch => new string(ch, 2)));
-            }
-            uint argb = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            return (int)(hex.Length <= 6 ? argb | 0xff000000 : argb);
+            return v.StartsWith("@") ? c.Resources.ColorValue(ResourceRef(v) ?? 0) : Resources.ParseColor(v);
         }
     }
 }
