@@ -14,6 +14,7 @@ using AndroidHUD;
 using DalveTia.Activities;
 using Android.App;
 using Android.Gms.Analytics;
+using GoalType = DBEnums.GoalType;
 
 
 namespace DalveTia
@@ -146,7 +147,7 @@ namespace DalveTia
 							try {
 								GroupFilter filter = new GroupFilter ();
 								filter.TheString = this.searchEditText.Text;
-								filter.CallerApp = (byte)ClientTypes.ClientType.Android;
+								filter.CallerApp = (byte)GlobalBundle.CallerApp;
 								filter.WindowOffset = this.offset;
 								filter.WindowSize = this.windowSize;
 								filter.IsPublic = 2;
@@ -181,7 +182,7 @@ namespace DalveTia
 					try {
 						GroupFilter filter = new GroupFilter ();
 						filter.TheString = this.searchEditText.Text;
-						filter.CallerApp = (byte)ClientTypes.ClientType.Android;
+						filter.CallerApp = (byte)GlobalBundle.CallerApp;
 						filter.WindowOffset = this.offset;
 						filter.WindowSize = this.windowSize;
 						filter.IsPublic = 2;
@@ -225,9 +226,9 @@ namespace DalveTia
 
 				// The add button is hidden for any status that already links the user to the team,
 				// whether member, follower, pending, denied or left.
-				bool shouldAddButtonAppear = !(group.UsersStatus == (byte)UserStatus.Member || group.UsersStatus == (byte)UserStatus.Denied || group.UsersStatus == (byte)UserStatus.Left || group.UsersStatus == (byte)UserStatus.PendingText
-				                             || group.UsersStatus == (byte)UserStatus.PendingApproval || group.UsersStatus == (byte)UserStatus.Follower || group.UsersStatus == (byte)UserStatus.FollowerPendingText
-				                             || group.UsersStatus == (byte)UserStatus.FollowerPendingApproval);
+				bool shouldAddButtonAppear = !(group.UsersStatus == (byte)DBEnums.MembershipStatus.Confirmed || group.UsersStatus == (byte)DBEnums.MembershipStatus.Banned || group.UsersStatus == (byte)DBEnums.MembershipStatus.Banned || group.UsersStatus == (byte)DBEnums.MembershipStatus.Requested
+				                             || group.UsersStatus == (byte)DBEnums.MembershipStatus.Invited || group.UsersStatus == (byte)DBEnums.MembershipStatus.Admin || group.UsersStatus == (byte)DBEnums.MembershipStatus.Creator
+				                             || group.UsersStatus == (byte)DBEnums.MembershipStatus.Invited);
 				
 				itemsSearch.Add (new AddTeamTableItem () {
 					Heading = group.Name,
@@ -489,7 +490,7 @@ namespace DalveTia
 		{
 			NotificationsFilter filterRequest = new NotificationsFilter () {
 				UserId = GlobalBundle.localUser.UserId.Value,
-				CallerApp = (byte)ClientTypes.ClientType.Android,
+				CallerApp = (byte)GlobalBundle.CallerApp,
 				LastSyncTime = DateTime.UtcNow.AddMinutes (-1).ToString (),
 				NoWindowFilter = true
 			};

@@ -23,6 +23,7 @@ using SwipeMenuListView;
 using Android.Util;
 using Android.Support.V4.View;
 using Android.Gms.Analytics;
+using GoalTypeId = DBEnums.GoalType;
 
 namespace DalveTia
 {

@@ -240,13 +240,13 @@ namespace DalveTia
                     ActionBar.GetTabAt(1).SetIcon(Resource.Drawable.members_48pt);
                     ActionBar.GetTabAt(2).SetIcon(Resource.Drawable.messages48pt);
                 }
-                else if (tab.Position == 1 && (isPublic || userStatus == (byte)GroupStatus.member || userStatus == (byte)GroupStatus.adminPending || userStatus == (byte)GroupStatus.pending))
+                else if (tab.Position == 1 && (isPublic || userStatus == (byte)DBEnums.MembershipStatus.Confirmed || userStatus == (byte)DBEnums.MembershipStatus.Admin || userStatus == (byte)DBEnums.MembershipStatus.Creator))
                 {
                     ActionBar.GetTabAt(0).SetIcon(Resource.Drawable.general_outline_48pt);
                     ActionBar.GetTabAt(1).SetIcon(Resource.Drawable.members_filled_48pt);
                     ActionBar.GetTabAt(2).SetIcon(Resource.Drawable.messages48pt);
                 }
-                else if (tab.Position == 2 && (isPublic || userStatus == (byte)GroupStatus.member || userStatus == (byte)GroupStatus.adminPending || userStatus == (byte)GroupStatus.pending))
+                else if (tab.Position == 2 && (isPublic || userStatus == (byte)DBEnums.MembershipStatus.Confirmed || userStatus == (byte)DBEnums.MembershipStatus.Admin || userStatus == (byte)DBEnums.MembershipStatus.Creator))
                 {
                     ActionBar.GetTabAt(0).SetIcon(Resource.Drawable.general_outline_48pt);
                     ActionBar.GetTabAt(1).SetIcon(Resource.Drawable.members_48pt);
@@ -258,11 +258,11 @@ namespace DalveTia
             // leaves the current fragment in place.
             if (tab.Position == 0
                 && (isFirstTime
-                || userStatus == (byte)GroupStatus.member
-                || userStatus == (byte)GroupStatus.adminPending
-                || userStatus == (byte)GroupStatus.pending
+                || userStatus == (byte)DBEnums.MembershipStatus.Confirmed
+                || userStatus == (byte)DBEnums.MembershipStatus.Admin
+                || userStatus == (byte)DBEnums.MembershipStatus.Creator
                 || isPublic)
-                || ((tab.Position == 1 || tab.Position == 2) && (isPublic || userStatus == (byte)GroupStatus.member || userStatus == (byte)GroupStatus.adminPending || userStatus == (byte)GroupStatus.pending)))
+                || ((tab.Position == 1 || tab.Position == 2) && (isPublic || userStatus == (byte)DBEnums.MembershipStatus.Confirmed || userStatus == (byte)DBEnums.MembershipStatus.Admin || userStatus == (byte)DBEnums.MembershipStatus.Creator)))
             {
                 tabEventArgs.FragmentTransaction.Replace(Resource.Id.TeamDetailsFragmentHolder, fragment);
             }

@@ -13,6 +13,7 @@ using Android.Widget;
 
 using GalriVel;
 using AndroidHUD;
+using GoalType = DBEnums.GoalType;
 
 namespace DalveTia
 {	
@@ -88,7 +89,7 @@ namespace DalveTia
 					});
                     // Goals are fetched only when the user may see them: the team is public, or
                     // the user is the creator, a member or an admin.
-                    if (isPublic || userStatus==(int)STATUSES.CREATOR || userStatus == (int)STATUSES.MEMBER || userStatus == (int)STATUSES.ADMIN)
+                    if (isPublic || userStatus==(int)DBEnums.MembershipStatus.Creator || userStatus == (int)DBEnums.MembershipStatus.Confirmed || userStatus == (int)DBEnums.MembershipStatus.Admin)
                     {
                         B = Task.Factory.StartNew(() =>
                         {
@@ -114,7 +115,7 @@ namespace DalveTia
             base.OnCreate(savedInstanceState);
             // Member scores are loaded only for the creator, members and admins. This list
             // supplies the ids excluded on the invite screen.
-            if (userStatus == (int)STATUSES.CREATOR || userStatus == (int)STATUSES.MEMBER || userStatus == (int)STATUSES.ADMIN)
+            if (userStatus == (int)DBEnums.MembershipStatus.Creator || userStatus == (int)DBEnums.MembershipStatus.Confirmed || userStatus == (int)DBEnums.MembershipStatus.Admin)
             {
                 Task.Factory.StartNew(() =>
                 {
@@ -166,7 +167,7 @@ namespace DalveTia
             // group.Admin in FillData.
             A.Wait();
             // Outsiders of a private team see none of the member actions or their separators.
-            if (!isPublic && userStatus != (int)STATUSES.CREATOR && userStatus != (int)STATUSES.MEMBER && userStatus != (int)STATUSES.ADMIN)
+            if (!isPublic && userStatus != (int)DBEnums.MembershipStatus.Creator && userStatus != (int)DBEnums.MembershipStatus.Confirmed && userStatus != (int)DBEnums.MembershipStatus.Admin)
             {
                 v.FindViewById<RelativeLayout>(Resource.Id.inviteFriendsLayout).Visibility = ViewStates.Gone;
                 v.FindViewById<RelativeLayout>(Resource.Id.useTeamGoalsLayout).Visibility = ViewStates.Gone;
@@ -386,12 +387,12 @@ namespace DalveTia
         /// </summary>
         void SetLeaveGroupParameters()
         {
-            if (userStatus == (int)STATUSES.CREATOR || userStatus == (int)STATUSES.MEMBER || userStatus == (int)STATUSES.ADMIN)
+            if (userStatus == (int)DBEnums.MembershipStatus.Creator || userStatus == (int)DBEnums.MembershipStatus.Confirmed || userStatus == (int)DBEnums.MembershipStatus.Admin)
             {
                 leaveGroup.SetColorFilter(new Color(255, 0, 0));
                 leaveGroup.Click += OnLeaveGroupClick;
             }
-            else if (userStatus == (int)STATUSES.INVITE_SENT)
+            else if (userStatus == (int)DBEnums.MembershipStatus.Requested)
             {
                 leaveGroupText.Text = "Request to join sent";
                 leaveGroupText.SetTextColor(new Color(189, 189, 195));
@@ -400,7 +401,7 @@ namespace DalveTia
                 // This empty handler keeps a tap a no-op while the join request is pending.
                 leaveGroup.Click += (sender, e) => { };
             }
-            else if (userStatus == (int)STATUSES.INVITE_RECEIVED)
+            else if (userStatus == (int)DBEnums.MembershipStatus.Invited)
             {
                 leaveGroupText.Text = "Accept invitation";
                 leaveGroup.SetImageResource(Resource.Drawable.Accept);
@@ -419,7 +420,7 @@ namespace DalveTia
         void OnLeaveGroupClick(object sender, EventArgs e)
         {
             // The creator may not leave, so only a notice is shown.
-            if (group.UsersStatus == (int)STATUSES.CREATOR)
+            if (group.UsersStatus == (int)DBEnums.MembershipStatus.Creator)
             {
                 AlertDialog.Builder builder = new AlertDialog.Builder(Activity);
                 builder.SetTitle("Can not leave the team");

@@ -47,7 +47,7 @@ namespace DalveTia
 		{
 			// Only public teams, or members with Admin, Trashed or Declined status, get the member
 			// fetch; for anyone else the list stays empty.
-			if (isPublic || userStatus == (int)PopulationUserStatusE.Admin || userStatus == (int)PopulationUserStatusE.Trashed || userStatus == (int)PopulationUserStatusE.Declined) {
+			if (isPublic || userStatus == (int)DBEnums.MembershipStatus.Admin || userStatus == (int)DBEnums.MembershipStatus.Confirmed || userStatus == (int)DBEnums.MembershipStatus.Creator) {
 				Thread accessWebServiceThread = new Thread(new ThreadStart(() => {
 					try {
 						// This assignment runs on a worker thread with no join, so the list is

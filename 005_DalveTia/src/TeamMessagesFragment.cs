@@ -100,7 +100,7 @@ namespace DalveTia
 			};
 			// If the network, session or status check fails, the "Loading..." HUD shown by
 			// ReloadData is never dismissed.
-			if (GlobalBundle.session != null && (isPublic || userStatus == (int)PopulationUserStatusE.Admin || userStatus == (int)PopulationUserStatusE.Trashed || userStatus == (int)PopulationUserStatusE.Declined)) {
+			if (GlobalBundle.session != null && (isPublic || userStatus == (int)DBEnums.MembershipStatus.Admin || userStatus == (int)DBEnums.MembershipStatus.Confirmed || userStatus == (int)DBEnums.MembershipStatus.Creator)) {
 				try {
 					// On an exception the previous messages stay in place, and the finally block
 					// still rebuilds the list and dismisses the HUD.
@@ -236,8 +236,8 @@ namespace DalveTia
 			// the user status is not Admin, Trashed or Declined; only otherwise is the click
 			// handler attached.
 			if ((isMsgBoardLocked && adminId != GlobalBundle.localUser.UserId) ||
-			    !(userStatus == (int)PopulationUserStatusE.Admin || userStatus == (int)PopulationUserStatusE.Trashed ||
-			    userStatus == (int)PopulationUserStatusE.Declined)) {
+			    !(userStatus == (int)DBEnums.MembershipStatus.Admin || userStatus == (int)DBEnums.MembershipStatus.Confirmed ||
+			    userStatus == (int)DBEnums.MembershipStatus.Creator)) {
 				// Hide Send textbox and button for viewers.
 				sendButton.Visibility = ViewStates.Gone;
 				messageEditText.Visibility = ViewStates.Gone;

@@ -87,7 +87,7 @@ namespace DalveTia
             teamDetailsIntent.PutExtra("adminId", dbTeamsList[e.Position].AdminId);
 			teamDetailsIntent.PutExtra ("groupName", dbTeamsList [e.Position].Name);
 			// Teams in this list are opened as a member whose membership is accepted.
-			teamDetailsIntent.PutExtra ("usersStatus", (int)GroupMemberStatus.Accepted);
+			teamDetailsIntent.PutExtra ("usersStatus", (int)DBEnums.MembershipStatus.Confirmed);
 
 			StartActivity( teamDetailsIntent);
 

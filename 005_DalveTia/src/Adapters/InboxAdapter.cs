@@ -144,7 +144,7 @@ namespace DalveTia.Adapters
             viewHolder.TitleTextView.Text = item.Title;
             switch (item.MessageType)
             {
-                case (int)MessageType.GLLocalNotificationType:
+                case -1: // a notification made on the phone (GlobalConverter.ConvertMessageType)
                     viewHolder.ImageItem.SetImageResource(Resource.Drawable.glIconNotification);
                     break;
                 default:

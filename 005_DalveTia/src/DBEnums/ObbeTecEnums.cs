@@ -112,7 +112,18 @@ namespace DBEnums
         Fruit = NutritionFruit,
         Dairy = NutritionDairy,
         Vegatable = NutritionVegetable,
-        Protein = NutritionProtein
+        Protein = NutritionProtein,
+        SleepDuration = Sleep,
+        ModerateOrGreaterActivity = Activity,
+        WeightLoseOrGain = Weight,
+        NutritionGeneral = CalorieBurn,
+        // Kinds of team challenge a team's goal list may name; no goal of this app has them.
+        Time = 12,
+        Event = 13,
+        Sponsor = 14,
+        Recurring = 15,
+        Donation = 16,
+        Basic = 17
     }
 
     public enum GoalSubtype : byte

@@ -45,8 +45,8 @@ namespace DalveTia.Controls.TimePicker
 
         private void InitializeVariablesAndEvents()
         {
-            hourPicker = rootView.FindViewById<NumberPicker>(Resource.Id.hourPicker);
-            minutePicker = rootView.FindViewById<NumberPicker>(Resource.Id.minutePicker);
+            hourPicker = rootView.FindViewById<NumberPicker>(Resource.Id.hoursPicker);
+            minutePicker = rootView.FindViewById<NumberPicker>(Resource.Id.minutesPicker);
             cancelButton = rootView.FindViewById<Button>(Resource.Id.cancelButton);
             doneButton = rootView.FindViewById<Button>(Resource.Id.doneButton);
 
