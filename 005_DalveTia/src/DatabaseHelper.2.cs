@@ -83,7 +83,7 @@ namespace DalveTia
 				if (records.Count > 0) {
 					// Devices with CommonApplicationTypeId 4 are treated as pedometers; scales use
 					// 2.
-					result = records.Where (d => d.CommonApplicationTypeId == 4).ToList ();
+					result = records.Where (d => d.DeviceTypeId == 4).ToList ();
 				}
 				connection.Close ();
 			} catch (Exception ex) {
@@ -98,7 +98,7 @@ namespace DalveTia
 				var connection = new SQLiteConnection (connectionString, false);
 				var records = connection.Query<DbDevice> ("SELECT * FROM DbDevice");
 				if (records.Count > 0) {
-					result = records.Where (d => d.CommonApplicationTypeId == 2).ToList ();
+					result = records.Where (d => d.DeviceTypeId == 2).ToList ();
 				}
 				connection.Close ();
 			} catch (Exception ex) {

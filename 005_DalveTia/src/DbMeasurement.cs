@@ -30,5 +30,7 @@ namespace DalveTia
 		public decimal? GPSLatitude { get; set; }
 		public decimal? GPSLongitute { get; set; }
 		public short? Timezone { get; set; }
+		/// <summary>A deleted reading stays in the table until the service has dropped it.</summary>
+		public bool IsDeleted { get; set; }
     }
 }

@@ -22,6 +22,9 @@ namespace DalveTia
             set { this.dirtyFlagId = value; }
         }
 
+        /// <summary>The user whose flags the row holds.</summary>
+        public int UserId { get; set; }
+
         public bool IsGoalDirty
         {
             get { return this.isGoalDirty; }
