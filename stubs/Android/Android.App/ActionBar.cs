@@ -89,12 +89,12 @@ namespace Android.App
         {
             var ft = activity.FragmentManager.BeginTransaction();
             if (SelectedTab == tab)
-                tab?.Raise(tab.TabReselected, ft);
+                tab?.Raise(2, ft);
             else
             {
-                SelectedTab?.Raise(SelectedTab.TabUnselected, ft);
+                SelectedTab?.Raise(1, ft);
                 SelectedTab = tab;
-                tab?.Raise(tab.TabSelected, ft);
+                tab?.Raise(0, ft);
             }
             if (!ft.IsEmpty)
                 ft.Commit();
@@ -126,7 +126,8 @@ namespace Android.App
             public Tab SetIcon(int resId) { Icon = resId; return this; }
             public void Select() => bar.SelectTab(this);
 
-            internal void Raise(EventHandler<TabEventArgs> handler, FragmentTransaction ft) => handler?.Invoke(this, new TabEventArgs(ft));
+            internal void Raise(int kind, FragmentTransaction ft) =>
+                (kind == 0 ? TabSelected : kind == 1 ? TabUnselected : TabReselected)?.Invoke(this, new TabEventArgs(ft));
         }
     }
 }

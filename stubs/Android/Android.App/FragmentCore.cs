@@ -35,7 +35,8 @@ namespace Android.App
         public bool IsHidden { get; internal set; }
         public bool IsVisible => IsAdded && !IsHidden && View != null && View.Visibility == ViewStates.Visible;
         public bool IsResumed => state == ResumedState;
-        public bool IsDetached => false;
+        public bool IsDetached => Detached;
+        internal bool Detached;
         public bool IsRemoving { get; internal set; }
         public bool HasOptionsMenu { get; private set; }
         public bool UserVisibleHint { get; set; } = true;
@@ -209,7 +210,7 @@ namespace Android.App
                 ExecutePending();
             State = state;
             foreach (var f in Added.ToList())
-                AndroidHost.RunSafely(() => f.MoveTo(state));
+                AndroidHost.RunSafely(() => f.MoveTo(f.Detached ? Math.Min(state, FragmentCore.CreatedState) : state));
         }
 
         internal void Add(FragmentCore f, int containerId, string tag)
@@ -231,6 +232,18 @@ namespace Android.App
                 return;
             f.IsRemoving = true;
             f.MoveTo(FragmentCore.InitializingState);
+        }
+
+        internal void Detach(FragmentCore f)
+        {
+            f.Detached = true;
+            f.MoveTo(Math.Min(State, FragmentCore.CreatedState));
+        }
+
+        internal void Attach(FragmentCore f)
+        {
+            f.Detached = false;
+            f.MoveTo(State);
         }
 
         internal void Replace(int containerId, FragmentCore f, string tag)
@@ -265,5 +278,13 @@ namespace Android.App
         }
 
         public int CommitAllowingStateLoss() => Commit();
+
+        // Runs the operations now (as commitNow does), for the pager adapters.
+        internal void RunNow()
+        {
+            committed = true;
+            foreach (var op in Ops)
+                AndroidHost.RunSafely(op);
+        }
     }
 }

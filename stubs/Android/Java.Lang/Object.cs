@@ -19,7 +19,10 @@ namespace Java.Lang
 
         protected virtual Type ThresholdType => GetType();
 
-        public virtual new string ToString() => base.ToString();
+        // No JVM: a handle names no Java object, so there is no peer to find.
+        public static T GetObject<T>(IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject => null;
+
+        public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject => null;
 
         public void Dispose()
         {
@@ -27,5 +30,13 @@ namespace Java.Lang
         }
 
         protected virtual void Dispose(bool disposing) { }
+
+        public static implicit operator Object(int value) => new Integer(value);
+
+        public static implicit operator Object(string value) => value == null ? null : new String(value);
+
+        public static explicit operator int(Object value) => ((Integer)value).IntValue();
+
+        public static explicit operator string(Object value) => value?.ToString();
     }
 }
