@@ -76,14 +76,14 @@ namespace DalveTia
 					break;
 				}
 
-				Notification.Builder mBuilder = new Notification.Builder (context)
+				Android.App.Notification.Builder mBuilder = new Android.App.Notification.Builder (context)
 					.SetAutoCancel (true)
 					.SetContentIntent (pendingIntent)
 					.SetContentTitle (title)
 					.SetContentText (message)
 					.SetSmallIcon (Resource.Drawable.ic_launcher);
 
-				Notification notification = mBuilder.Build ();
+				Android.App.Notification notification = mBuilder.Build ();
 				NotificationManagerCompat notificationManager = NotificationManagerCompat.From (context);
 				UserDefaultsHelper.SetIsFirstNotification ("false");
 				int notificationId = 1;

@@ -294,7 +294,7 @@ namespace DalveTia
                         GlobalBundle.localUser = user;
                         GlobalBundle.localUser.Password = passwordEditText.Text;
 
-                        UserDefaultsHelper.SetUserEmail(emailEditText.Text);
+                        UserDefaultsHelper.SetUserEmail(emailEditText.Text.Trim().ToLower());
                         UserDefaultsHelper.SetUserPassword(passwordEditText.Text);
 
                         //if not last user and last user different from current user (or complete account deletion has been made)
@@ -415,6 +415,7 @@ namespace DalveTia
                                     AndHUD.Shared.Dismiss();
                                     Finish();
                                     StartActivity(intentReset);
+                                    return;
                                 }
                             }
                             catch (Exception ex)
@@ -462,7 +463,7 @@ namespace DalveTia
                             GlobalBundle.localUser = user;
                             GlobalBundle.localUser.Password = passwordEditText.Text;
 
-                            UserDefaultsHelper.SetUserEmail(emailEditText.Text);
+                            UserDefaultsHelper.SetUserEmail(emailEditText.Text.Trim().ToLower());
                             UserDefaultsHelper.SetUserPassword(passwordEditText.Text);
 
 

@@ -487,6 +487,7 @@ namespace Android.Views
 
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
+            // wrap_content fills what the parent offers; with no limit (inside a scroll view) it is 0.
             SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
         }
 

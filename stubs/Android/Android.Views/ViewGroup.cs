@@ -153,14 +153,34 @@ namespace Android.Views
             return null;
         }
 
-        protected static int ChildSpec(int parentSpec, int padding, int childDimension)
+        protected virtual int ChildSpec(int parentSpec, int padding, int childDimension, bool horizontal)
         {
             int size = Math.Max(0, MeasureSpec.GetSize(parentSpec) - padding);
             if (childDimension >= 0)
             {
                 return MeasureSpec.MakeMeasureSpec(childDimension, MeasureSpecMode.Exactly);
             }
-            return MeasureSpec.MakeMeasureSpec(size, childDimension == LayoutParams.MatchParent ? MeasureSpecMode.Exactly : MeasureSpecMode.AtMost);
+            var mode = MeasureSpec.GetMode(parentSpec);
+            if (mode == MeasureSpecMode.Unspecified)
+            {
+                return MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified);
+            }
+            return MeasureSpec.MakeMeasureSpec(size, childDimension == LayoutParams.MatchParent && mode == MeasureSpecMode.Exactly ? MeasureSpecMode.Exactly : MeasureSpecMode.AtMost);
+        }
+
+        // The size of the children together (LinearLayout sums them along its orientation).
+        protected virtual void ContentSize(out int width, out int height)
+        {
+            width = height = 0;
+            foreach (var c in children)
+            {
+                if (c.Visibility != ViewStates.Gone)
+                {
+                    var m = c.LayoutParameters as MarginLayoutParams;
+                    width = Math.Max(width, c.MeasuredWidth + (m == null ? 0 : m.LeftMargin + m.RightMargin));
+                    height = Math.Max(height, c.MeasuredHeight + (m == null ? 0 : m.TopMargin + m.BottomMargin));
+                }
+            }
         }
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
@@ -175,10 +195,17 @@ namespace Android.Views
                 var m = lp as MarginLayoutParams;
                 int mh = m == null ? 0 : m.LeftMargin + m.RightMargin;
                 int mv = m == null ? 0 : m.TopMargin + m.BottomMargin;
-                c.Measure(ChildSpec(widthMeasureSpec, PaddingLeft + PaddingRight + mh, lp.Width),
-                    ChildSpec(heightMeasureSpec, PaddingTop + PaddingBottom + mv, lp.Height));
+                c.Measure(ChildSpec(widthMeasureSpec, PaddingLeft + PaddingRight + mh, lp.Width, true),
+                    ChildSpec(heightMeasureSpec, PaddingTop + PaddingBottom + mv, lp.Height, false));
             }
-            SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
+            ContentSize(out int w, out int h);
+            SetMeasuredDimension(Resolve(w + PaddingLeft + PaddingRight, widthMeasureSpec), Resolve(h + PaddingTop + PaddingBottom, heightMeasureSpec));
+        }
+
+        static int Resolve(int size, int spec)
+        {
+            var mode = MeasureSpec.GetMode(spec);
+            return mode == MeasureSpecMode.Exactly ? MeasureSpec.GetSize(spec) : mode == MeasureSpecMode.AtMost ? Math.Min(size, MeasureSpec.GetSize(spec)) : size;
         }
 
         // Children are placed at the top left (LinearLayout stacks them instead).
