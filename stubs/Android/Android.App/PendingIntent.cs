@@ -72,6 +72,12 @@ namespace Android.App
         public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
             Get(Kind.Service, context, requestCode, intent, flags);
 
+        internal static void Reset()
+        {
+            lock (all)
+                all.Clear();
+        }
+
         public void Send()
         {
             var i = new Intent(intent);

@@ -156,6 +156,14 @@ namespace Android.App
             }
         }
 
+        public static void Reset()
+        {
+            foreach (var r in running.Values.ToList())
+                AndroidHost.RunSafely(r.Service.OnDestroy);
+            running.Clear();
+            bound.Clear();
+        }
+
         // An ending activity leaks its bindings: Android unbinds them.
         public static void UnbindAll(Context context)
         {

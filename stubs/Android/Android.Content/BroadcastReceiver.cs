@@ -68,6 +68,13 @@ namespace Android.Content
                     throw new ArgumentException("Receiver not registered: " + receiver);
         }
 
+        public static void Reset()
+        {
+            lock (registered)
+                registered.Clear();
+            manifest = null;
+        }
+
         // An ending activity or service leaks its receivers: Android drops them.
         public static void UnregisterAll(Context context)
         {

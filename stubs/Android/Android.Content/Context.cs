@@ -59,6 +59,12 @@ namespace Android.Content
         };
         static readonly Dictionary<string, object> services = new Dictionary<string, object>();
 
+        internal static void Reset()
+        {
+            lock (services)
+                services.Clear();
+        }
+
         protected Context() { }
 
         protected Context(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) : base(handle, transfer) { }

@@ -51,6 +51,12 @@ namespace Android.Content
             }
         }
 
+        public static void Reset()
+        {
+            lock (open)
+                open.Clear();
+        }
+
         SharedPreferences(string name)
         {
             path = Path.Combine(AndroidHost.DataDir, "shared_prefs", name + ".xml");

@@ -26,7 +26,7 @@ namespace Android.Support.V4.App
 
         public override void FinishUpdate(ViewGroup container) => pages.Finish();
 
-        public override bool IsViewFromObject(View view, Java.Lang.Object @object) => Android.App.PagerFragments.IsViewFromObject(view, @object);
+        public override bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object) => Android.App.PagerFragments.IsViewFromObject(view, @object);
     }
 
     public abstract class FragmentStatePagerAdapter : FragmentPagerAdapter

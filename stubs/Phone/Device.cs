@@ -1,0 +1,329 @@
+// The phone the tests hold: starts the app in this process and plays the user's part through the same
+// commands as the console phone (see DESIGN.md, "The Phone").
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Android.App;
+using Android.Views;
+using Android.Widget;
+
+namespace Phone
+{
+    public sealed class Device
+    {
+        public string DataDir { get; private set; }
+
+        // Starts the app with its data folder (HOME points there, so the app's Personal folder is in it).
+        public void Start(string dataDir)
+        {
+            DataDir = Path.GetFullPath(dataDir);
+            Directory.CreateDirectory(DataDir);
+            Environment.SetEnvironmentVariable("HOME", DataDir);
+            AndroidHost.Start(Assembly.Load("DalveTia"), DataDir);
+            AndroidHost.WaitIdle(0, 5000);
+        }
+
+        public void Stop() => AndroidHost.Stop();
+
+        // Runs one command line and returns what the phone prints for it.
+        public string Run(string line)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+                return "";
+            int errors = AndroidHost.Errors.Count;
+            string result;
+            try
+            {
+                string cmd = parts[0], arg = parts.Length > 1 ? parts[1] : null, rest = parts.Length > 2 ? parts[2] : null;
+                switch (cmd)
+                {
+                    case "screen": return AndroidHost.Invoke(Screen);
+                    case "wait":
+                        int ms = arg == null ? 0 : (int)(double.Parse(arg, System.Globalization.CultureInfo.InvariantCulture) * 1000);
+                        AndroidHost.WaitIdle(ms, ms + 30000);
+                        result = "ok";
+                        break;
+                    case "alarm":
+                        int fired = AndroidHost.Invoke(() => AlarmManager.FireDue(arg == "all"));
+                        result = "fired " + fired;
+                        break;
+                    default:
+                        result = AndroidHost.Invoke(() => Act(cmd, arg, rest));
+                        break;
+                }
+                AndroidHost.Drain(2000);
+            }
+            catch (Exception e)
+            {
+                result = "error: " + e.GetType().Name + ": " + e.Message;
+            }
+            lock (AndroidHost.Errors)
+                foreach (var e in AndroidHost.Errors.Skip(errors))
+                    result += "\nerror: " + e;
+            return result;
+        }
+
+        string Act(string cmd, string arg, string rest)
+        {
+            var dialog = TopDialog;
+            switch (cmd)
+            {
+                case "tap":
+                    if (arg.StartsWith("tab:"))
+                    {
+                        var tab = AndroidHost.TopActivity?.ActionBar.GetTabAt(int.Parse(arg.Substring(4)));
+                        if (tab == null)
+                            return "error: no tab " + arg;
+                        tab.Select();
+                        return "ok";
+                    }
+                    Find(arg).PerformClick();
+                    return "ok";
+                case "type":
+                    var edit = Find(arg) as TextView ?? throw new InvalidOperationException(arg + " is not a text field");
+                    edit.Text = rest ?? "";
+                    return "ok";
+                case "check":
+                    var cb = Find(arg) as CompoundButton ?? throw new InvalidOperationException(arg + " is not a CompoundButton");
+                    bool on = rest == "on";
+                    if (cb.Checked != on)
+                        cb.PerformClick();
+                    return "ok";
+                case "pick":
+                    return Pick(Find(arg), rest);
+                case "item":
+                    return Item(Find(arg), int.Parse(rest));
+                case "menu":
+                    var top = AndroidHost.TopActivity ?? throw new InvalidOperationException("no activity");
+                    int id = arg == "home" ? Android.Resource.Id.Home : AndroidHost.ResourceId("id", arg);
+                    return top.SelectMenuItem(id) ? "ok" : "error: no menu item " + arg;
+                case "dialog":
+                    if (!(dialog is AlertDialog alert))
+                        return "error: no dialog with buttons";
+                    bool done = arg == "positive" ? alert.PressButton(Android.Content.DialogButtonType.Positive)
+                        : arg == "negative" ? alert.PressButton(Android.Content.DialogButtonType.Negative)
+                        : arg == "neutral" ? alert.PressButton(Android.Content.DialogButtonType.Neutral)
+                        : alert.PickItem(int.Parse(arg));
+                    return done ? "ok" : "error: the dialog has no " + arg;
+                case "back":
+                    if (dialog != null)
+                        dialog.OnBackPressed();
+                    else
+                        (AndroidHost.TopActivity ?? throw new InvalidOperationException("no activity")).OnBackPressed();
+                    return "ok";
+                default:
+                    return "error: unknown command " + cmd;
+            }
+        }
+
+        static Dialog TopDialog
+        {
+            get { lock (AndroidHost.Dialogs) return AndroidHost.Dialogs.LastOrDefault(); }
+        }
+
+        // The visible view with that Resource.Id name: in the open dialog first, then the top activity.
+        static View Find(string idName)
+        {
+            int id = AndroidHost.ResourceId("id", idName);
+            if (id == 0)
+                throw new InvalidOperationException("no id named " + idName);
+            foreach (var root in Roots())
+            {
+                var v = FindVisible(root, id);
+                if (v != null)
+                {
+                    if (!v.Enabled)
+                        throw new InvalidOperationException(idName + " is disabled");
+                    return v;
+                }
+            }
+            throw new InvalidOperationException("no visible view " + idName);
+        }
+
+        static IEnumerable<View> Roots()
+        {
+            var dialog = TopDialog;
+            if (dialog != null)
+            {
+                if (dialog.ContentView != null)
+                    yield return dialog.ContentView;
+                yield break;
+            }
+            var a = AndroidHost.TopActivity;
+            if (a == null)
+                yield break;
+            if (a.ActionBar.IsShowing && a.ActionBar.CustomView != null)
+                yield return a.ActionBar.CustomView;
+            if (a.ContentView != null)
+                yield return a.ContentView;
+        }
+
+        static View FindVisible(View v, int id)
+        {
+            if (v.Visibility != ViewStates.Visible)
+                return null;
+            if (v.Id == id)
+                return v;
+            if (v is ViewGroup g)
+                for (int i = 0; i < g.ChildCount; i++)
+                {
+                    var found = FindVisible(g.GetChildAt(i), id);
+                    if (found != null)
+                        return found;
+                }
+            return null;
+        }
+
+        static string Pick(View v, string value)
+        {
+            switch (v)
+            {
+                case NumberPicker np:
+                    var shown = np.GetDisplayedValues();
+                    int index = shown == null ? -1 : Array.IndexOf(shown, value);
+                    np.SetValueInternal(index >= 0 ? np.MinValue + index : int.Parse(value), true);
+                    return "ok";
+                case SeekBar sb:
+                    sb.DragTo(int.Parse(value));
+                    return "ok";
+                case Spinner sp:
+                    int pos = -1;
+                    for (int i = 0; i < sp.Count && pos < 0; i++)
+                        if (sp.GetItemAtPosition(i)?.ToString() == value)
+                            pos = i;
+                    sp.SetSelection(pos >= 0 ? pos : int.Parse(value));
+                    return "ok";
+                default:
+                    return "error: cannot pick on " + v.GetType().Name;
+            }
+        }
+
+        static string Item(View v, int n)
+        {
+            if (!(v is AdapterView list))
+                return "error: " + v.GetType().Name + " has no rows";
+            if (n < 0 || n >= list.Count)
+                return "error: no row " + n;
+            int child = n - list.FirstVisiblePosition;
+            list.PerformItemClick(child >= 0 && child < list.ChildCount ? list.GetChildAt(child) : null, n, list.GetItemIdAtPosition(n));
+            return "ok";
+        }
+
+        // ---- the screen ----
+        string Screen()
+        {
+            var sb = new StringBuilder();
+            var a = AndroidHost.TopActivity;
+            if (a == null)
+                sb.AppendLine("activity: (none)");
+            else
+            {
+                sb.AppendLine("activity: " + a.GetType().Name);
+                var bar = a.ActionBar;
+                if (bar.IsShowing)
+                {
+                    if ((bar.DisplayOptions & ActionBarDisplayOptions.ShowTitle) != 0 && bar.Title != null)
+                        sb.AppendLine("title: " + bar.Title);
+                    if ((bar.DisplayOptions & ActionBarDisplayOptions.ShowCustom) != 0 && bar.CustomView != null)
+                    {
+                        sb.AppendLine("action bar:");
+                        Describe(bar.CustomView, 1, sb);
+                    }
+                    for (int i = 0; i < bar.TabCount; i++)
+                        sb.AppendLine("  tab:" + i + (bar.GetTabAt(i) == bar.SelectedTab ? " (selected)" : "")
+                            + (bar.GetTabAt(i).Text != null ? " " + bar.GetTabAt(i).Text : ""));
+                }
+                if (a.OptionsMenu != null && a.OptionsMenu.Size() > 0)
+                {
+                    var items = Enumerable.Range(0, a.OptionsMenu.Size()).Select(a.OptionsMenu.GetItem)
+                        .Where(i => i.IsVisible).Select(i => IdName(i.ItemId) + " \"" + i.Title + "\"");
+                    sb.AppendLine("menu: " + string.Join(", ", items));
+                }
+                sb.AppendLine("views:");
+                if (a.ContentView != null)
+                    Describe(a.ContentView, 1, sb);
+            }
+            lock (AndroidHost.Dialogs)
+                foreach (var d in AndroidHost.Dialogs)
+                {
+                    sb.AppendLine("dialog: " + d.Describe());
+                    if (d.ContentView != null)
+                        Describe(d.ContentView, 1, sb);
+                }
+            if (AndroidHost.Hud != null)
+                sb.AppendLine("hud: " + AndroidHost.Hud);
+            Drain(AndroidHost.Toasts, "toast", sb);
+            Drain(AndroidHost.Notifications, "notification", sb);
+            Drain(AndroidHost.StartedIntents, "started", sb);
+            return sb.ToString().TrimEnd();
+        }
+
+        static void Drain(List<string> list, string label, StringBuilder sb)
+        {
+            lock (list)
+            {
+                foreach (var s in list)
+                    sb.AppendLine(label + ": " + s);
+                list.Clear();
+            }
+        }
+
+        static string IdName(int id)
+        {
+            string n = id > 0 ? AndroidHost.ResourceName(id) : null;
+            return n == null ? "-" : n.Substring(n.IndexOf('/') + 1);
+        }
+
+        // One line per visible view that has an id or shows something; nested by depth.
+        static void Describe(View v, int depth, StringBuilder sb)
+        {
+            if (v.Visibility != ViewStates.Visible)
+                return;
+            string value = Value(v);
+            bool shown = v.Id > 0 && AndroidHost.ResourceName(v.Id) != null || value != null;
+            if (shown)
+            {
+                sb.Append(new string(' ', depth * 2)).Append(IdName(v.Id)).Append(' ').Append(v.GetType().Name);
+                if (value != null)
+                    sb.Append(' ').Append(value);
+                if (!v.Enabled)
+                    sb.Append(" (disabled)");
+                sb.AppendLine();
+                depth++;
+            }
+            if (v is ViewGroup g)
+                for (int i = 0; i < g.ChildCount; i++)
+                {
+                    if (v is AdapterView)
+                        sb.Append(new string(' ', depth * 2)).AppendLine("row " + i + ":");
+                    Describe(g.GetChildAt(i), depth + (v is AdapterView ? 1 : 0), sb);
+                }
+        }
+
+        static string Quote(string s) => "\"" + (s ?? "").Replace("\n", "\\n") + "\"";
+
+        static string Value(View v)
+        {
+            switch (v)
+            {
+                case CompoundButton c: return (c.Checked ? "[x] " : "[ ] ") + Quote(c.Text);
+                case EditText e: return Quote(e.Text) + (string.IsNullOrEmpty(e.Text) && !string.IsNullOrEmpty(e.Hint) ? " hint " + Quote(e.Hint) : "");
+                case TextView t: return string.IsNullOrEmpty(t.Text) ? null : Quote(t.Text);
+                case NumberPicker np:
+                    var shown = np.GetDisplayedValues();
+                    int i = np.Value - np.MinValue;
+                    return "value=" + np.Value + (shown != null && i >= 0 && i < shown.Length ? " " + Quote(shown[i]) : "");
+                case ProgressBar p: return "progress=" + p.Progress + "/" + p.Max;
+                case Spinner s:
+                    int pos = s.SelectedItemPosition;
+                    return "selected=" + pos + (pos >= 0 && pos < s.Count ? " " + Quote(s.GetItemAtPosition(pos)?.ToString()) : "");
+                case AdapterView l: return "rows=" + l.Count;
+                default: return null;
+            }
+        }
+    }
+}
