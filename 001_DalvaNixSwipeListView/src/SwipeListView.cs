@@ -20,7 +20,6 @@ namespace DalvaNix.SwipeListView
         ISwipeListViewListenerImplementor implementor;
         // Open rows by position, with the side each was opened to (true = right).
         readonly Dictionary<int, bool> opened = new Dictionary<int, bool>();
-        long animationTime = 300;
 
         EventHandler<SwipeListViewOpenedEventArgs> itemOpened;
         EventHandler<SwipeListViewClickedEventArgs> frontViewClicked;
@@ -50,7 +49,8 @@ namespace DalvaNix.SwipeListView
 
         public void SetSwipeListViewListener(ISwipeListViewListener l) => listener = l;
 
-        public void SetAnimationTime(long time) => animationTime = time;
+        // Animations are not played: rows open and close at once.
+        public void SetAnimationTime(long time) { }
 
         ISwipeListViewListenerImplementor Implementor
         {

@@ -9,6 +9,7 @@ namespace DalveTia
 
     // Needed for fragment Android Support V4 Fragment
     using Android.Support.V4.App;
+    using FragmentManager = Android.Support.V4.App.FragmentManager;
 
     /// <summary>
     /// Seven introduction pages; the indexes in GetItem must match Count.

@@ -6,7 +6,7 @@ using Android.OS;
 using Android.Widget;
 using GalriVel;
 using Android.Content;
-using Xamarin.Insights;
+using Xamarin;
 using Pivotal.Core.Droid;
 using DalveTia.Activities;
 using AndroidHUD;
@@ -128,7 +128,7 @@ namespace DalveTia
                 GlobalBundle.newUser = new User();
             }
 
-            GlobalBundle.newUser.ProviderId = (int)Global.EmailProviderId;
+            GlobalBundle.newUser.ProviderId = (byte)Global.EmailProviderId;
 
             // The text is read on the UI thread before the task starts, because the background
             // thread must not touch views.

@@ -369,7 +369,7 @@ namespace DalveTia
 
 							// use the height number of the registration process
 							int height = (int)user.HeightMetric.Value;
-							int weight = (int)((DatabaseHelper.GetLastWeightForDate(DateTime.Now)*100).Value);
+							int weight = (int)(DatabaseHelper.GetLastWeightForDate(DateTime.Now).Value*100);
 
 							// if there is no local weight, send last weight recorded from service call
 							if (weight == 0) {
@@ -384,7 +384,7 @@ namespace DalveTia
 
 							byte[] bytes = GalriVel.CommonBusiness.GetDataToSetupScale(user.UserId.Value, height, user.Gender.Value, userAge, 90, 90, weight, false);
 							BluetoothHelper.GlobalBandBluetoothManager.DeviceId = device.DeviceCode;
-							BluetoothHelper.GlobalBandBluetoothManager.SetSettingOnScale(bytes);
+							BluetoothHelper.GlobalBandBluetoothManager.SetSettingOnScale(bytes, null);
 
 							break;
 						}

@@ -32,7 +32,7 @@ namespace DalveTia
 			var data = new UserAverageData ();
 
 			//get current week's averages
-			var currentActivity = currentWeek.DisplayData.Select (d => d.DurationFairlyActiveMinutes + d.DurationVeryActiveMinutes).DefaultIfEmpty (0).ToList ();
+			var currentActivity = currentWeek.DisplayData.Select (d => d.Activity.MeasurementValue).DefaultIfEmpty (0).ToList ();
 			// Average() returns a fractional value, and the cast truncates it. An average of
 			// 7000.6 is stored as 7000.
 			data.AvgActivity.WeekAverage = 
@@ -44,35 +44,35 @@ namespace DalveTia
 			// If every day is zero or the week is empty, the best value is 0.
 			data.AvgActivity.PersonalBest = (int)currentActivity.DefaultIfEmpty (0).Max ();
 
-			var currentCalories = currentWeek.DisplayData.Select (d => d.Calories).DefaultIfEmpty (0).ToList ();
+			var currentCalories = currentWeek.DisplayData.Select (d => d.Calories.MeasurementValue).DefaultIfEmpty (0).ToList ();
 			data.AvgCalories.WeekAverage = 
 				(int)currentCalories.Where (c => c != 0).ToList().DefaultIfEmpty(0).Average();
 			
 			data.AvgCalories.PersonalAverage = (int)currentCalories.Sum () / currentCalories.Count();
 			data.AvgCalories.PersonalBest = (int)currentCalories.DefaultIfEmpty (0).Max ();
 
-			var currentHydration = currentWeek.DisplayData.Select (d => d.Hydration).DefaultIfEmpty (0).ToList ();
+			var currentHydration = currentWeek.DisplayData.Select (d => d.Hydration.MeasurementValue).DefaultIfEmpty (0).ToList ();
 			data.AvgHydration.WeekAverage = 
 				(int)currentHydration.Where (c => c != 0).ToList().DefaultIfEmpty(0).Average();
 			
 			data.AvgHydration.PersonalAverage = (int)currentHydration.Sum () / currentHydration.Count();
 			data.AvgHydration.PersonalBest = (int)currentHydration.DefaultIfEmpty (0).Max ();
 
-			var currentSteps = currentWeek.DisplayData.Select (d => d.Steps).DefaultIfEmpty (0).ToList ();
+			var currentSteps = currentWeek.DisplayData.Select (d => d.Steps.MeasurementValue).DefaultIfEmpty (0).ToList ();
 			data.AvgSteps.WeekAverage = 
 				(int)currentSteps.Where (c => c != 0).ToList().DefaultIfEmpty(0).Average();
 			
 			data.AvgSteps.PersonalAverage = (int)currentSteps.Sum () / currentSteps.Count();
 			data.AvgSteps.PersonalBest = (int)currentSteps.DefaultIfEmpty (0).Max ();
 
-			var currentSleep = currentWeek.DisplayData.Select (d => d.Sleep).DefaultIfEmpty (0).ToList ();
+			var currentSleep = currentWeek.DisplayData.Select (d => d.Sleep.MeasurementValue).DefaultIfEmpty (0).ToList ();
 			data.AvgSleep.WeekAverage = 
 				(int)currentSleep.Where (c => c != 0).ToList().DefaultIfEmpty(0).Average();
 			
 			data.AvgSleep.PersonalAverage = (int)currentSleep.Sum () / currentSleep.Count();
 			data.AvgSleep.PersonalBest = (int)currentSleep.DefaultIfEmpty (0).Max ();
 
-			var currentWeight = currentWeek.DisplayData.Select (d => d.Weight).DefaultIfEmpty (0).ToList ();
+			var currentWeight = currentWeek.DisplayData.Select (d => d.Weight.MeasurementValue).DefaultIfEmpty (0).ToList ();
 			data.AvgWeight.WeekAverage = 
 				(int)currentWeight.Where (c => c != 0).ToList().DefaultIfEmpty(0).Average();
 			
@@ -81,22 +81,22 @@ namespace DalveTia
 
 			//get comparison to week before
 			data.AvgActivity.VSweekBefore =
-				(int)weekBefore.DisplayData.Select(d => d.DurationFairlyActiveMinutes + d.DurationVeryActiveMinutes).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
+				(int)weekBefore.DisplayData.Select(d => d.Activity.MeasurementValue).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
 			
 			data.AvgCalories.VSweekBefore =
-				(int)weekBefore.DisplayData.Select(d => d.Calories).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
+				(int)weekBefore.DisplayData.Select(d => d.Calories.MeasurementValue).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
 
 			data.AvgHydration.VSweekBefore =
-				(int)weekBefore.DisplayData.Select(d => d.Hydration).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
+				(int)weekBefore.DisplayData.Select(d => d.Hydration.MeasurementValue).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
 			
 			data.AvgSleep.VSweekBefore =
-				(int)weekBefore.DisplayData.Select(d => d.Sleep).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
+				(int)weekBefore.DisplayData.Select(d => d.Sleep.MeasurementValue).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
 
 			data.AvgSteps.VSweekBefore =
-				(int)weekBefore.DisplayData.Select(d => d.Steps).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
+				(int)weekBefore.DisplayData.Select(d => d.Steps.MeasurementValue).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
 
 			data.AvgWeight.VSweekBefore =
-				(int)weekBefore.DisplayData.Select(d => d.Weight).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
+				(int)weekBefore.DisplayData.Select(d => d.Weight.MeasurementValue).Where(c => c != 0).ToList().DefaultIfEmpty(0).Average();
 			
 			return data;
 		}

@@ -24,7 +24,8 @@ namespace DalveTia
                 // threads use this one connection.
                 if (dbconn == null)
                 {
-                    SQLite3.Config(SQLite3.ConfigOption.Serialized);
+                    SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_e_sqlite3());
+                    SQLitePCL.raw.sqlite3_config(SQLitePCL.raw.SQLITE_CONFIG_SERIALIZED);
                     // The last argument true stores DateTime values as ticks. The helpers below
                     // pass false (text), so both formats can reach the same file.
                     dbconn = new SQLiteConnection(connectionString, SQLiteOpenFlags.Create

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Threading;
 using System.Globalization;
-using Xamarin.Insights;
+using Xamarin;
 using DalveTia.Fragments;
 
 namespace DalveTia

@@ -32,6 +32,7 @@ using System.Net.Http;
 
 using System.Net.NetworkInformation;
 using System.Diagnostics;
+using Activity = Android.App.Activity;
 using Android.Content.PM;
 using Android.Util;
 using Android.Provider;

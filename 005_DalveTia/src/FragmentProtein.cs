@@ -20,7 +20,8 @@ using Pivotal.Core.GlobalConstants;
 using GalriVel;
 using DalveTia.Helpers;
 using System.Diagnostics;
-using Xamarin.Insights;
+using Activity = Android.App.Activity;
+using Xamarin;
 using GalriVel.Enums;
 
 namespace DalveTia
@@ -138,7 +139,7 @@ namespace DalveTia
             _proteinValue.Text = NutritionHelper.GetDisplayValueToOz (currentValue);
 
             age = DatabaseHelper.GetCurrentUser ().Age;
-            isMale = DatabaseHelper.GetCurrentUser().Gender == (int)Gender.Male;
+            isMale = DatabaseHelper.GetCurrentUser().Gender == (int)DBEnums.Gender.Male;
             var pro = DatabaseHelper.GetGoalsFromMemory (DBEnums.GoalType.NutritionProtein);
             // The sex-and-age default target is used until nutrition goals have been set; after
             // that the Monday goal value applies to every day.

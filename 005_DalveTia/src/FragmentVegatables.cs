@@ -21,7 +21,8 @@ using System.Threading.Tasks;
 using GalriVel;
 using DalveTia.Helpers;
 using System.Diagnostics;
-using Xamarin.Insights;
+using Activity = Android.App.Activity;
+using Xamarin;
 using GalriVel.Enums;
 
 namespace DalveTia
@@ -141,7 +142,7 @@ namespace DalveTia
             _vegetableValue.Text = NutritionHelper.GetDisplayValueToC(currentValue);
 
             age = DatabaseHelper.GetCurrentUser ().Age;
-            isMale = DatabaseHelper.GetCurrentUser().Gender == (int)Gender.Male;
+            isMale = DatabaseHelper.GetCurrentUser().Gender == (int)DBEnums.Gender.Male;
             var veg = DatabaseHelper.GetGoalsFromMemory (DBEnums.GoalType.NutritionVegetable);
             // The sex-and-age default is used until goals have been set; after that the Monday
             // vegetable goal serves as the target.

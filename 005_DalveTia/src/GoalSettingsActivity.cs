@@ -1175,7 +1175,7 @@ namespace DalveTia
         void OnWeightGoalChangeClick(object sender, EventArgs e)
         {
             FragmentTransaction ft = FragmentManager.BeginTransaction();
-            WeightPickerDialogFragment frag = new WeightPickerDialogFragment(this, isGoalScreen: true);
+            WeightPickerDialogFragment frag = new WeightPickerDialogFragment(this, isGoalSettings: true);
             frag.Show(ft, "dialog_fragment");
         }
 
@@ -1184,7 +1184,7 @@ namespace DalveTia
             FragmentTransaction ft = FragmentManager.BeginTransaction();
             // The clicked TextView goes to the picker, which writes the new value back through
             // UpdateNutritionGoalSettings.
-            NutritionPickerDialogFragment frag = new NutritionPickerDialogFragment(this, (TextView)sender, isGoalScreen: true);
+            NutritionPickerDialogFragment frag = new NutritionPickerDialogFragment(this, (TextView)sender, isGoalSettings: true);
             frag.Show(ft, "dialog_fragment");
         }
         #endregion

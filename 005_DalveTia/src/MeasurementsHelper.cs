@@ -79,7 +79,7 @@ namespace DalveTia
 
 			var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Sleep, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Sleep, 
                 MeasurementSubtypeId = (short)subType, 
                 SynchronizationTime = DateTime.Now, 
                 Value = (decimal)sleepMovement, 
@@ -101,7 +101,7 @@ namespace DalveTia
 		{
 			var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Steps, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Steps, 
                 SynchronizationTime = DateTime.Now, 
                 Value = (decimal)steps, 
                 MeasurementUnit = 1,
@@ -123,7 +123,7 @@ namespace DalveTia
 		{
 			var measurement = new DbMeasurement() 
             { 
-                MeasurementTypeId = DBEnums.MeasurementType.Calories, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Calories, 
                 SynchronizationTime = DateTime.Now, 
                 MeasurementUnit = 2, 
                 Value = (decimal)calories, 
@@ -146,7 +146,7 @@ namespace DalveTia
 
 			var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Fat, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Fat, 
                 SynchronizationTime = DateTime.Now, 
                 Value = (decimal)fat, 
                 MeasurementStart = start, 
@@ -178,7 +178,7 @@ namespace DalveTia
 
 			var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Weight, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Weight, 
                 MeasurementSubtypeId = (short)subtype, 
                 SynchronizationTime = DateTime.Now, 
                 Value = weight, 
@@ -200,7 +200,7 @@ namespace DalveTia
 
 			var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Weight, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Weight, 
                 SynchronizationTime = DateTime.Now, 
                 Value = weight, 
                 MeasurementUnit = 2, 
@@ -221,7 +221,7 @@ namespace DalveTia
 
 			var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Hydration, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Hydration, 
                 SynchronizationTime = DateTime.Now, 
                 Value = (decimal)hydration, 
                 MeasurementUnit = 2, 
@@ -251,7 +251,7 @@ namespace DalveTia
 
             var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Nutrition, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Nutrition, 
                 MeasurementSubtypeId = (short)DBEnums.MeasureSubtype.Grain, 
                 SynchronizationTime = DateTime.Now, 
                 Value = grain, 
@@ -276,7 +276,7 @@ namespace DalveTia
 
             var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Nutrition, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Nutrition, 
                 MeasurementSubtypeId = (short)DBEnums.MeasureSubtype.Fruit, 
                 SynchronizationTime = DateTime.Now, 
                 Value = fruit, 
@@ -301,7 +301,7 @@ namespace DalveTia
 
             var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Nutrition, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Nutrition, 
                 MeasurementSubtypeId = (short)DBEnums.MeasureSubtype.Dairy, 
                 SynchronizationTime = DateTime.Now, 
                 Value = dairy, 
@@ -326,7 +326,7 @@ namespace DalveTia
 
             var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Nutrition, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Nutrition, 
                 MeasurementSubtypeId = (short)DBEnums.MeasureSubtype.Vegatable, 
                 SynchronizationTime = DateTime.Now, 
                 Value = veggy, 
@@ -351,7 +351,7 @@ namespace DalveTia
 
             var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Nutrition, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Nutrition, 
                 MeasurementSubtypeId = (short)DBEnums.MeasureSubtype.Protein, 
                 SynchronizationTime = DateTime.Now, 
                 Value = protein, 
@@ -371,7 +371,7 @@ namespace DalveTia
 
             var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Hydration, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Hydration, 
                 SynchronizationTime = DateTime.Now, 
                 Value = (decimal)hydration, 
                 MeasurementUnit = 2, 
@@ -392,7 +392,7 @@ namespace DalveTia
 
 			var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Weight, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Weight, 
                 SynchronizationTime = DateTime.Now, 
                 Value = weight, 
                 MeasurementUnit = 2, 
@@ -419,7 +419,7 @@ namespace DalveTia
 
 			var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Weight, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Weight, 
                 MeasurementSubtypeId = (short)subtype, 
                 SynchronizationTime = DateTime.Now, 
                 Value = weight, 
@@ -1284,17 +1284,17 @@ namespace DalveTia
 			bool isDaySpecific,
 			int type)
 		{
-			var WEIGHT = DBEnums.GoalType.Weight;
-			var ACTIVITY = DBEnums.GoalType.Activity;
-			var CALORIES = DBEnums.GoalType.Calories;
-			var SLEEP = DBEnums.GoalType.Sleep;
-			var HYDRATION = DBEnums.GoalType.Hydration;
-			var STEPS = DBEnums.GoalType.Steps;
-			var GRAIN = DBEnums.GoalType.Grain;
-			var FRUIT = DBEnums.GoalType.Fruit;
-			var DAIRY = DBEnums.GoalType.Dairy;
-			var VEGATABLE = DBEnums.GoalType.Vegatable;
-			var PROTEIN = DBEnums.GoalType.Protein;
+			var WEIGHT = (int)DBEnums.GoalType.Weight;
+			var ACTIVITY = (int)DBEnums.GoalType.Activity;
+			var CALORIES = (int)DBEnums.GoalType.Calories;
+			var SLEEP = (int)DBEnums.GoalType.Sleep;
+			var HYDRATION = (int)DBEnums.GoalType.Hydration;
+			var STEPS = (int)DBEnums.GoalType.Steps;
+			var GRAIN = (int)DBEnums.GoalType.Grain;
+			var FRUIT = (int)DBEnums.GoalType.Fruit;
+			var DAIRY = (int)DBEnums.GoalType.Dairy;
+			var VEGATABLE = (int)DBEnums.GoalType.Vegatable;
+			var PROTEIN = (int)DBEnums.GoalType.Protein;
 
             if ( serviceGoal != null) 
             {
@@ -1488,7 +1488,7 @@ namespace DalveTia
 					DatabaseHelper.InsertOrUpdateDirtyFlags (dirtyFlags);
 
 					var isOk = true;
-					var STEPS = DBEnums.GoalType.Steps;
+					var STEPS = (int)DBEnums.GoalType.Steps;
 					var serviceGoal = goals
 										.Where (item => item.GoalTypeID == STEPS)
 										.FirstOrDefault ();
@@ -1502,7 +1502,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var ACTIVITY = DBEnums.GoalType.Activity;
+					var ACTIVITY = (int)DBEnums.GoalType.Activity;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == ACTIVITY)
 									.FirstOrDefault ();
@@ -1516,7 +1516,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var CALORIES = DBEnums.GoalType.Calories;
+					var CALORIES = (int)DBEnums.GoalType.Calories;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == CALORIES)
 									.FirstOrDefault ();
@@ -1530,7 +1530,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var SLEEP = DBEnums.GoalType.Sleep;
+					var SLEEP = (int)DBEnums.GoalType.Sleep;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == SLEEP)
 									.FirstOrDefault ();
@@ -1544,7 +1544,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var HYDRATION = DBEnums.GoalType.Hydration;
+					var HYDRATION = (int)DBEnums.GoalType.Hydration;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == HYDRATION)
 									.FirstOrDefault ();
@@ -1558,7 +1558,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var WEIGHT = DBEnums.GoalType.Weight;
+					var WEIGHT = (int)DBEnums.GoalType.Weight;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == WEIGHT)
 									.FirstOrDefault ();
@@ -1572,7 +1572,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var GRAIN = DBEnums.GoalType.Grain;
+					var GRAIN = (int)DBEnums.GoalType.Grain;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == GRAIN)
 									.FirstOrDefault ();
@@ -1586,7 +1586,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var FRUIT = DBEnums.GoalType.Fruit;
+					var FRUIT = (int)DBEnums.GoalType.Fruit;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == FRUIT)
 									.FirstOrDefault ();
@@ -1600,7 +1600,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var DAIRY = DBEnums.GoalType.Dairy;
+					var DAIRY = (int)DBEnums.GoalType.Dairy;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == DAIRY)
 									.FirstOrDefault ();
@@ -1614,7 +1614,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var VEGATABLE = DBEnums.GoalType.Vegatable;
+					var VEGATABLE = (int)DBEnums.GoalType.Vegatable;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == VEGATABLE)
 									.FirstOrDefault ();
@@ -1628,7 +1628,7 @@ namespace DalveTia
 						return false;
 					}
 
-					var PROTEIN = DBEnums.GoalType.Protein;
+					var PROTEIN = (int)DBEnums.GoalType.Protein;
 					serviceGoal = goals
 									.Where (item => item.GoalTypeID == PROTEIN)
 									.FirstOrDefault ();
@@ -1680,17 +1680,17 @@ namespace DalveTia
 				IsCaloriesGoalOn = false 
 			};
 
-			const int ACTIVITY = DBEnums.GoalType.Activity;
-			const int CALORIES = DBEnums.GoalType.Calories;
-			const int HYDRATION = DBEnums.GoalType.Hydration;
-			const int SLEEP = DBEnums.GoalType.Sleep;
-			const int WEIGHT = DBEnums.GoalType.Weight;
-			const int STEPS = DBEnums.GoalType.Steps;
-			const int GRAIN =  DBEnums.GoalType.Grain;
-			const int FRUIT = DBEnums.GoalType.Fruit;
-			const int DAIRY = DBEnums.GoalType.Dairy;
-			const int VEGATABLE = DBEnums.GoalType.Vegatable;
-			const int PROTEIN = DBEnums.GoalType.Protein;
+			const int ACTIVITY = (int)DBEnums.GoalType.Activity;
+			const int CALORIES = (int)DBEnums.GoalType.Calories;
+			const int HYDRATION = (int)DBEnums.GoalType.Hydration;
+			const int SLEEP = (int)DBEnums.GoalType.Sleep;
+			const int WEIGHT = (int)DBEnums.GoalType.Weight;
+			const int STEPS = (int)DBEnums.GoalType.Steps;
+			const int GRAIN =  (int)DBEnums.GoalType.Grain;
+			const int FRUIT = (int)DBEnums.GoalType.Fruit;
+			const int DAIRY = (int)DBEnums.GoalType.Dairy;
+			const int VEGATABLE = (int)DBEnums.GoalType.Vegatable;
+			const int PROTEIN = (int)DBEnums.GoalType.Protein;
 
 			// Reset first so the flag is true only when at least one nutrition goal arrives in
 			// this list.
@@ -1903,7 +1903,7 @@ namespace DalveTia
                 
 				var measurement = new DbMeasurement() 
                 {
-                    MeasurementTypeId = DBEnums.MeasurementType.Sleep, 
+                    MeasurementTypeId = (short)DBEnums.MeasurementType.Sleep, 
                     MeasurementSubtypeId = (short)subType, 
                     SynchronizationTime = DateTime.Now, 
                     Value = (decimal)sleepMovement, 
@@ -1935,7 +1935,7 @@ namespace DalveTia
             {
 				var measurement = new DbMeasurement() 
 	            {
-	                MeasurementTypeId = DBEnums.MeasurementType.Steps, 
+	                MeasurementTypeId = (short)DBEnums.MeasurementType.Steps, 
 	                SynchronizationTime = DateTime.Now, 
 	                Value = (decimal)steps, 
 	                MeasurementUnit = 1,
@@ -1963,7 +1963,7 @@ namespace DalveTia
             {
 				var measurement = new DbMeasurement() 
 	            { 
-	                MeasurementTypeId = DBEnums.MeasurementType.Calories, 
+	                MeasurementTypeId = (short)DBEnums.MeasurementType.Calories, 
 	                SynchronizationTime = DateTime.Now, 
 	                MeasurementUnit = 2, 
 	                Value = (decimal)calories, 
@@ -1990,7 +1990,7 @@ namespace DalveTia
             {
                 var measurement = new DbMeasurement() 
                 { 
-                    MeasurementTypeId = DBEnums.MeasurementType.Weight, 
+                    MeasurementTypeId = (short)DBEnums.MeasurementType.Weight, 
                     SynchronizationTime = DateTime.Now, 
                     MeasurementUnit = 1, 
                     Value = (decimal)weight, 
@@ -2019,7 +2019,7 @@ namespace DalveTia
 		{
             var measurement = new DbMeasurement() 
             {
-                MeasurementTypeId = DBEnums.MeasurementType.Fat, 
+                MeasurementTypeId = (short)DBEnums.MeasurementType.Fat, 
                 SynchronizationTime = DateTime.Now, 
                 Value = (decimal)fat, 
                 MeasurementStart = start, 

@@ -64,3 +64,5 @@ namespace Pivotal.GalteDor { }
 namespace Pivotal.Mobile.SharedCommunication { }
 namespace SwipeMenuListView { }
 namespace Pivotal.Data { }
+namespace Xamarin.Android.Net { }
+namespace Org.Json { }

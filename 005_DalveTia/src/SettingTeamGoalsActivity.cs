@@ -24,6 +24,7 @@ using Android.Util;
 using Android.Support.V4.View;
 using Android.Gms.Analytics;
 using GoalTypeId = DBEnums.GoalType;
+using DalveTia.Controls.TimePicker;
 
 namespace DalveTia
 {

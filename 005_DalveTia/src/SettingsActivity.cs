@@ -185,7 +185,7 @@ namespace DalveTia
 							if (curUser != null && curUser.Height > 0) {
 								height = (int)curUser.Height;
 							}
-							var data = CommonBusiness.GetDataToSetupScale ((int)user.UserId, height, (int)user.Gender, age, 90, 90, weight, isMetric);
+							var data = CommonBusiness.GetDataToSetupScale ((int)user.UserId, height, user.Gender.Value, age, 90, 90, weight, isMetric);
 							BluetoothHelper.GlobalBandBluetoothManager.DeviceId = device.DeviceCode;
 							BluetoothHelper.GlobalBandBluetoothManager.SetSettingOnScale (data, null);
 							break;

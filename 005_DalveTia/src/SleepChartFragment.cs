@@ -291,7 +291,7 @@ namespace DalveTia
             double differenceWeekVsBefore = Math.Round(thisWeekValueAverage - lastWeekValueAverage);
             float differenceWeekVsBeforePercent = thisWeekGoalAverage - lastWeekGoalAverage;
 
-            Resources res = Resources;
+            Android.Content.Res.Resources res = Resources;
             if (differenceWeekVsBefore < 0)
             {
                 if (valuesAreHours)

@@ -17,12 +17,14 @@ namespace Phone
         public string DataDir { get; private set; }
 
         // Starts the app with its data folder (HOME points there, so the app's Personal folder is in it).
-        public void Start(string dataDir)
+        public void Start(string dataDir) => Start(dataDir, Assembly.Load("DalveTia"));
+
+        public void Start(string dataDir, Assembly app)
         {
             DataDir = Path.GetFullPath(dataDir);
             Directory.CreateDirectory(DataDir);
             Environment.SetEnvironmentVariable("HOME", DataDir);
-            AndroidHost.Start(Assembly.Load("DalveTia"), DataDir);
+            AndroidHost.Start(app, DataDir);
             AndroidHost.WaitIdle(0, 5000);
         }
 
@@ -75,7 +77,7 @@ namespace Phone
                 case "tap":
                     if (arg.StartsWith("tab:"))
                     {
-                        var tab = AndroidHost.TopActivity?.ActionBar.GetTabAt(int.Parse(arg.Substring(4)));
+                        var tab = AndroidHost.TopActivity?.ActionBar?.GetTabAt(int.Parse(arg.Substring(4)));
                         if (tab == null)
                             return "error: no tab " + arg;
                         tab.Select();
@@ -156,7 +158,7 @@ namespace Phone
             var a = AndroidHost.TopActivity;
             if (a == null)
                 yield break;
-            if (a.ActionBar.IsShowing && a.ActionBar.CustomView != null)
+            if (a.ActionBar != null && a.ActionBar.IsShowing && a.ActionBar.CustomView != null)
                 yield return a.ActionBar.CustomView;
             if (a.ContentView != null)
                 yield return a.ContentView;
@@ -224,7 +226,7 @@ namespace Phone
             {
                 sb.AppendLine("activity: " + a.GetType().Name);
                 var bar = a.ActionBar;
-                if (bar.IsShowing)
+                if (bar != null && bar.IsShowing)
                 {
                     if ((bar.DisplayOptions & ActionBarDisplayOptions.ShowTitle) != 0 && bar.Title != null)
                         sb.AppendLine("title: " + bar.Title);

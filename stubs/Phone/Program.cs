@@ -11,6 +11,9 @@ namespace Phone
             for (int i = 0; i + 1 < args.Length; i++)
                 if (args[i] == "--data")
                     data = args[i + 1];
+            // The app's own console output goes to stderr; stdout carries only what the phone prints.
+            var output = Console.Out;
+            Console.SetOut(Console.Error);
             var device = new Device();
             device.Start(data);
             string line;
@@ -21,8 +24,8 @@ namespace Phone
                     continue;
                 if (line == "quit")
                     break;
-                Console.WriteLine(device.Run(line));
-                Console.Out.Flush();
+                output.WriteLine(device.Run(line));
+                output.Flush();
             }
             device.Stop();
             return 0;

@@ -9,6 +9,7 @@ using Android.Graphics;
 using AndroidHUD;
 using Android.Runtime;
 using System.Diagnostics;
+using Activity = Android.App.Activity;
 using System.Threading;
 
 namespace DalveTia.Activities

@@ -76,7 +76,7 @@ namespace DalveTia.Activities
 
         ScrollView chartScroll;
         View chartTop;
-        BarChart.BarChartView barChart;
+        global::BarChart.BarChartView barChart;
         public ViewPager ViewPager;
         public DatePickerAdapter DpAdapter;
         public DateTime SelectedDate;
@@ -187,7 +187,7 @@ namespace DalveTia.Activities
             intentFilter.AddAction(UserDefaultsHelper.UIServiceUpdateDataEndedNotification);
             messageReceiver = new MessageReceiver(this);
 
-            barChart = FindViewById<BarChart.BarChartView>(Resource.Id.barChart1);
+            barChart = FindViewById<global::BarChart.BarChartView>(Resource.Id.barChart1);
             // The colour setup and InitUI are both posted to the UI thread from the same task, so
             // they run in this order. The circles are coloured before the chart and the progress
             // are first drawn.

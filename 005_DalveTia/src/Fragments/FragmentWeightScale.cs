@@ -279,7 +279,7 @@ namespace DalveTia.Fragments
         {
             mActivity.RunOnUiThread(() =>
                                     {
-                var device = GlobalBundle.loginReturn.User.Devices.LastOrDefault(c => c.DeviceTypeId == (int)DeviceType.Scale);
+                var device = GlobalBundle.loginReturn.User.Devices.LastOrDefault(c => c.DeviceTypeId == (int)DBEnums.DeviceType.Scale);
 
                 if (device != null)
                 {
@@ -306,7 +306,7 @@ namespace DalveTia.Fragments
 
                     // The weight is sent in hundredths, for example 72.35 becomes 7235. Today's
                     // last reading is used, or the profile weight when that is 0.
-                    var weight = (int)((DatabaseHelper.GetLastWeightForDate(DateTime.Now)) * 100);
+                    var weight = (int)(DatabaseHelper.GetLastWeightForDate(DateTime.Now).Value * 100);
 
                     if (weight == 0)
                     {
@@ -345,7 +345,7 @@ namespace DalveTia.Fragments
 
                 if (listDevice != null && listDevice.Count > 0)
                     foreach (var device in listDevice)
-                        if (device != null && device.DeviceTypeId == (int)DeviceType.Scale)
+                        if (device != null && device.DeviceTypeId == (int)DBEnums.DeviceType.Scale)
                         {
                             var currentUser = GlobalBundle.localUser;
 
@@ -387,7 +387,7 @@ namespace DalveTia.Fragments
                             var dataToSend = CommonBusiness.GetDataToSetupScale(currentUser.UserId.Value, height, currentUser.Gender.Value, age, 90, 90, weight, isMetric);
 
                             BluetoothHelper.GlobalBandBluetoothManager.DeviceId = device.DeviceCode;
-                            BluetoothHelper.GlobalBandBluetoothManager.SetSettingOnScale(dataToSend);
+                            BluetoothHelper.GlobalBandBluetoothManager.SetSettingOnScale(dataToSend, null);
 
                             break;
                         }
@@ -655,7 +655,7 @@ namespace DalveTia.Fragments
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now.AddSeconds(1);
 
-            var device = GlobalBundle.localUser.Devices.LastOrDefault(d => d.DeviceTypeId == (int)DeviceType.Scale);
+            var device = GlobalBundle.localUser.Devices.LastOrDefault(d => d.DeviceTypeId == (int)DBEnums.DeviceType.Scale);
 
             goals = DatabaseHelper.GetGoalValuesForDate(dayOfWeek);
 
@@ -739,7 +739,7 @@ namespace DalveTia.Fragments
         {
             var listDevice = GlobalBundle.loginReturn.User.Devices;
 
-            return listDevice.Any(device => device.DeviceTypeId == (int)DeviceType.Scale);
+            return listDevice.Any(device => device.DeviceTypeId == (int)DBEnums.DeviceType.Scale);
         }
     }
 }

@@ -1,4 +1,5 @@
 using Android.Content;
+using Android.Graphics;
 using Android.Util;
 using Android.Widget;
 
@@ -52,19 +53,20 @@ namespace DalveTia.Views
         }
 
         /// <summary>
-        /// Starts from the largest size and steps down one pixel at a time while the text is wider
-        /// than the room inside the padding. Before layout the width is 0 and the largest size stays.
+        /// Takes the largest size at which the text fits the room inside the padding, stepping
+        /// down one pixel at a time. Before layout the width is 0 and the largest size is kept.
         /// </summary>
         void FitText()
         {
             float size = maxTextSize;
-            SetTextSize(ComplexUnitType.Px, size);
             int room = Width - PaddingLeft - PaddingRight;
-            while (room > 0 && size > MinTextSize && Paint.MeasureText(Text) > room)
+            var paint = new Paint { TextSize = size };
+            while (room > 0 && size > MinTextSize && paint.MeasureText(Text) > room)
             {
                 size--;
-                SetTextSize(ComplexUnitType.Px, size);
+                paint.TextSize = size;
             }
+            SetTextSize(ComplexUnitType.Px, size);
         }
     }
 }

@@ -44,8 +44,11 @@ namespace Android.App
         public View ContentView => content;
         public IMenu OptionsMenu => optionsMenu;
         public string Title { get; set; }
+        public string LocalClassName => GetType().FullName;
 
-        public virtual ActionBar ActionBar => actionBar ?? (actionBar = new ActionBar(this));
+        // Null when the activity's theme has no action bar, as on Android.
+        public virtual ActionBar ActionBar => actionBar ?? (Resources.ThemeHidesActionBar(GetType().GetCustomAttribute<ActivityAttribute>()?.Theme)
+            ? null : actionBar = new ActionBar(this));
         public Window Window => window ?? (window = new Window(this));
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public MenuInflater MenuInflater => new MenuInflater(this);

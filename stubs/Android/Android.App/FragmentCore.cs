@@ -182,7 +182,7 @@ namespace Android.App
         {
             lock (pending)
                 pending.Add(ops);
-            AndroidHost.Post(ExecutePending);
+            AndroidHost.Post(() => ExecutePending());
         }
 
         internal bool ExecutePending()

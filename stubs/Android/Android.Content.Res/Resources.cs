@@ -41,7 +41,7 @@ namespace Android.Content.Res
                             type = (string)e.Attribute("type") ?? type;
                         if (type == "string-array" || type == "integer-array")
                             type = "array";
-                        if (type == "dimen" || type == "color" || type == "string" || type == "array" || type == "bool" || type == "integer" || type == "plurals")
+                        if (type == "dimen" || type == "color" || type == "string" || type == "array" || type == "bool" || type == "integer" || type == "plurals" || type == "style")
                             values[type + "/" + (string)e.Attribute("name")] = e;
                     }
                 loaded = true;
@@ -153,6 +153,22 @@ namespace Android.Content.Res
         {
             string n = AndroidHost.ResourceName(id) ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
             return n.Substring(n.IndexOf('/') + 1);
+        }
+
+        // Whether a theme ("@style/X") has no action bar: windowActionBar false, or a NoActionBar parent.
+        internal bool ThemeHidesActionBar(string theme)
+        {
+            Load();
+            for (int i = 0; i < 10 && theme != null; i++)
+            {
+                string name = theme.Substring(theme.IndexOf('/') + 1);
+                if (!values.TryGetValue("style/" + name, out var style))
+                    return theme.Contains("NoActionBar");
+                if (style.Elements("item").Any(x => (string)x.Attribute("name") == "android:windowActionBar" && x.Value.Trim() == "false"))
+                    return true;
+                theme = (string)style.Attribute("parent") ?? (name.Contains('.') ? name.Substring(0, name.LastIndexOf('.')) : null);
+            }
+            return false;
         }
 
         public class NotFoundException : Exception

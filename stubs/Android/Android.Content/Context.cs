@@ -35,15 +35,6 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string ConnectivityService = "connectivity";
         public const string BluetoothService = "bluetooth";
-        public const string InputMethodService = "input_method";
-        public const string WindowService = "window";
-        public const string VibratorService = "vibrator";
-        public const string LocationService = "location";
-        public const string TelephonyService = "phone";
-        public const string WifiService = "wifi";
-        public const string SensorService = "sensor";
-        public const string PowerService = "power";
-        public const string AudioService = "audio";
 
         static readonly Dictionary<string, string> serviceTypes = new Dictionary<string, string>
         {
@@ -51,11 +42,6 @@ namespace Android.Content
             [NotificationService] = "Android.App.NotificationManager",
             [ConnectivityService] = "Android.Net.ConnectivityManager",
             [BluetoothService] = "Android.Bluetooth.BluetoothManager",
-            [InputMethodService] = "Android.Views.InputMethods.InputMethodManager",
-            [WindowService] = "Android.Views.IWindowManager",
-            [LocationService] = "Android.Locations.LocationManager",
-            [TelephonyService] = "Android.Telephony.TelephonyManager",
-            [SensorService] = "Android.Hardware.SensorManager",
         };
         static readonly Dictionary<string, object> services = new Dictionary<string, object>();
 

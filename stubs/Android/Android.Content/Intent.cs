@@ -16,7 +16,7 @@ namespace Android.Content
         ClearTask = 0x00008000,
     }
 
-    public class Intent : Java.Lang.Object
+    public class Intent : Java.Lang.Object, IParcelable
     {
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
@@ -104,6 +104,10 @@ namespace Android.Content
         public Bundle GetBundleExtra(string name) => extras?.GetBundle(name);
         public IList<Java.Lang.Integer> GetIntegerArrayListExtra(string name) => extras?.GetIntegerArrayList(name);
         public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetParcelable(name);
+
+        public int DescribeContents() => 0;
+
+        public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) { }
 
         public override string ToString() =>
             "Intent { " + (Action != null ? "act=" + Action + " " : "") + (Data != null ? "dat=" + Data + " " : "")

@@ -60,7 +60,5 @@ namespace Android.Graphics
             }
             return new Color((int)Math.Round((r + m) * 255), (int)Math.Round((g + m) * 255), (int)Math.Round((b + m) * 255));
         }
-
-        public override string ToString() => "#" + argb.ToString("x8");
     }
 }

@@ -64,8 +64,6 @@ namespace Android.Graphics
 
         public void SetStyle(Style value) => style = value;
 
-        public Style GetStyle() => style;
-
         public Shader SetShader(Shader shader) => Shader = shader;
 
         public PathEffect SetPathEffect(PathEffect effect) => PathEffect = effect;

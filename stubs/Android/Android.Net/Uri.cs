@@ -13,9 +13,5 @@ namespace Android.Net
         public static Uri Parse(string uriString) => new Uri(uriString);
 
         public override string ToString() => text;
-
-        public override bool Equals(object obj) => obj is Uri u && u.text == text;
-
-        public override int GetHashCode() => text.GetHashCode();
     }
 }

@@ -200,7 +200,6 @@ namespace Android.Support.V4.View
                 var kv = items.FirstOrDefault(i => adapter.IsViewFromObject(c, i.Value));
                 int x = kv.Value == null ? 0 : (kv.Key - CurrentItem) * (r - l);
                 c.Layout(x, 0, x + c.MeasuredWidth, c.MeasuredHeight);
-                c.Visibility = kv.Value == null || kv.Key == CurrentItem ? c.Visibility : c.Visibility;
             }
         }
     }

@@ -62,8 +62,15 @@ namespace Android.Views.Animations
 
         // Applies the start, then the end after the duration (repeats included) and raises AnimationEnd;
         // one repeating forever stays at its start until cancelled.
-        internal void Run(View view)
+        internal View Target { get; set; }
+
+        public void Start()
         {
+            var view = Target;
+            if (view == null)
+            {
+                return;
+            }
             int myRun = ++run;
             HasStarted = true;
             HasEnded = false;

@@ -8,10 +8,12 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
-using Android.Views.Animations;
+using Android.OS;
 
 namespace Android.Views
 {
+    using Animation = Android.Views.Animations.Animation;
+
     public enum ViewStates
     {
         Visible = 0,
@@ -175,7 +177,22 @@ namespace Android.Views
         public virtual Drawable Background { get; set; }
         public int BackgroundResource { get; private set; }
         public Color? BackgroundColor { get; private set; }
-        public Animation Animation { get; private set; }
+        Animation animation;
+
+        // Setting an animation binds it to this view; Animation.Start then runs it here.
+        public Animation Animation
+        {
+            get => animation;
+            set
+            {
+                animation?.Cancel();
+                animation = value;
+                if (value != null)
+                {
+                    value.Target = this;
+                }
+            }
+        }
         public IBinder WindowToken => null;
         public int Width => right - left;
         public int Height => bottom - top;
@@ -388,14 +405,10 @@ namespace Android.Views
         public void StartAnimation(Animation animation)
         {
             Animation = animation;
-            animation.Run(this);
+            animation.Start();
         }
 
-        public void ClearAnimation()
-        {
-            Animation?.Cancel();
-            Animation = null;
-        }
+        public void ClearAnimation() => Animation = null;
 
         public bool Post(Action action)
         {

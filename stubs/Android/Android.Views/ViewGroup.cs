@@ -202,7 +202,7 @@ namespace Android.Views
             SetMeasuredDimension(Resolve(w + PaddingLeft + PaddingRight, widthMeasureSpec), Resolve(h + PaddingTop + PaddingBottom, heightMeasureSpec));
         }
 
-        static int Resolve(int size, int spec)
+        internal static int Resolve(int size, int spec)
         {
             var mode = MeasureSpec.GetMode(spec);
             return mode == MeasureSpecMode.Exactly ? MeasureSpec.GetSize(spec) : mode == MeasureSpecMode.AtMost ? Math.Min(size, MeasureSpec.GetSize(spec)) : size;

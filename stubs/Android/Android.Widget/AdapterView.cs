@@ -89,8 +89,26 @@ namespace Android.Widget
                 return;
             }
             SelectedItemPosition = position;
-            Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), position, GetItemIdAtPosition(position))));
+            if (selectionPosted)
+            {
+                return;
+            }
+            selectionPosted = true;
+            Post(() =>
+            {
+                selectionPosted = false;
+                int p = SelectedItemPosition;
+                if (p != reportedPosition && p >= 0)
+                {
+                    reportedPosition = p;
+                    ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(0), p, GetItemIdAtPosition(p)));
+                }
+            });
         }
+
+        // ItemSelected is raised once after a selection change, on the UI thread, as after a layout on a device.
+        bool selectionPosted;
+        int reportedPosition = -1;
 
         // Rows are rebuilt when the adapter is set or its data change; the row at the same
         // position is handed back to the adapter as convertView.

@@ -137,7 +137,7 @@ namespace Android.Widget
             CheckedRadioButtonId = -1;
         }
 
-        public override void AddView(View child, int index, LayoutParams p)
+        public override void AddView(View child, int index, ViewGroup.LayoutParams p)
         {
             base.AddView(child, index, p);
             if (child is RadioButton b && b.Checked)

@@ -2,20 +2,29 @@
 using System;
 using Android.Content;
 using Android.Runtime;
+using Android.Text.Method;
 using Android.Util;
 
 namespace Android.Widget
 {
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
+        public EditText(Context context) : base(context)
+        {
+            KeyListener = TextKeyListener.Instance;
+        }
 
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            KeyListener = TextKeyListener.Instance;
+        }
 
-        public EditText(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs) { }
+        public EditText(Context context, IAttributeSet attrs, int defStyle) : this(context, attrs) { }
 
         protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        // The Phone types only into a field that has a key listener.
+        public IKeyListener KeyListener { get; set; }
         public int SelectionStart { get; private set; }
         public int SelectionEnd { get; private set; }
 

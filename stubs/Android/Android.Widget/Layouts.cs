@@ -1,5 +1,6 @@
 // Stands in for Android.Widget.LinearLayout, RelativeLayout and FrameLayout with their layout params.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
@@ -65,6 +66,34 @@ namespace Android.Widget
                 width = Orientation == Orientation.Horizontal ? width + w : Math.Max(width, w);
                 height = Orientation == Orientation.Vertical ? height + h : Math.Max(height, h);
             }
+        }
+
+        // After the children are measured, the room left along the orientation is shared among
+        // the children with a layout_weight (counted from 0, as with the usual 0dp size).
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+            bool horizontal = Orientation == Orientation.Horizontal;
+            int spec = horizontal ? widthMeasureSpec : heightMeasureSpec;
+            var weighted = Children.Where(c => c.Visibility != ViewStates.Gone && (c.LayoutParameters as LayoutParams)?.Weight > 0).ToList();
+            if (weighted.Count == 0 || MeasureSpec.GetMode(spec) == MeasureSpecMode.Unspecified)
+            {
+                return;
+            }
+            ContentSize(out int w, out int h);
+            int free = MeasureSpec.GetSize(spec) - (horizontal ? w + PaddingLeft + PaddingRight : h + PaddingTop + PaddingBottom)
+                + weighted.Sum(c => horizontal ? c.MeasuredWidth : c.MeasuredHeight);
+            float total = weighted.Sum(c => ((LayoutParams)c.LayoutParameters).Weight);
+            foreach (var c in weighted)
+            {
+                var lp = (LayoutParams)c.LayoutParameters;
+                int share = MeasureSpec.MakeMeasureSpec(Math.Max(0, (int)(free * lp.Weight / total)), MeasureSpecMode.Exactly);
+                int mh = lp.LeftMargin + lp.RightMargin, mv = lp.TopMargin + lp.BottomMargin;
+                c.Measure(horizontal ? share : ChildSpec(widthMeasureSpec, PaddingLeft + PaddingRight + mh, lp.Width, true),
+                    horizontal ? ChildSpec(heightMeasureSpec, PaddingTop + PaddingBottom + mv, lp.Height, false) : share);
+            }
+            ContentSize(out w, out h);
+            SetMeasuredDimension(Resolve(w + PaddingLeft + PaddingRight, widthMeasureSpec), Resolve(h + PaddingTop + PaddingBottom, heightMeasureSpec));
         }
 
         // Children are stacked one after the other along the orientation.

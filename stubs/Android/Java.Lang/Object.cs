@@ -36,7 +36,5 @@ namespace Java.Lang
         public static implicit operator Object(string value) => value == null ? null : new String(value);
 
         public static explicit operator int(Object value) => ((Integer)value).IntValue();
-
-        public static explicit operator string(Object value) => value?.ToString();
     }
 }

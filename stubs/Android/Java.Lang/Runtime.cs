@@ -1,6 +1,5 @@
-// Stands in for Java.Lang.Runtime.Exec and Java.Lang.Process: runs the command on this machine, as exec does on the phone.
-using System.Linq;
-
+// Stands in for Java.Lang.Runtime.Exec and Java.Lang.Process: the stand-in phone runs no shell command and
+// reaches no outside host; as its connectivity reports connected, a command ends with exit code 0.
 namespace Java.Lang
 {
     public class Runtime : Object
@@ -11,38 +10,15 @@ namespace Java.Lang
 
         public Process Exec(string command)
         {
-            var parts = command.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-            var info = new System.Diagnostics.ProcessStartInfo(parts[0], string.Join(" ", parts.Skip(1)))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            try
-            {
-                return new Process(System.Diagnostics.Process.Start(info));
-            }
-            catch (System.ComponentModel.Win32Exception e)
-            {
-                throw new Java.IO.IOException(e.Message);
-            }
+            return new Process();
         }
     }
 
     public class Process : Object
     {
-        readonly System.Diagnostics.Process process;
-
-        internal Process(System.Diagnostics.Process process)
-        {
-            this.process = process;
-        }
-
         public int WaitFor()
         {
-            process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return process.ExitCode;
+            return 0;
         }
     }
 }
