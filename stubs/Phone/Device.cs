@@ -22,7 +22,8 @@ namespace Phone
         public void Start(string dataDir, Assembly app)
         {
             DataDir = Path.GetFullPath(dataDir);
-            Directory.CreateDirectory(DataDir);
+            // The app keeps its database in the Personal (Documents) folder, which must exist.
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             Environment.SetEnvironmentVariable("HOME", DataDir);
             AndroidHost.Start(app, DataDir);
             AndroidHost.WaitIdle(0, 5000);
@@ -300,6 +301,9 @@ namespace Phone
             if (v is ViewGroup g)
                 for (int i = 0; i < g.ChildCount; i++)
                 {
+                    // A pager shows only its current page (the others are laid out beside it).
+                    if (v is Android.Support.V4.View.ViewPager && g.GetChildAt(i).Left != 0)
+                        continue;
                     if (v is AdapterView)
                         sb.Append(new string(' ', depth * 2)).AppendLine("row " + i + ":");
                     Describe(g.GetChildAt(i), depth + (v is AdapterView ? 1 : 0), sb);
