@@ -14,7 +14,7 @@ namespace Tests
     /// Runs ServiceHandler against a loopback HttpListener that answers every request with one
     /// canned status and body, and records the last request.
     /// </summary>
-    [Collection("Endpoint")]
+    
     public class ServiceHandlerTests : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
