@@ -1,38 +1,38 @@
 namespace DalveTia
 {
     /// <summary>
-    /// The app's measurement types and subtypes as Converter maps the service's ids onto them; they
-    /// are the codes the app's database stores (DBEnums).
+    /// The measurement types and subtypes as Converter numbers them on the app's side: ToDBMeasurementType and
+    /// ToMeasurementType (and the subtype pair) are each other's inverse under these values, so a measurement
+    /// sent to the service comes back with the type and subtype it was stored with.
     /// </summary>
     public static class Measurements
     {
         public enum MeasurementType
         {
-            ActivityRunning = (int)DBEnums.MeasurementType.Activity,
-            ActivityBiking = (int)DBEnums.MeasurementType.Activity,
-            Hydration = (int)DBEnums.MeasurementType.Hydration,
-            SleepTime = (int)DBEnums.MeasurementType.Sleep,
-            Steps = (int)DBEnums.MeasurementType.Steps,
-            Weight = (int)DBEnums.MeasurementType.Weight,
-            CaloriesBurned = (int)DBEnums.MeasurementType.Calories
+            CaloriesBurned = 2,
+            Steps = 3,
+            ActivityRunning = 4,
+            ActivityBiking = 5,
+            Weight = 6,
+            SleepTime = 9,
+            Hydration = 10
         }
 
         public enum NutritionSubType
         {
-            Grain = (int)DBEnums.MeasureSubtype.Grains,
-            Fruit = (int)DBEnums.MeasureSubtype.Fruits,
-            Dairy = (int)DBEnums.MeasureSubtype.Dairy,
-            Vegetable = (int)DBEnums.MeasureSubtype.Vegetables,
-            Protein = (int)DBEnums.MeasureSubtype.Proteins
+            Fruit = 1,
+            Dairy = 2,
+            Grain = 3,
+            Protein = 4,
+            Vegetable = 5
         }
 
-        /// <summary>Activity subtypes have no code of their own in the app's database.</summary>
         public enum ActivitySubType
         {
-            Cardio = 10,
-            Strength,
-            Endurance,
-            Flexibility
+            Cardio = 6,
+            Strength = 7,
+            Endurance = 8,
+            Flexibility = 9
         }
     }
 }

@@ -33,11 +33,11 @@ namespace Backend
             public DateTime Start, End, Sync;
         }
 
-        // Goal type (DBEnums.GoalType) -> the service's measurement type ids (Converter.ToDBMeasurementType):
-        // CalorieBurn -> 2 CaloriesBurned, Hydration -> 10, Sleep -> 9 SleepTime, Steps -> 8, Activity -> 4/5.
+        // Goal type (DBEnums.GoalType) -> the measurement type ids the app sends (Converter.ToMeasurementType of
+        // the app's stored types): CalorieBurn -> 1 (calories), Hydration -> 2, Sleep -> 8, Steps -> 4.
         static readonly Dictionary<int, short[]> GoalMeasures = new Dictionary<int, short[]>
         {
-            { 1, new short[] { 2 } }, { 2, new short[] { 10 } }, { 3, new short[] { 9 } }, { 4, new short[] { 8 } }, { 6, new short[] { 4, 5 } }
+            { 1, new short[] { 1 } }, { 2, new short[] { 2 } }, { 3, new short[] { 8 } }, { 4, new short[] { 4 } }
         };
 
         readonly Dictionary<int, User> users = new Dictionary<int, User>();
