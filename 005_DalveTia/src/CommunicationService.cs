@@ -37,7 +37,7 @@ namespace DalveTia
         public const string ACTION_SAVEMEASUREMENTS_SUCCESS = "ACTION_SAVEMEASUREMENTS_SUCCESS";
         public const string ACTION_SAVEMEASUREMENTS_FAIL = "ACTION_SAVEMEASUREMENTS_FAIL";
         public const string ACTION_SYNCMEASUREMENTS_SUCCESS = "ACTION_SYNCMEASUREMENTS_SUCCESS";
-        public const string ACTION_SYNCMEASUREMENTS_FAIL = "ACTION_SYNCMEASUREMENTS_SUCCESS";
+        public const string ACTION_SYNCMEASUREMENTS_FAIL = "ACTION_SYNCMEASUREMENTS_FAIL";
         public const string ACTION_SAVEGOALS_SUCCESS = "ACTION_SAVEGOALS_SUCCESS";
         public const string ACTION_SAVEGOALS_FAIL = "ACTION_SAVEGOALS_FAIL";
         public const string ACTION_CONNECTEDTODEVICE_SUCCESS = "ACTION_CONNECTEDTODEVICE_SUCCESS";
@@ -135,7 +135,7 @@ namespace DalveTia
                     {
                         var exceptionString = e.Message + "\n" + e.InnerException;
                         Console.Write( exceptionString );
-                        BroadcastUpdate(ACTION_SYNCMEASUREMENTS_SUCCESS, "Exception", exceptionString);
+                        BroadcastUpdate(ACTION_SYNCMEASUREMENTS_FAIL, "Exception", exceptionString);
                     }
                 }));
 

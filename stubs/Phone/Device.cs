@@ -26,6 +26,7 @@ namespace Phone
             Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             Environment.SetEnvironmentVariable("HOME", DataDir);
             AndroidHost.Start(app, DataDir);
+            Devices.StandInDevices.Load(DataDir);
             AndroidHost.WaitIdle(0, 5000);
         }
 

@@ -46,6 +46,8 @@ namespace Android.Bluetooth
         IBluetoothPeripheral peripheral;
         IList<BluetoothGattService> services = new List<BluetoothGattService>();
         bool connecting, closed;
+        // As on Android, one operation at a time: a request made while another is pending is refused.
+        bool busy;
 
         internal BluetoothGatt(BluetoothDevice device, BluetoothGattCallback callback)
         {
@@ -112,6 +114,7 @@ namespace Android.Bluetooth
         public bool DiscoverServices() => Operate(p =>
         {
             services = p.DiscoverServices();
+            Done();
             callback.OnServicesDiscovered(this, GattStatus.Success);
         });
 
@@ -122,6 +125,7 @@ namespace Android.Bluetooth
             var value = p.Read(characteristic.Service.Uuid, characteristic.Uuid);
             if (value != null)
                 characteristic.SetValue(value);
+            Done();
             callback.OnCharacteristicRead(this, characteristic, value != null ? GattStatus.Success : GattStatus.Failure);
         });
 
@@ -131,6 +135,7 @@ namespace Android.Bluetooth
             return value != null && Operate(p =>
             {
                 p.Write(characteristic.Service.Uuid, characteristic.Uuid, value);
+                Done();
                 callback.OnCharacteristicWrite(this, characteristic, GattStatus.Success);
             });
         }
@@ -142,6 +147,7 @@ namespace Android.Bluetooth
             return value != null && Operate(p =>
             {
                 p.WriteDescriptor(c.Service.Uuid, c.Uuid, descriptor.Uuid, value);
+                Done();
                 callback.OnDescriptorWrite(this, descriptor, GattStatus.Success);
             });
         }
@@ -166,8 +172,9 @@ namespace Android.Bluetooth
         {
             lock (gate)
             {
-                if (peripheral == null || closed)
+                if (peripheral == null || closed || busy)
                     return false;
+                busy = true;
             }
             Run(() =>
             {
@@ -176,8 +183,16 @@ namespace Android.Bluetooth
                     p = peripheral;
                 if (p != null)
                     action(p);
+                else
+                    Done();
             });
             return true;
+        }
+
+        void Done()
+        {
+            lock (gate)
+                busy = false;
         }
 
         void Run(Action action)
