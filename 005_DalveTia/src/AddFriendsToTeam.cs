@@ -151,13 +151,11 @@ namespace DalveTia
 			{
 				friendsItems = new List<AddFriendTableItem>();
 
-				var friends = DatabaseHelper.GetFriends();
+				// Team members are left out of both the rows and the list the adapter indexes by row.
+				var friends = DatabaseHelper.GetFriends().Where(friend => !userIdsOnTheTeam.Contains(friend.UserId)).ToList();
 
 				foreach (var friend in friends)
 				{
-					// friendsItems skips team members, but the full friends list goes to the
-					// adapter, which indexes it by the same row position. The two lists line up
-					// only when no friend is skipped.
 					if (!userIdsOnTheTeam.Contains(friend.UserId))
 						friendsItems.Add(new AddFriendTableItem
 						{

@@ -455,6 +455,9 @@ namespace DalveTia
 							throw new Exception("Plase enter valid data!");
 						}
 
+						//--clear all exist local data when register new user (before the new user's values are stored)
+						UserDefaultsHelper.ResetAllDefaults ();
+
 						//if the weight is not null, save it locally
 						if (GlobalBundle.newUser.WeightImperial != null)
 							UserDefaultsHelper.SetInitialWeight (((Single)GlobalBundle.newUser.WeightImperial).ToString("#.#"));
@@ -551,8 +554,6 @@ namespace DalveTia
 							DatabaseHelper.DeleteDatabaseIfItAlreadyExists();
 							DatabaseHelper.CreateDatabase();
 
-							//--clear all exist local data when register new user
-							UserDefaultsHelper.ResetAllDefaults ();
 							//inser new user local data
 							DBUser dbUser = loginReturn.User.ToDBContract();
 							dbUser.Password = GlobalBundle.newUser.Password;

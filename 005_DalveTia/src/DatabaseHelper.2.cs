@@ -316,8 +316,6 @@ namespace DalveTia
 				var goalsDb = connection.Query<DbGoal> ("SELECT * FROM DbGoal WHERE GoalTypeId=?", ((Byte)type).ToString());
 				var allGoalSettings = GetGoalSettings ();
 				bool IsGoalOn = false;
-				// Nutrition types have no case here, so IsGoalOn stays false and they always get
-				// the default goal, unlike GetGoalsFromMemory.
 				switch (type) {
 				case DBEnums.GoalType.Activity:
 					IsGoalOn = allGoalSettings.IsActivityGoalOn;
@@ -336,6 +334,13 @@ namespace DalveTia
 					break;
 				case DBEnums.GoalType.CalorieBurn:
 					IsGoalOn = allGoalSettings.IsCaloriesGoalOn;
+					break;
+				case DBEnums.GoalType.NutritionGrain:
+				case DBEnums.GoalType.NutritionFruit:
+				case DBEnums.GoalType.NutritionDairy:
+				case DBEnums.GoalType.NutritionVegetable:
+				case DBEnums.GoalType.NutritionProtein:
+					IsGoalOn = GlobalBundle.IsNutritionGoalsSet;
 					break;
 				}
 				if (goalsDb.Count > 0 && IsGoalOn) {

@@ -160,10 +160,10 @@ namespace DalveTia
                 // for the sleep handling below.
                 List<DbMeasurement> data = allData.Where(m => !m.IsDeleted).ToList();
 
-                // Food, water and calories always produce exactly 24 hourly entries for the
+                // Food, water, calories and steps always produce exactly 24 hourly entries for the
                 // requested day. Empty hours get the value 0. For types other than these and
                 // sleep, the result is an empty list.
-                if (measurementType == (byte)DBEnums.MeasurementType.Food || measurementType == (byte)DBEnums.MeasurementType.Water || measurementType == (byte)DBEnums.MeasurementType.Calories)
+                if (measurementType == (byte)DBEnums.MeasurementType.Food || measurementType == (byte)DBEnums.MeasurementType.Water || measurementType == (byte)DBEnums.MeasurementType.Calories || measurementType == (byte)DBEnums.MeasurementType.Steps)
                 {
                     List<DbMeasurement> dailyActivityData;
                     for (int i = 0; i < 24; i++)

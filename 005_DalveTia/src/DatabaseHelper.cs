@@ -79,6 +79,7 @@ namespace DalveTia
             var sqliteFilename = "pivotal.db";
             string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal); // Documents folder
             var path = Path.Combine(documentsPath, sqliteFilename);
+            DbConnection = null;
             if (File.Exists(path))
             {
                 File.Delete(path);
@@ -282,7 +283,7 @@ namespace DalveTia
             {
                 SQLiteConnection dbconn = new SQLiteConnection(connectionString, false);
                 List<DbDevice> dbDevices = dbconn.Query<DbDevice>("SELECT * FROM DbDevice");
-                DbDevice dbDevice = dbDevices.FirstOrDefault(m => m.DeviceId == device.DeviceId);
+                DbDevice dbDevice = dbDevices.FirstOrDefault(m => m.DeviceCode == device.DeviceCode);
                 if (dbDevice != null)
                 {
                     var row = dbconn.Delete<DbDevice>(dbDevice.DeviceId);

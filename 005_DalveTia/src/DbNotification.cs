@@ -46,6 +46,7 @@ namespace DalveTia
 			}
 		}
 
+		[Unique]
 		public long? NotificationID {
 			get {
 				return notificationID;

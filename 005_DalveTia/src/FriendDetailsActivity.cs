@@ -38,6 +38,8 @@ namespace DalveTia
 
 		const int MSG_LOADING_DONE = 1008;
 
+		const int MSG_FRIEND_ACCEPTED = 1009;
+
 		private int friendId;
 
 		private int relationshipToUser;
@@ -462,7 +464,7 @@ namespace DalveTia
 
 			if(isSuccess)
 			{
-				handler.SendEmptyMessage(MSG_LOADING_DONE);
+				handler.SendEmptyMessage(MSG_FRIEND_ACCEPTED);
 			}
 			else
 			{
@@ -710,13 +712,18 @@ namespace DalveTia
 					ThreadPool.QueueUserWorkItem(v => AcceptFriend());
 					break;
 					
-				// Despite the name, this switches the button to the remove state and attaches
-				// OnUnfriendButtonClick, while AcceptFriendRequestButtonClick also stays attached.
-				case MSG_ACCEPT_FRIEND_FAILED:
+				// Now friends: the button switches to the remove state.
+				case MSG_FRIEND_ACCEPTED:
+					AndHUD.Shared.Dismiss(null);
+					unfriendButton.Click -= AcceptFriendRequestButtonClick;
 					unfriendButton.SetImageResource(Resource.Drawable.unfriend_color_selector);
 					unfriendButton.SetColorFilter(new Color(255, 0, 0));
 					unfriendText.Text = "Remove from friends";
 					unfriendButton.Click += OnUnfriendButtonClick;
+					break;
+				case MSG_ACCEPT_FRIEND_FAILED:
+					AndHUD.Shared.Dismiss(null);
+					HelperMethods.BuildAlertDialog(this, "Failed to accept friend", "Failed to accept friend!").Show();
 					break;
 				case MSG_LOADING_DONE:
 					AndHUD.Shared.Dismiss(null);

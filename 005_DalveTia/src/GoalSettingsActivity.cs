@@ -1133,11 +1133,10 @@ namespace DalveTia
                 return;
             if (dailySpecificTableRow == null)
                 return;
-            // Both branches leave the everyday row visible; only the off branch hides the per-day
-            // row.
             if (goalType.Checked)
             {
-                everydayTableRow.Visibility = ViewStates.Visible;
+                everydayTableRow.Visibility = ViewStates.Gone;
+                dailySpecificTableRow.Visibility = ViewStates.Visible;
             }
             else
             {

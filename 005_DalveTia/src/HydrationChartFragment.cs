@@ -150,7 +150,7 @@ namespace DalveTia
             // be lost if the screen is restored.
             Activity.FragmentManager.BeginTransaction()
                 .Replace(Resource.Id.hydrationLevelContainer, backgroundChart)
-                .Replace (Resource.Id.hydrationLevelContainer, fragment)
+                .Add (Resource.Id.hydrationLevelContainer, fragment)
                 .CommitAllowingStateLoss();
 
 			Setlabels ();

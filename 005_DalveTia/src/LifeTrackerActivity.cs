@@ -1260,7 +1260,7 @@ namespace DalveTia
             catch (System.Exception e)
             {
                 AndHUD.Shared.Dismiss();
-                Toast.MakeText(this, "Settings successfully saved", ToastLength.Long).Show();
+                Toast.MakeText(this, "Settings are not saved. Please try again!", ToastLength.Long).Show();
             }
         }
 

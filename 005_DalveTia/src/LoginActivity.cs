@@ -410,7 +410,7 @@ namespace DalveTia
                                 if (loginReturn.IsSucessWithTempPassword)
                                 {
                                     var intentReset = new Intent(this, typeof(ResetPasswordActivity));
-                                    intentReset.PutExtra("resetPasswordUserEmail", emailEditText.Text.Trim());
+                                    intentReset.PutExtra("resetPasswordUserEmail", emailEditText.Text.Trim().ToLower());
                                     intentReset.PutExtra("resetPasswordUserTempPass", passwordEditText.Text.Trim());
                                     AndHUD.Shared.Dismiss();
                                     Finish();

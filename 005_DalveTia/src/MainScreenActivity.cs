@@ -795,7 +795,7 @@ namespace DalveTia
             // hides them, so each fragment keeps its state. CommitAllowingStateLoss lets the
             // transaction go through even after the instance state has been saved.
             FragmentManager.BeginTransaction()
-            .Replace(Resource.Id.contentFrame, dashboardFragment)
+            .Replace(Resource.Id.contentFrame, dashboardFragment, "DashboardFragment")
             .Add(Resource.Id.contentFrame, profileFragment)
             .Add(Resource.Id.contentFrame, networkingFragment)
             .Hide(networkingFragment)
@@ -1590,7 +1590,7 @@ namespace DalveTia
             public override void OnReceive(Context context, Intent intent)
             {
                 string loadDataNotification = intent.GetStringExtra(UserDefaultsHelper.MessageLoadDataNotification);
-				ProgressBar indicatorSyncing = (ProgressBar)activity.FindViewById(Resource.Id.flowers_content_sync_background);
+				ProgressBar indicatorSyncing = (ProgressBar)activity.FindViewById(Resource.Id.indicatorSyncing);
 
                 // The started and ended events are handled only when the extra is exactly an empty
                 // string. A missing extra returns null and falls through to the later branches.

@@ -1340,7 +1340,7 @@ namespace DalveTia
                     } else {
                         // Local removal happens only after the server confirms the delete, so a
                         // failed delete leaves both sides unchanged.
-                        DatabaseHelper.DeleteGoal (serviceGoal.GoalID);
+                        DatabaseHelper.DeleteGoal (currentGoal.GoalId);
                         var goalToDelete = GlobalBundle.goalSettings.FirstOrDefault (i => i.GoalID == serviceGoal.GoalID);
                         if (goalToDelete != null) {
                             GlobalBundle.goalSettings.Remove (goalToDelete);

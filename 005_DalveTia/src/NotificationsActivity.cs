@@ -216,6 +216,7 @@ namespace DalveTia
 			{
 				var friend = new DbFriend ()
 				{
+					UserId = miniUser.UserId,
 					ProfileName = miniUser.ProfileName,
 					UserPicThumbnail = miniUser.UserPicThumbnail,
 					About = miniUser.About,

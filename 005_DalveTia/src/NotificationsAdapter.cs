@@ -49,8 +49,9 @@ namespace DalveTia
         {
             var item = items[position];
             var view = convertView;
-            if (view == null) // no view to re-use, create new
+            if (view == null || view.Tag != this) // no view to re-use (a row of an earlier adapter keeps its handlers), create new
                 view = activity.LayoutInflater.Inflate(Resource.Layout.CardNotificationDone, null);
+            view.Tag = this;
             view.FindViewById<TextView>(Resource.Id.CardNotificationDoneHeading).Text = item.Heading;
 
             DateTime dt;
@@ -79,8 +80,8 @@ namespace DalveTia
                 view.FindViewById<ImageView>(Resource.Id.yesButton).Tag = position;
                 view.FindViewById<ImageView>(Resource.Id.declineButton).Tag = position;
                 view.FindViewById<TextView>(Resource.Id.CardNotificationDoneHeading).SetWidth(160);
-                //handle click events
-                if (!addedEventPositions.Any(p => p == position))
+                //handle click events, per view: a reused row first drops the handlers it had
+                Unhook(view);
                 {
                     addedEventPositions.Add(position);
                     if (item.IsFriendAcceptanceNotification)
@@ -102,6 +103,7 @@ namespace DalveTia
             }
             else
             {
+                Unhook(view);
                 view.FindViewById<ImageView>(Resource.Id.yesButton).Visibility = ViewStates.Invisible;
                 view.FindViewById<ImageView>(Resource.Id.declineButton).Tag = position;
                 view.FindViewById<ImageView>(Resource.Id.declineButton).Click -= DeleteNotification;
@@ -110,6 +112,19 @@ namespace DalveTia
                 view.FindViewById<TextView>(Resource.Id.CardNotificationDoneHeading).SetWidth(230);
             }
             return view;
+        }
+
+        void Unhook(View view)
+        {
+            var yes = view.FindViewById<ImageView>(Resource.Id.yesButton);
+            var no = view.FindViewById<ImageView>(Resource.Id.declineButton);
+            yes.Click -= AcceptFriend;
+            yes.Click -= AcceptInvitation;
+            yes.Click -= ConfirmMembership;
+            no.Click -= DeclineFriend;
+            no.Click -= DeclineInvitation;
+            no.Click -= DeclineMembership;
+            no.Click -= DeleteNotification;
         }
 
         void AcceptFriend(object sender, EventArgs e)

@@ -420,6 +420,8 @@ namespace DalveTia
 
 							// Keeps only type-2 devices, dropping every stored type-1 band so the
 							// new one replaces it. ToList never returns null.
+							foreach (var oldBand in GlobalBundle.localUser.Devices.Where (i => i.DeviceTypeId == 1).ToList ())
+								DatabaseHelper.DeleteDevice (Converter.ToDBContract (oldBand));
 							List<Device> devices = GlobalBundle.localUser.Devices.Where (i => i.DeviceTypeId == 2).ToList ();
 							if (devices == null) {
 								devices = new List<Device> ();

@@ -1051,6 +1051,9 @@ namespace DalveTia
                 case Resource.Id.settings_switch_calories_goal:
                     layout = this.caloriesSettings;
                     break;
+                case Resource.Id.setting_switch_nutrition_goal:
+                    layout = this.nutritionSettings;
+                    break;
             }
 
             // exit if layout null, for some reason
@@ -1102,11 +1105,12 @@ namespace DalveTia
             if (dailyValueLayout == null)
                 return;
 
-            // Turning the daily switch on shows the everyday layout and leaves the daily layout's
-            // visibility unchanged. Turning it off hides the daily layout.
+            // Turning the daily switch on shows the daily layout instead of the everyday one.
+            // Turning it off hides the daily layout.
             if (toggle.Checked)
             {
-                everydayValueLayout.Visibility = ViewStates.Visible;
+                dailyValueLayout.Visibility = ViewStates.Visible;
+                everydayValueLayout.Visibility = ViewStates.Gone;
             }
             else
             {

@@ -403,6 +403,7 @@ namespace DalveTia
 			resetTimeButton.Click += ResetTimeButtonClick;
 			deleteAccountButton.Click += DeleteAccountClick;
 			replaceBandButton.Click += ResetScale;
+			FindViewById<Button> (Resource.Id.replaceMyBandButton).Click += ReplaceBandButtonClick;
 			if (UserDefaultsHelper.GetMeasurementUnit () == "Imperial")
 				imperialRadioButton.Checked = true;
 			else

@@ -117,15 +117,13 @@ namespace DalveTia
 
             if (!Activity.IsFinishing)
             {
-                // Both Replace calls target the same container in one transaction, so
-                // smallStepsFragment ends up in it; backgroundChart is created but replaced before
-                // the commit. CommitAllowingStateLoss lets the commit run after the activity has
-                // saved its state.
+                // The hourly bars are added over the background scale. CommitAllowingStateLoss lets
+                // the commit run after the activity has saved its state.
                 Activity
                    .FragmentManager
                    .BeginTransaction()
                    .Replace(Resource.Id.fragment_containerConcreteChart, backgroundChart)
-                   .Replace(Resource.Id.fragment_containerConcreteChart, smallStepsFragment)
+                   .Add(Resource.Id.fragment_containerConcreteChart, smallStepsFragment)
                    .CommitAllowingStateLoss();
             }
             else

@@ -28,6 +28,7 @@ namespace DalveTia
 		ListView listView;
 		List<UserGoalMiniStat> populationMembers = new List<UserGoalMiniStat>();
 		List<FriendsTableItem> items;
+		Thread fetch;
 
 		/// <summary>
 		/// The fields are set before InitializeComponents runs, because the fetch decision reads
@@ -45,14 +46,13 @@ namespace DalveTia
 
 		public void InitializeComponents()
 		{
-			// Only public teams, or members with Admin, Trashed or Declined status, get the member
-			// fetch; for anyone else the list stays empty.
+			// Only public teams, or their creator, admins and members, get the member fetch; for
+			// anyone else the list stays empty.
 			if (isPublic || userStatus == (int)DBEnums.MembershipStatus.Admin || userStatus == (int)DBEnums.MembershipStatus.Confirmed || userStatus == (int)DBEnums.MembershipStatus.Creator) {
 				Thread accessWebServiceThread = new Thread(new ThreadStart(() => {
 					try {
-						// This assignment runs on a worker thread with no join, so the list is
-						// filled only if the fetch finishes before OnActivityCreated runs; a
-						// failed fetch leaves the empty initial list.
+						// OnActivityCreated waits for this worker; a failed fetch leaves the empty
+						// initial list.
 						populationMembers = ServiceHandler.Instance.GetPopulationMembersAvgScored(GlobalBundle.session.SessionId,groupId.ToString());
 					}
 					catch (Exception) {
@@ -60,7 +60,7 @@ namespace DalveTia
 				}));
 				// Without a session nothing is fetched, but the thread object is still built.
 				if (GlobalBundle.session != null)
-					accessWebServiceThread.Start();
+					(fetch = accessWebServiceThread).Start();
 			}
 		}
 
@@ -82,6 +82,7 @@ namespace DalveTia
 
 			items = new List<FriendsTableItem>();
 			listView = View.FindViewById<ListView>(Resource.Id.list);
+			fetch?.Join();
 
 			// A null result from the service is allowed; no adapter is set in that case.
 			if (populationMembers != null && populationMembers.Count > 0) {

@@ -97,9 +97,10 @@ namespace DalveTia
         public static void SetUserPassword(string value) { SetStringForKey("UserPassword", value); }
         public static string GetMeasurementUnit() { return GetStringForKey("MeasurementUnit"); }
         public static void SetMeasurementUnit(string value) { SetStringForKey("MeasurementUnit", value); }
-        public static string GetIsDailyHydrationNotification() { return GetStringForKey("IsDailyHydrationNotification"); }
+        // The reminder flags are "true" or "false" (callers test both); unset is off.
+        public static string GetIsDailyHydrationNotification() { return Preferences.GetString("IsDailyHydrationNotification", "false"); }
         public static void SetIsDailyHydrationNotification(string value) { SetStringForKey("IsDailyHydrationNotification", value); }
-        public static string GetIsDailyWeightNotification() { return GetStringForKey("IsDailyWeightNotification"); }
+        public static string GetIsDailyWeightNotification() { return Preferences.GetString("IsDailyWeightNotification", "false"); }
         public static void SetIsDailyWeightNotification(string value) { SetStringForKey("IsDailyWeightNotification", value); }
         public static string GetIsSyncSaveNotification() { return GetStringForKey("IsSyncSaveNotification"); }
         public static void SetIsSyncSaveNotification(string value) { SetStringForKey("IsSyncSaveNotification", value); }

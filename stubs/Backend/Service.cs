@@ -347,6 +347,7 @@ namespace Backend
                 d.IsActive = true;
             }
             users[u.UserId.Value] = u;
+            Inbox(u.UserId.Value, 1, "Welcome to Brightstride, " + u.ProfileName + "! Track your steps, sleep, hydration and weight, and reach your goals with friends and teams.");
             return LoginFor(u);
         }
 
@@ -539,7 +540,13 @@ namespace Backend
             var device = r.Me.Devices.FirstOrDefault(d => d.DeviceCode == key);
             if (device != null && alarms.TryGetValue((r.Uid, device.DeviceId?.ToString() ?? ""), out a))
                 return a;
-            return lastAlarms.TryGetValue(r.Uid, out a) ? a : null;
+            if (lastAlarms.TryGetValue(r.Uid, out a))
+                return a;
+            // Nothing saved yet: every alarm and reminder off.
+            a = new Alarm { UserId = r.Uid };
+            foreach (var p in typeof(Alarm).GetProperties().Where(p => p.GetValue(a) == null && p.Name != "DeviceId"))
+                p.SetValue(a, Convert.ChangeType(0, Nullable.GetUnderlyingType(p.PropertyType)));
+            return a;
         }
 
         #endregion
@@ -557,8 +564,12 @@ namespace Backend
             requests.Remove((b, a));
             friends.Add((a, b));
             friends.Add((b, a));
+            // A request answered elsewhere (the requester's details screen) leaves no card to act on.
+            notifications.RemoveAll(n => n.NotificationTypeID == 11 && (n.TargetUserID == a && n.PosterUserID == b || n.TargetUserID == b && n.PosterUserID == a));
             Inbox(a, 12, "You and " + users[b].ProfileName + " are now friends.", b);
             Inbox(b, 12, "You and " + users[a].ProfileName + " are now friends.", a);
+            // The requester (b) gets a card to dismiss: a accepted.
+            Notify(b, 12, users[a].ProfileName + " accepted your friend request.", "u:" + a, a, null, users[a].UserPic);
         }
 
         object AddFriend(Req r)
@@ -654,7 +665,7 @@ namespace Backend
             members.TryGetValue((p.PopulationId.Value, viewer), out m);
             p.MemberCount = MemberIds(p, Confirmed, Admin, Creator).Count();
             p.Admin = users.ContainsKey(p.AdminId ?? 0) ? Mini(users[p.AdminId.Value], viewer) : null;
-            p.UsersStatus = m?.Status;
+            p.UsersStatus = m?.Status ?? 0; // 0: no relation (AddTeamActivity reads UsersStatus.Value)
             p.UsersReceiveMsgNotfFlag = m?.Notify;
             p.IsOpen = p.IsPublic && !p.ApproveMembers;
             return p;

@@ -25,6 +25,14 @@ namespace Phone
             // The app keeps its database in the Personal (Documents) folder, which must exist.
             Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
             Environment.SetEnvironmentVariable("HOME", DataDir);
+            // The gallery: picking a picture gives the newest image in DIR/Pictures (none there: canceled).
+            AndroidHost.SystemActivities[Android.Content.Intent.ActionGetContent] = i =>
+            {
+                var dir = new DirectoryInfo(Path.Combine(DataDir, "Pictures"));
+                var file = dir.Exists ? dir.GetFiles().OrderBy(f => f.LastWriteTimeUtc).LastOrDefault() : null;
+                return file == null ? Tuple.Create(Result.Canceled, (Android.Content.Intent)null)
+                    : Tuple.Create(Result.Ok, new Android.Content.Intent().SetData(Android.Net.Uri.Parse("file://" + file.FullName)));
+            };
             AndroidHost.Start(app, DataDir);
             Devices.StandInDevices.Load(DataDir);
             AndroidHost.WaitIdle(0, 5000);
@@ -54,6 +62,9 @@ namespace Phone
                     case "alarm":
                         int fired = AndroidHost.Invoke(() => AlarmManager.FireDue(arg == "all"));
                         result = "fired " + fired;
+                        break;
+                    case "notification":
+                        result = AndroidHost.Invoke(() => NotificationManager.Open(int.Parse(arg))) ? "ok" : "error: no notification #" + arg;
                         break;
                     default:
                         result = AndroidHost.Invoke(() => Act(cmd, arg, rest));
@@ -85,7 +96,11 @@ namespace Phone
                         tab.Select();
                         return "ok";
                     }
-                    Find(arg).PerformClick();
+                    // A finger down and up: touch handlers see it first, else it ends in a click.
+                    var tapped = Find(arg);
+                    tapped.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
+                    if (!tapped.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0)))
+                        tapped.PerformClick();
                     return "ok";
                 case "type":
                     var edit = Find(arg) as TextView ?? throw new InvalidOperationException(arg + " is not a text field");
@@ -101,6 +116,25 @@ namespace Phone
                     return Pick(Find(arg), rest);
                 case "item":
                     return Item(Find(arg), int.Parse(rest));
+                case "drag":
+                    // A finger put down at the view's left edge, moved DX pixels right and lifted.
+                    var dragged = Find(arg);
+                    float dx = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture);
+                    foreach (var (action, x) in new[] { (MotionEventActions.Down, 0f), (MotionEventActions.Move, dx), (MotionEventActions.Up, dx) })
+                        dragged.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, x, 0, 0));
+                    return "ok";
+                case "swipe":
+                    // A pager swiped left shows its next page, swiped right its previous one.
+                    if (Find(arg) is Android.Support.V4.View.ViewPager pager && (rest == "left" || rest == "right"))
+                    {
+                        pager.SetCurrentItem(pager.CurrentItem + (rest == "left" ? 1 : -1), true);
+                        return "ok";
+                    }
+                    var row = (rest ?? "").Split(' ');
+                    if (!(Find(arg) is DalvaNix.SwipeListView.SwipeListView swipeList) || row.Length != 2 || (row[1] != "left" && row[1] != "right"))
+                        return "error: swipe needs a swipe list, a row and left or right";
+                    swipeList.SwipeRow(int.Parse(row[0]), row[1] == "right");
+                    return "ok";
                 case "menu":
                     var top = AndroidHost.TopActivity ?? throw new InvalidOperationException("no activity");
                     int id = arg == "home" ? Android.Resource.Id.Home : AndroidHost.ResourceId("id", arg);
@@ -130,14 +164,21 @@ namespace Phone
         }
 
         // The visible view with that Resource.Id name: in the open dialog first, then the top activity.
+        // ID#N names the N-th (from 0) visible view with that id, e.g. a checkbox in row N of a list.
         static View Find(string idName)
         {
+            int nth = 0, hash = idName.IndexOf('#');
+            if (hash > 0)
+            {
+                nth = int.Parse(idName.Substring(hash + 1));
+                idName = idName.Substring(0, hash);
+            }
             int id = AndroidHost.ResourceId("id", idName);
             if (id == 0)
                 throw new InvalidOperationException("no id named " + idName);
             foreach (var root in Roots())
             {
-                var v = FindVisible(root, id);
+                var v = FindVisible(root, id, ref nth);
                 if (v != null)
                 {
                     if (!v.Enabled)
@@ -166,16 +207,19 @@ namespace Phone
                 yield return a.ContentView;
         }
 
-        static View FindVisible(View v, int id)
+        static View FindVisible(View v, int id, ref int skip)
         {
             if (v.Visibility != ViewStates.Visible)
                 return null;
-            if (v.Id == id)
+            if (v.Id == id && skip-- == 0)
                 return v;
             if (v is ViewGroup g)
                 for (int i = 0; i < g.ChildCount; i++)
                 {
-                    var found = FindVisible(g.GetChildAt(i), id);
+                    // A pager's pages beside the current one are off screen.
+                    if (v is Android.Support.V4.View.ViewPager && g.GetChildAt(i).Left != 0)
+                        continue;
+                    var found = FindVisible(g.GetChildAt(i), id, ref skip);
                     if (found != null)
                         return found;
                 }
@@ -193,6 +237,11 @@ namespace Phone
                     return "ok";
                 case SeekBar sb:
                     sb.DragTo(int.Parse(value));
+                    return "ok";
+                case TimePicker tp:
+                    var hm = value.Split(':');
+                    tp.CurrentHour = new Java.Lang.Integer(int.Parse(hm[0]));
+                    tp.CurrentMinute = new Java.Lang.Integer(int.Parse(hm[1]));
                     return "ok";
                 case Spinner sp:
                     int pos = -1;
@@ -325,10 +374,15 @@ namespace Phone
                     int i = np.Value - np.MinValue;
                     return "value=" + np.Value + (shown != null && i >= 0 && i < shown.Length ? " " + Quote(shown[i]) : "");
                 case ProgressBar p: return "progress=" + p.Progress + "/" + p.Max;
+                case TimePicker tp: return "time=" + tp.CurrentHour.IntValue().ToString("00") + ":" + tp.CurrentMinute.IntValue().ToString("00");
                 case Spinner s:
                     int pos = s.SelectedItemPosition;
                     return "selected=" + pos + (pos >= 0 && pos < s.Count ? " " + Quote(s.GetItemAtPosition(pos)?.ToString()) : "");
                 case AdapterView l: return "rows=" + l.Count;
+                // A bar chart: its bars by group, each group led by its header.
+                case global::BarChart.BarChartView c when c.ItemsSource != null:
+                    return "bars " + string.Join(" | ", c.ItemsSource.GroupBy(b => b.GroupIndex)
+                        .Select(g => (g.First().GroupHeader + " " + string.Join(" ", g.Select(b => b.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)))).Trim()));
                 default: return null;
             }
         }

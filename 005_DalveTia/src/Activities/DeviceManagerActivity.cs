@@ -893,7 +893,6 @@ namespace DalveTia.Activities
                                 };
 
                                 mHandler.ObtainMessage(MSG_UPDATE_STATUS_SCALE, viewState).SendToTarget();
-                                mHandler = new Handler();
                                 // The failed state is replaced by the add button after five
                                 // seconds.
                                 mHandler.PostDelayed(HideMessageOfScanScalefailed, 5000);

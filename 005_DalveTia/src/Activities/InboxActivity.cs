@@ -371,7 +371,9 @@ namespace DalveTia.Activities
 						inboxListView.SetAnimationTime(1);
 						inboxListView.CloseOpenedItems();
 						Java.Lang.Thread.Sleep(5);
+						var removed = adapter.GetItemAtPosition(e.Position);
 						adapter.RemoveView(e.Position);
+						listAllData.Remove(removed);
 
 						// The row view is recycled by the list, so its full height must be
 						// restored or later rows would draw with zero height.

@@ -109,7 +109,7 @@ namespace DalveTia.Activities
             bigNutritionCircle = (ProgressCircle)FindViewById(Resource.Id.big_circle);
 
             // On recreation, fragments are looked up by tag so existing instances are reused
-            // rather than duplicated. The tags must match the strings used in Add.
+            // rather than duplicated. The tags must match the strings used in Replace below.
             fragmentGrain = (FragmentGrain)FragmentManager.FindFragmentByTag("FragmentGrain");
 
             if (fragmentGrain == null)
@@ -148,11 +148,11 @@ namespace DalveTia.Activities
             // One transaction places the five fragments into their slider containers. Allowing
             // state loss lets the commit go through even if the state has already been saved.
             FragmentManager.BeginTransaction()
-                            .Replace(Resource.Id.first_slider_action, fragmentGrain)
-                            .Replace(Resource.Id.second_slider_action, fragmentFruit)
-                            .Replace(Resource.Id.third_slider_action, fragmentDairy)
-                            .Replace(Resource.Id.fourth_slider_action, fragmentVegetables)
-                            .Replace(Resource.Id.fifth_slider_action, fragmentProtein)
+                            .Replace(Resource.Id.first_slider_action, fragmentGrain, "FragmentGrain")
+                            .Replace(Resource.Id.second_slider_action, fragmentFruit, "FragmentFruit")
+                            .Replace(Resource.Id.third_slider_action, fragmentDairy, "FragmentDairy")
+                            .Replace(Resource.Id.fourth_slider_action, fragmentVegetables, "FragmentVegatables")
+                            .Replace(Resource.Id.fifth_slider_action, fragmentProtein, "FragmentProtein")
                             .CommitAllowingStateLoss();
 
             grainValue = FindViewById<Views.AutoSizeTextView>(Resource.Id.grain_value);

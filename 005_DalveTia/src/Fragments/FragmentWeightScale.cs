@@ -674,7 +674,7 @@ namespace DalveTia.Fragments
                     
                     wghtListNumber.Text = string.Format("{0:0.0}", newValueInMetric) + measurementUnit;
 
-                    GlobalBundle.localUser.WeightMetric = (decimal)newValueInMetric;
+                    GlobalBundle.localUser.WeightMetric = (decimal)newWeightValue;
                     GlobalBundle.localUser.WeightImperial = (decimal)MeasurementsHelper.GetImperialWeightNumber((float)newWeightValue);
                     Progress.WeightValue = string.Format("{0:0.0}", newValueInMetric);
                     
@@ -705,8 +705,8 @@ namespace DalveTia.Fragments
                     
                     wghtListNumber.Text = string.Format("{0:0.0}", newValueInMetric) + measurementUnit;
 
-                    GlobalBundle.localUser.WeightMetric = (decimal)newValueInMetric;
-                    GlobalBundle.localUser.WeightImperial = (decimal)MeasurementsHelper.GetImperialWeightNumber((float)newValueInMetric);
+                    GlobalBundle.localUser.WeightMetric = (decimal)newWeightValue;
+                    GlobalBundle.localUser.WeightImperial = (decimal)MeasurementsHelper.GetImperialWeightNumber((float)newWeightValue);
                     Progress.WeightValue = string.Format("{0:0.0}", newValueInMetric);
                     
                     fragment.RenderFlower(DateTime.Now, Progress);

@@ -172,7 +172,13 @@ namespace Android.App
         readonly List<List<Action>> pending = new List<List<Action>>();
         internal int State;
 
-        internal FragmentManagerCore(Activity activity) { Activity = activity; }
+        // A manager first asked for after the activity has started begins at the activity's state.
+        internal FragmentManagerCore(Activity activity)
+        {
+            Activity = activity;
+            State = activity.state == Activity.State.Resumed ? FragmentCore.ResumedState : activity.state == Activity.State.Started ? FragmentCore.StartedState
+                : activity.Stopped ? FragmentCore.ActivityCreatedState : FragmentCore.InitializingState;
+        }
 
         internal FragmentCore FindByTag(string tag) => Added.LastOrDefault(f => f.Tag == tag);
 

@@ -1,5 +1,6 @@
 // Stands in for Android.App.Notification, Notification.Builder and NotificationManager: posted
-// notifications are recorded for the Phone's screen.
+// notifications are recorded for the Phone's screen and kept until tapped or cancelled.
+using System.Collections.Generic;
 using Android.Content;
 
 namespace Android.App
@@ -30,12 +31,45 @@ namespace Android.App
 
     public class NotificationManager : Java.Lang.Object
     {
+        // The posted notifications by id, as the status bar holds them.
+        static readonly Dictionary<int, Notification> posted = new Dictionary<int, Notification>();
+
         internal NotificationManager() { }
 
-        public void Notify(int id, Notification notification) => AndroidHost.Notify("#" + id + " " + notification);
+        public void Notify(int id, Notification notification)
+        {
+            lock (posted)
+                posted[id] = notification;
+            AndroidHost.Notify("#" + id + " " + notification);
+        }
 
-        public void Cancel(int id) { }
+        public void Cancel(int id)
+        {
+            lock (posted)
+                posted.Remove(id);
+        }
 
-        public void CancelAll() { }
+        public void CancelAll() => Reset();
+
+        // A tap on posted notification `id` (Phone): sends its content intent; an auto-cancel one goes away.
+        public static bool Open(int id)
+        {
+            Notification n;
+            lock (posted)
+            {
+                if (!posted.TryGetValue(id, out n))
+                    return false;
+                if (n.AutoCancel)
+                    posted.Remove(id);
+            }
+            n.ContentIntent?.Send();
+            return true;
+        }
+
+        internal static void Reset()
+        {
+            lock (posted)
+                posted.Clear();
+        }
     }
 }

@@ -111,8 +111,28 @@ namespace Android.Widget
         int reportedPosition = -1;
 
         // Rows are rebuilt when the adapter is set or its data change; the row at the same
-        // position is handed back to the adapter as convertView.
+        // position is handed back to the adapter as convertView. A change raised while the rows are built (from the
+        // adapter's own GetView) only asks for the layout already running, as on a device.
+        bool rebuilding;
+
         internal void Rebuild()
+        {
+            if (rebuilding)
+            {
+                return;
+            }
+            rebuilding = true;
+            try
+            {
+                RebuildRows();
+            }
+            finally
+            {
+                rebuilding = false;
+            }
+        }
+
+        void RebuildRows()
         {
             var old = Children.ToArray();
             RemoveAllViews();

@@ -48,7 +48,8 @@ namespace Android.Widget
     {
         public abstract T this[int position] { get; }
 
-        public override Java.Lang.Object GetItem(int position) => this[position] as Java.Lang.Object;
+        // As on a device, a value that is no Java object is handed out wrapped (a string as a Java string).
+        public override Java.Lang.Object GetItem(int position) => this[position] as Java.Lang.Object ?? (this[position] == null ? null : new Java.Lang.String(this[position].ToString()));
     }
 
     // Rows are the framework's single TextView showing each item's text.
