@@ -45,7 +45,7 @@ namespace Tests
                     return new Measurement { MeasurementTypeId = m.Type, ValueMetric = m.Value, MeasurementStart = at, MeasurementEnd = at };
                 }).ToList());
                 Phone = Session.StartPhone(Dir);
-                Do("tap btnLogin\ntype emailEditText " + Name + "@example.com\ntype passwordEditText secret1\ntap loginButton\nwait");
+                Do("tap btnLogin\ntype emailEditText " + Name + "@example.com\ntype passwordEditText secret1\ntap loginButton\nwait 3");
             }
 
             public string Do(string commands) => PhoneSession.Run(Phone, commands);

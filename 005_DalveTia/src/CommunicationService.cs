@@ -93,6 +93,7 @@ namespace DalveTia
                     DatabaseHelper.InsertOrUpdateUser(dbUser);
 
                     var devices = loginReturn.User.Devices;
+                    DatabaseHelper.DeleteAllDevices();
                     foreach (var device in devices)
                     {
                         var dbDevice = device.ToDBContract();

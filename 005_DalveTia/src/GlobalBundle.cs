@@ -57,7 +57,8 @@ namespace DalveTia
                                                     new DbDailyMeasurement{Hour = 8, Value = 15, MeasurementType = 8},new DbDailyMeasurement{Hour = 9, Value = 30, MeasurementType = 8}};
 
         public static bool shouldBeRefreshed = false;
-        public static readonly string PROFILE_PICTURE_URL = "https://profilepics.example/profilepictures/S300x300/";
+        // With DALVETIA_ENDPOINT set, the pictures come from there too (the Backend serves any path ending in <name>.jpg).
+        public static readonly string PROFILE_PICTURE_URL = (System.Environment.GetEnvironmentVariable("DALVETIA_ENDPOINT") ?? "https://profilepics.example/") + "profilepictures/S300x300/";
 
         public static double FatValue = 0;
 

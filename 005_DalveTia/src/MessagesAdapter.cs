@@ -74,14 +74,15 @@ namespace DalveTia
 
 			// The click handler is attached only when the row view is first inflated, so a reused
 			// view keeps a single handler.
-			if (view == null)
-				// no view to re-use, create new
+			if (view == null || view.Tag != this)
+				// no view to re-use (a row of an earlier adapter keeps its handler), create new
 			{
 				view = context.LayoutInflater.Inflate (Resource.Layout.Team_Chat_List_Item, null);
 
 				textView = view.FindViewById<TextView> (Resource.Id.removeMessage);
 
 				textView.Click += OnRemoveMessageClick;
+				view.Tag = this;
 			}
 			else
 				// Reuse the view 

@@ -369,6 +369,7 @@ namespace DalveTia
 						{	
 							DeleteNotificationOnPosition(position);
 							RefreshData();
+							RefreshTeamData();
 						});
 
 

@@ -336,6 +336,8 @@ namespace Backend
             u.FitnessProfileId = u.UserId;
             u.IsActive = true;
             u.IsPublic = u.IsPublic ?? true;
+            // A client that sends the metric weight only gets the imperial one worked out (screens read both).
+            u.WeightImperial = u.WeightImperial ?? (u.WeightMetric == null ? null : Math.Round(u.WeightMetric.Value * 2.20462m, 1));
             u.RegistrationDate = Now();
             u.FriendsFriends = null;
             u.FriendsGroups = null;
