@@ -12,9 +12,9 @@ namespace Tests
         static ServiceHandler Service => new ServiceHandler();
 
         /// <summary>Logs in on a new phone and opens the Network tab (Friends).</summary>
-        internal static IsolatedDevice LogIn(PhoneSession session, string email)
+        internal static IsolatedDevice LogIn(PhoneSession session, string email, string dataDir = null)
         {
-            var phone = session.StartPhone();
+            var phone = session.StartPhone(dataDir);
             PhoneSession.Run(phone, "tap btnLogin\ntype emailEditText " + email + "\ntype passwordEditText secret1\ntap loginButton\nwait 5\ntap networkingButton\nwait 2");
             return phone;
         }

@@ -557,6 +557,9 @@ namespace DalveTia
 							GlobalBundle.deviceType = DBEnums.DeviceType.None;
 							GlobalBundle.newUser = null;
 							GlobalBundle.localUser = null;
+							DatabaseHelper.DeleteDatabaseIfItAlreadyExists ();
+							UserDefaultsHelper.ResetAllDefaults ();
+							DatabaseHelper.CreateDatabase ();
 							var intent = new Intent (this, typeof(MainActivity));
 							StartActivity (intent);
 							AndHUD.Shared.Dismiss ();
@@ -565,12 +568,6 @@ namespace DalveTia
 					} catch (Exception ex) {
 						Console.WriteLine (ex.Message);
 					}
-					// This local wipe runs on the UI thread right after the thread starts, without
-					// waiting for the server result. It drops the database and defaults, then
-					// creates an empty database.
-					DatabaseHelper.DeleteDatabaseIfItAlreadyExists ();
-					UserDefaultsHelper.ResetAllDefaults ();
-					DatabaseHelper.CreateDatabase ();
 				});
 				builder.SetNegativeButton ("Cancel", delegate(object ss, DialogClickEventArgs ee) {
 				});

@@ -343,6 +343,9 @@ namespace Backend
             u.FriendsGroups = null;
             u.GoalsOverview = null;
             u.Devices = (u.Devices ?? new List<Device>()).Where(d => !string.IsNullOrEmpty(d.DeviceCode)).ToList();
+            // The app registers in inches and pounds and reads centimetres and kilograms: the service keeps both.
+            u.HeightMetric = u.HeightMetric ?? u.HeightImperial * 2.54m;
+            u.WeightMetric = u.WeightMetric ?? u.WeightImperial * 0.45359237m;
             foreach (var d in u.Devices)
             {
                 d.DeviceId = ++nextDevice;
@@ -408,7 +411,7 @@ namespace Backend
         {
             supportRequests.Add(r.B);
             Console.WriteLine("[Backend mail] Support request (type " + r.S("requestType") + ") from " + r.S("email") + ", device " + r.S("deviceCode")
-                + ", bluetooth " + r.S("bluetooth") + ":" + Environment.NewLine + r.S("content"));
+                + ", bluetooth " + r.S("bluetooth") + ":" + Environment.NewLine + System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(r.S("content") ?? "")));
             return true;
         }
 
