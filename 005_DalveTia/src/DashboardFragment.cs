@@ -204,6 +204,7 @@ namespace DalveTia
 			isSyncing = true;
 
 			if (Activity.GetType () == typeof(MainScreenActivity)) {
+				((MainScreenActivity)Activity).SaveSyncDate (DateTime.Now.ToString (UserDefaultsHelper.DATA_FORMAT_IN_DASHBOADD), true);
 			}
 		}
 

@@ -586,14 +586,14 @@ namespace DalveTia
 									// tag, so it effectively runs on the first render; later
 									// renders only reset values in place.
 									this.FragmentManager.BeginTransaction().Replace(Resource.Id.fragmentGetData, this.flowerFragment)
-										.Replace(Resource.Id.hydrationFragment, this.hydrationListFragment)
-										.Replace(Resource.Id.bodyWeightFragment, this.weighttListFragment)
-										.Replace(Resource.Id.caloriesFragment, this.caloriesListFragment)
-										.Replace(Resource.Id.lifeTrackerFragment, this.lifeTrackerListFragment)
-										.Replace(Resource.Id.weightScaleFragment, this.fragmentWeightScale)
-										.Replace(Resource.Id.dailyActivityFragment, this.activityListFragment)
-										.Replace(Resource.Id.sleepFragment, this.sleepListFragment)
-										.Replace(Resource.Id.stepFragment, this.stepsListFragment)
+										.Replace(Resource.Id.hydrationFragment, this.hydrationListFragment, "ListFragmentHydration")
+										.Replace(Resource.Id.bodyWeightFragment, this.weighttListFragment, "ListFragmentWght")
+										.Replace(Resource.Id.caloriesFragment, this.caloriesListFragment, "ListFragmentCalories")
+										.Replace(Resource.Id.lifeTrackerFragment, this.lifeTrackerListFragment, "ListFragmentLifeTracker")
+										.Replace(Resource.Id.weightScaleFragment, this.fragmentWeightScale, "FragmentWeightScale")
+										.Replace(Resource.Id.dailyActivityFragment, this.activityListFragment, "ListFragmentActivity")
+										.Replace(Resource.Id.sleepFragment, this.sleepListFragment, "ListFragmentSleep")
+										.Replace(Resource.Id.stepFragment, this.stepsListFragment, "ListFragmentSteps")
 										.CommitAllowingStateLoss();
 									
 								} else {
