@@ -36,7 +36,7 @@ namespace Tests
                     string details = PhoneSession.Run(phone, "item inboxListView 1\nwait 2\nscreen");
                     Assert.Contains("activity: MessageDetailsActivity", details);
                     Assert.Contains("inboxMessageItem TextView \"System Administrator Message\"", details);
-                    Assert.Contains("inboxContent TextView \"Welcome to Brightstride, ann!", details);
+                    Assert.Contains("inboxContent TextView \"Welcome, ann!", details);
 
                     // The opened message is read: Unread shows the request only; a right swipe reads it too.
                     string unread = PhoneSession.Run(phone, "tap backButton\nwait 3\ntap btnUnread\nscreen");

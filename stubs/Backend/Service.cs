@@ -352,7 +352,7 @@ namespace Backend
                 d.IsActive = true;
             }
             users[u.UserId.Value] = u;
-            Inbox(u.UserId.Value, 1, "Welcome to Brightstride, " + u.ProfileName + "! Track your steps, sleep, hydration and weight, and reach your goals with friends and teams.");
+            Inbox(u.UserId.Value, 1, "Welcome, " + u.ProfileName + "! Track your steps, sleep, hydration and weight, and reach your goals with friends and teams.");
             return LoginFor(u);
         }
 
