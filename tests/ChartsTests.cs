@@ -127,18 +127,11 @@ namespace Tests
             }
         }
 
-        // The database rules run on the app's DatabaseHelper in this process, on a data folder of their own.
-        static ChartsTests()
-        {
-            string home = Path.Combine(Path.GetTempPath(), "dalvetia-charts-db-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            DatabaseHelper.CreateDatabase();
-        }
-
+        // The database rules run on the app's DatabaseHelper in this process.
         [Fact]
         public void WeekFiguresSumEachDaysMeasurementsAndAverageTheWeekAgainstTheWeekBefore()
         {
+            LocalDatabase.Use();
             DatabaseHelper.DbConnection.DeleteAll<DbMeasurement>();
             DatabaseHelper.DbConnection = null;
             var sunday = new DateTime(2024, 5, 5);

@@ -117,15 +117,7 @@ namespace Tests
             }
         }
 
-        // The database rules run on the app's DatabaseHelper in this process, on a data folder of their own.
-        static InboxTests()
-        {
-            string home = Path.Combine(Path.GetTempPath(), "dalvetia-inbox-db-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-            DatabaseHelper.DeleteDatabaseIfItAlreadyExists();
-            DatabaseHelper.CreateDatabase();
-        }
+        // The database rules run on the app's DatabaseHelper in this process.
 
         static DbNotificationMessage Message(long id) =>
             new DbNotificationMessage { NotificationID = id, NotificationTypeID = 12, Text = "m" + id, AddedOn = "2024-05-01T10:00:00" };
@@ -133,6 +125,7 @@ namespace Tests
         [Fact]
         public void InboxMessagesStayDeletedAndKeepTheirReadStateWhenFetchedAgain()
         {
+            LocalDatabase.Use();
             DatabaseHelper.InsertNotificationMessages(new[] { 101L, 102, 103 }.Select(Message).ToList());
             DatabaseHelper.MarkReadNotificationMessage(101);
             DatabaseHelper.DeleteNotificationMessage(102);
@@ -149,6 +142,7 @@ namespace Tests
         [Fact]
         public void ADatabaseResetLeavesNoInboxMessagesOrDuplicateNotifications()
         {
+            LocalDatabase.Use();
             DatabaseHelper.InsertNotificationMessage(Message(201));
             Assert.Contains(DatabaseHelper.GetNotificationMessages(), m => m.NotificationID == 201);
             DatabaseHelper.DeleteDatabaseIfItAlreadyExists();

@@ -76,4 +76,20 @@ namespace Tests
             backend.StopAsync().Wait();
         }
     }
+
+    /// <summary>
+    /// The app's database in this process, for the tests of its rules: one folder for the whole run, set as
+    /// HOME before each such test (the phones set HOME to their own folders meanwhile).
+    /// </summary>
+    public static class LocalDatabase
+    {
+        static readonly string home = Path.Combine(Path.GetTempPath(), "dalvetia-db-" + Guid.NewGuid().ToString("N"));
+
+        public static void Use()
+        {
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            DalveTia.DatabaseHelper.CreateDatabase();
+        }
+    }
 }
