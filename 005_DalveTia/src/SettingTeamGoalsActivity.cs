@@ -710,6 +710,10 @@ namespace DalveTia
         private void UpdateGoalSettingsBasedOnScreenValue()
         {
             this.teamsGoalList = new List<GoalSettings>();
+            // A team not yet created has nothing stored: every goal switched on is sent, also one
+            // chosen again unchanged when the screen is reopened.
+            if (!isEditing)
+                this.editTeamsGoalList = new List<GoalSettings>();
             // Collects the GoalIDs of goals switched off during editing. SaveTeamSettings sends
             // each to DeleteGoal after the registrations.
             targetGoalsToDeleteId = new List<long>();
