@@ -210,7 +210,7 @@ namespace DalveTia
 								GlobalBundle.editTeamGoalSettings.Clear ();
 							
 							// The local insert reads the view fields from a plain thread, not the
-							// UI thread, and Finish is called without waiting for it.
+							// UI thread; Finish waits for it, so My teams lists the new team.
 							Thread t1 = new Thread (() => {
 								DatabaseHelper.InsertTeam (new DbMiniGroup {
 									GroupId = populationID,
@@ -223,6 +223,7 @@ namespace DalveTia
 								});
 							});
 							t1.Start ();
+							t1.Join ();
 
 							RunOnUiThread (() => {
 								AndHUD.Shared.Dismiss ();
