@@ -90,6 +90,12 @@ namespace Tests
                     var kept = new ServiceHandler().GetFilteredMeasurements(login.Session.SessionId,
                         new Filters.MeasurementsFilter { StartDate = DateTime.Today.ToString("yyyy-MM-ddTHH:mm:ss") });
                     Assert.Equal(new[] { 250m }, kept.Where(m => m.MeasurementTypeId == Water).Select(m => m.ValueMetric.Value));
+                    // Water logged with the ruler since the last sync is not on the service; its delete still goes through.
+                    list = PhoneSession.Run(phone, "back\nwait 2\ntap back_to_dashboard\nwait 2\ndrag textScrollView 380\nwait\ntap progress_bar_hydration\nwait 3\ntap editButtonOnChart\nwait 1\nscreen");
+                    Assert.Contains("emListView ListView rows=2", list);
+                    list = PhoneSession.Run(phone, "tap emRemoveMeasurement#1\nwait 3\nscreen");
+                    Assert.Contains("emListView ListView rows=1", list);
+                    Assert.Contains("hydration_list_number TextView \"8 oz\"", PhoneSession.Run(phone, "back\nwait 2\ntap back_to_dashboard\nwait 2\nscreen"));
                 }
                 finally
                 {

@@ -84,6 +84,30 @@ namespace Tests
         }
 
         [Fact]
+        public void AnAccountFromAnEarlierWeekOpensOnThisWeeksDaysWithTodaysFigures()
+        {
+            using (var session = new PhoneSession())
+            {
+                var login = session.Register("early@example.com", "secret1", "early");
+                session.Backdate(login, 7);
+                string at = DateTime.Today.ToString("yyyy-MM-ddTHH:mm:ss");
+                new ServiceHandler().RegisterMultipleMeasurements(login.Session.SessionId,
+                    new[] { new Measurement { MeasurementTypeId = Steps, ValueMetric = 2500, MeasurementStart = at, MeasurementEnd = at } }.ToList());
+                var phone = session.StartPhone();
+                try
+                {
+                    string screen = PhoneSession.Run(phone, "tap btnLogin\ntype emailEditText early@example.com\ntype passwordEditText secret1\ntap loginButton\nwait 3\nscreen");
+                    Assert.Contains("Button \"" + DateTime.Today.Day + "\"\n", screen);
+                    Assert.Contains("textViewStepsNumber TextView \"2500\"", screen);
+                }
+                finally
+                {
+                    phone.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void RulerLogsWaterAndWeightForTodayIntoTheCardsTheFlowerAndTheStore()
         {
             using (var app = new App((HydrationGoal, Each(2000))))
@@ -110,6 +134,8 @@ namespace Tests
                 Assert.Contains("userName TextView \"Test User\"", drawer);
                 Assert.Contains("desc TextView \"Last synced: N/A\"", drawer);
                 Assert.Contains("textViewVersionNumber TextView \"1.0\"", drawer);
+                // The membership the service reports: unpaid, expired when the account was registered.
+                Assert.Contains("textViewSubscriptionDays TextView \"Membership: 0 days\"", drawer);
                 var screens = new[] { "InboxActivity", null, "NutritionActivity", null, "GoalSettingsActivity", "EditProfileActivity", "DeviceManagerActivity", "SettingsActivity" };
                 for (int i = 0; i < screens.Length; i++)
                     if (screens[i] != null)
@@ -124,13 +150,15 @@ namespace Tests
         }
 
         [Fact]
-        public void ProfileTabShowsTheUserAndLogOutEndsAutoLogin()
+        public void ProfileTabShowsTheUserAndTheSavedEditsAndLogOutEndsAutoLogin()
         {
             using (var app = new App())
             {
                 string profile = app.Do("tap profileButton\nscreen");
                 Assert.Contains("UserFullName TextView \"" + app.Name + "\"", profile);
                 Assert.Contains("UserLocation TextView \"Austin, TX\"", profile);
+                profile = app.Do("tap editProfileButton\nwait\ntype cityEditText Eagle\ntype lastNameEditText Moss\ntap saveProfileButton\nwait 2\nscreen");
+                Assert.Contains("UserLocation TextView \"Eagle, TX\"", profile);
                 Assert.Contains("activity: MainActivity", app.Do("tap logoutButton\nwait\nscreen"));
                 Assert.Contains("activity: MainActivity", app.Restart());
             }

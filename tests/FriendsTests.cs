@@ -103,6 +103,8 @@ namespace Tests
                     Assert.Contains("FriendDetailsUnfriendText TextView \"Accept friend request\"", details);
                     Assert.Contains("FriendDetailsUnfriendText TextView \"Remove from friends\"", PhoneSession.Run(phone, "tap FriendDetailsUnfriendButton\nwait 2\nscreen"));
                     Assert.Equal("ann", Service.GetFriends(Sid(bob)).Single().ProfileName);
+                    // The request's card went with the acceptance: its delete answers true and the count drops.
+                    Assert.Contains("notificationsButton Button \"0\"", PhoneSession.Run(phone, "back\nwait 2\nback\nwait 2\nscreen"));
                 }
                 finally
                 {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using GalriVel;
 using Microsoft.AspNetCore.Builder;
 using Phone;
@@ -58,6 +59,14 @@ namespace Tests
                 Devices = new System.Collections.Generic.List<GalriVel.Device>()
             };
             return new ServiceHandler().RegisterUserDevice(user, CallerApps.ObbeTec);
+        }
+
+        /// <summary>Moves an account's registration back by days, as if it had been registered then.</summary>
+        public void Backdate(LoginReturn account, int days)
+        {
+            var service = backend.Services.GetService(typeof(Backend.BackendServer).Assembly.GetType("Backend.Service"));
+            var users = (System.Collections.IDictionary)service.GetType().GetField("users", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+            ((User)users[account.User.UserId.Value]).RegistrationDate = DateTime.UtcNow.AddDays(-days).ToString("yyyy-MM-ddTHH:mm:ss");
         }
 
         /// <summary>Runs the phone's commands one a line and returns what the last one printed.</summary>

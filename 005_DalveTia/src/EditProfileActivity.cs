@@ -98,6 +98,7 @@ namespace DalveTia
                             throw new Exception("Couldn't save your profile. Please try again.");
 
                         GlobalBundle.localUser = edited;
+                        GlobalBundle.isProfileChanged = true;
                         DBUser dbUser = DatabaseHelper.GetCurrentUser();
                         dbUser.ProfileName = username;
                         dbUser.FirstName = firstName;

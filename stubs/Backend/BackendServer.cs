@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -40,12 +41,15 @@ namespace Backend
         {
             var builder = WebApplication.CreateSlimBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            // The service is also registered, for the tests that set up an account's history.
+            var service = new Service();
+            builder.Services.AddSingleton(service);
             var app = builder.Build();
             if (url != null)
                 app.Urls.Add(url);
             else if (string.IsNullOrEmpty(app.Configuration["urls"]))
                 app.Urls.Add("http://127.0.0.1:5080");
-            app.Run(new Service().HandleAsync);
+            app.Run(service.HandleAsync);
             return app;
         }
     }

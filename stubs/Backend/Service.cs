@@ -127,7 +127,8 @@ namespace Backend
             Post("measurements/deleteHydration", "DeleteHydrationResult", DeleteHydrations);
             // Notifications and inbox
             Post("notifications/filtered", "GetFilteredNotificationsResult", FilteredNotifications);
-            Post("notifications/delete", "DeleteNotificationResult", r => notifications.RemoveAll(n => n.NotificationID == r.L("pNotId") && n.TargetUserID == r.Uid) > 0);
+            // A delete answers true for a valid session even when nothing matched: what it names is no longer held.
+            Post("notifications/delete", "DeleteNotificationResult", r => { notifications.RemoveAll(n => n.NotificationID == r.L("pNotId") && n.TargetUserID == r.Uid); return true; });
             Post("notifications/saveNotificationSetting", "SaveNotificationSettingResult", SaveNotificationSetting);
             Get("notifications/getNotificationSetting", "GetNotificationSettingResult", r => notificationSettings.TryGetValue(r.Uid, out var s) ? s : null);
             Post("inbox/all", "GetInboxNotificationsResult", r => inbox.Where(m => m.TargetUserID == r.Uid).OrderByDescending(m => m.NotificationID).Select(m => { m.TimeText = Ago(m.AddedOn); return m; }).ToList());
@@ -339,6 +340,8 @@ namespace Backend
             // A client that sends the metric weight only gets the imperial one worked out (screens read both).
             u.WeightImperial = u.WeightImperial ?? (u.WeightMetric == null ? null : Math.Round(u.WeightMetric.Value * 2.20462m, 1));
             u.RegistrationDate = Now();
+            // The membership is a paid subscription this replacement only reports: unpaid, expired when registered.
+            u.SubscriptionExpiration = u.RegistrationDate;
             u.FriendsFriends = null;
             u.FriendsGroups = null;
             u.GoalsOverview = null;
@@ -1168,16 +1171,16 @@ namespace Backend
 
         object DeleteHydrations(Req r)
         {
-            int removed = 0;
+            // Entries not uploaded yet match nothing here; the delete answers true all the same.
             foreach (var h in r.O<List<Measurement>>("listHydrations"))
             {
                 var start = ParseDate(h.MeasurementStart);
                 var end = ParseDate(h.MeasurementEnd) ?? start;
-                removed += measures.RemoveAll(m => m.M.UserId == r.Uid && m.Start == start && m.End == end
+                measures.RemoveAll(m => m.M.UserId == r.Uid && m.Start == start && m.End == end
                     && (h.MeasurementTypeId == null || m.M.MeasurementTypeId == h.MeasurementTypeId)
                     && (h.ValueMetric == null || m.M.ValueMetric == h.ValueMetric));
             }
-            return removed > 0;
+            return true;
         }
 
         #endregion

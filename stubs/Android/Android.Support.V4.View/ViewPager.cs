@@ -37,7 +37,7 @@ namespace Android.Support.V4.View
         IOnPageChangeListener listener;
         PagerAdapter adapter;
         int offscreenPageLimit = 1;
-        bool populatePosted;
+        bool populatePosted, firstLayout = true;
 
         public ViewPager(Context context) : base(context) { }
 
@@ -160,15 +160,24 @@ namespace Android.Support.V4.View
             }
             adapter.FinishUpdate(this);
             CurrentItem = Math.Clamp(CurrentItem, 0, Math.Max(0, adapter.Count - 1));
+            // Before its first layout the pager makes no pages: the host may still set the current item.
+            if (firstLayout)
+            {
+                SchedulePopulate();
+                return;
+            }
             Populate();
         }
 
+        // The first populate stands for the pager's first layout. The current page is made first, then
+        // its neighbours within the offscreen limit (left, then right), as Android's pager makes them.
         void Populate()
         {
             if (adapter == null)
             {
                 return;
             }
+            firstLayout = false;
             int count = adapter.Count;
             int first = Math.Max(0, CurrentItem - offscreenPageLimit), last = Math.Min(count - 1, CurrentItem + offscreenPageLimit);
             adapter.StartUpdate(this);
@@ -177,7 +186,7 @@ namespace Android.Support.V4.View
                 items.Remove(kv.Key);
                 adapter.DestroyItem(this, kv.Key, kv.Value);
             }
-            for (int i = first; i <= last; i++)
+            foreach (int i in Enumerable.Range(first, Math.Max(0, last - first + 1)).OrderBy(i => i > CurrentItem).ThenBy(i => Math.Abs(i - CurrentItem)))
             {
                 if (!items.ContainsKey(i))
                 {
