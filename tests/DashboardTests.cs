@@ -26,10 +26,15 @@ namespace Tests
 
             public App(params (int Type, decimal[] Values)[] goals) : this(goals, new (short, decimal)[0]) { }
 
-            public App((int Type, decimal[] Values)[] goals, params (short Type, decimal Value)[] measures)
+            public App((int Type, decimal[] Values)[] goals, params (short Type, decimal Value)[] measures) : this(0, goals, measures) { }
+
+            /// <summary>The same, with the account registered the given days before today.</summary>
+            public App(int registeredDaysAgo, (int Type, decimal[] Values)[] goals, params (short Type, decimal Value)[] measures)
             {
                 Dir = Path.Combine(Path.GetTempPath(), "dalvetia-test-" + Name);
                 Login = Session.Register(Name + "@example.com", "secret1", Name);
+                if (registeredDaysAgo > 0)
+                    Session.Backdate(Login, registeredDaysAgo);
                 string sid = Login.Session.SessionId;
                 var service = new ServiceHandler();
                 foreach (var g in goals)
@@ -86,24 +91,11 @@ namespace Tests
         [Fact]
         public void AnAccountFromAnEarlierWeekOpensOnThisWeeksDaysWithTodaysFigures()
         {
-            using (var session = new PhoneSession())
+            using (var app = new App(7, new (int, decimal[])[0], (Steps, 2500m)))
             {
-                var login = session.Register("early@example.com", "secret1", "early");
-                session.Backdate(login, 7);
-                string at = DateTime.Today.ToString("yyyy-MM-ddTHH:mm:ss");
-                new ServiceHandler().RegisterMultipleMeasurements(login.Session.SessionId,
-                    new[] { new Measurement { MeasurementTypeId = Steps, ValueMetric = 2500, MeasurementStart = at, MeasurementEnd = at } }.ToList());
-                var phone = session.StartPhone();
-                try
-                {
-                    string screen = PhoneSession.Run(phone, "tap btnLogin\ntype emailEditText early@example.com\ntype passwordEditText secret1\ntap loginButton\nwait 3\nscreen");
-                    Assert.Contains("Button \"" + DateTime.Today.Day + "\"\n", screen);
-                    Assert.Contains("textViewStepsNumber TextView \"2500\"", screen);
-                }
-                finally
-                {
-                    phone.Stop();
-                }
+                string screen = app.Do("screen");
+                Assert.Contains("Button \"" + DateTime.Today.Day + "\"\n", screen);
+                Assert.Contains("textViewStepsNumber TextView \"2500\"", screen);
             }
         }
 
