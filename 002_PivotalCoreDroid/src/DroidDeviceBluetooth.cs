@@ -108,6 +108,8 @@ namespace Pivotal.Core.Droid
 				try
 				{
 					isConnectedDevice = false;
+					if (currentGatt != null)
+						currentGatt.Close();
 					currentGatt = null;
 					currentConnectGatt = null;
 				}
@@ -219,7 +221,7 @@ namespace Pivotal.Core.Droid
 							/**Device ID and device identifier is null: Choose lastest device */
 							IsFound = true; // set flag to stop scanning
 							StopTimer("InitCharacteristicValueUpdatedEvent");
-							actionDiscoveredDevice(DeviceId);
+							actionDiscoveredDevice(deviceCode);
 						}
 						else
 						{
@@ -1050,12 +1052,12 @@ namespace Pivotal.Core.Droid
 			{
 				try
 				{
-					// currentGatt is closed only while connected; currentConnectGatt is always
-					// closed, and each close is wrapped since the gatt may already be closed.
+					// currentGatt is disconnected only while connected but always closed, as is
+					// currentConnectGatt; each close is wrapped since the gatt may already be closed.
 					if(isConnectedDevice){
 						currentGatt.Disconnect();
-						currentGatt.Close();
 					}
+					currentGatt.Close();
 				}
 				catch (Exception ex)
 				{
