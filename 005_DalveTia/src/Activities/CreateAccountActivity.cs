@@ -1038,7 +1038,7 @@ namespace DalveTia.Activities
         /// <param name="e">E.</param>
         private void OnAddScaleButtonClicked(object sender, EventArgs e)
         {
-            if (this.adapt.IsEnabled)
+            if (this.adapt != null && this.adapt.IsEnabled)
             {
                 this.isScanningScale = true;
                 // deviceCode is cleared so that a device rejected in an earlier scan can be
@@ -1068,7 +1068,7 @@ namespace DalveTia.Activities
         /// <param name="e">E.</param>
         private void OnAddBandButtonClicked(object sender, EventArgs e)
         {
-            if (this.adapt.IsEnabled)
+            if (this.adapt != null && this.adapt.IsEnabled)
             {
                 this.isScanningBand = true;
                 this.deviceCode = string.Empty;
