@@ -274,6 +274,8 @@ namespace DalveTia.Activities
         {
             // The selection is taken on the UI thread before the background work starts, so
             // changes made afterwards are not deleted.
+            if (adapter == null)
+                return;
             var selectedItems = adapter.GetSelectedItems();
             Task.Factory.StartNew(() =>
             {
@@ -295,6 +297,8 @@ namespace DalveTia.Activities
 
         private void MarkButtonOnClick(object sender, EventArgs eventArgs)
         {
+            if (adapter == null)
+                return;
             var selectedItems = adapter.GetSelectedItems();
             Task.Factory.StartNew(() =>
             {
