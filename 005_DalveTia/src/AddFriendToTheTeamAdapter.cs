@@ -59,27 +59,21 @@ namespace DalveTia
 			addFriend.Tag = position;
 			processingClickAddFriend = false;
 
-			// Grey marks the row as not selected in invite mode, and blue marks it as selected in
-			// remove mode. The click handler swaps these colours when it toggles a row.
+			// In invite mode grey marks an unselected row and blue a selected one; remove mode uses
+			// the reverse. The click handler swaps these colours when it toggles a row.
+			bool selected = dbFriends != null && ((AddFriendsToTeam)context).friendsToAddToTheTeam.Contains(dbFriends[position].UserId.ToString());
 			if (!((AddFriendsToTeam)context).isRemoveFriends)
-				addFriend.SetColorFilter(new Color(200, 200, 205));
+				addFriend.SetColorFilter(selected ? new Color(90, 200, 250) : new Color(200, 200, 205));
 			else
-				addFriend.SetColorFilter(new Color(90, 200, 250));
+				addFriend.SetColorFilter(selected ? new Color(200, 200, 205) : new Color(90, 200, 250));
 
-			// In invite mode, a friend who is already selected gets a disabled icon and no click
-			// handler.
-			if (dbFriends != null && ((AddFriendsToTeam)context).friendsToAddToTheTeam.Contains(dbFriends[position].UserId.ToString())
-				&& !((AddFriendsToTeam)context).isRemoveFriends)
-			{
-				view.FindViewById<ImageView>(Resource.Id.addFriendLogo).Enabled = false;
-			}
-			else if (((AddFriendsToTeam)context).isRemoveFriends || !((AddFriendsToTeam)context).friendsToAddToTheTeam.Contains(dbFriends[position].UserId.ToString()))
-			{
-				// Recycled views keep their handlers, so the handler is removed before it is added
-				// again, to avoid attaching it twice.
-				addFriend.Click -= AddFriendToTheTeamClick;
-				addFriend.Click += AddFriendToTheTeamClick;
-			}
+			// Every row keeps an enabled icon and the click handler, so a selected friend can be
+			// deselected.
+			addFriend.Enabled = true;
+			// Recycled views keep their handlers, so the handler is removed before it is added
+			// again, to avoid attaching it twice.
+			addFriend.Click -= AddFriendToTheTeamClick;
+			addFriend.Click += AddFriendToTheTeamClick;
 
 			return view;
 		}
