@@ -31,6 +31,7 @@ namespace DalveTia
         private ListView listViewSearch;
         private Android.Widget.Button cancelSearchButton;
         private int offset = 0;
+        private int searchVersion = 0;
         private LinearLayout loadMoreLinearLayout;
         private TextView loadMoreTextView;
         private ImageView searchSpinner;
@@ -170,7 +171,7 @@ namespace DalveTia
                                 RunOnUiThread(() => UpdateList(resultSearchTemp, true, true));
                             }
                             catch (Exception){
-
+                                RunOnUiThread(() => TurnSpinnerOff());
                             }
                         }); 
                     }
@@ -197,10 +198,11 @@ namespace DalveTia
         private void SearchProfiles(object sender, System.EventArgs args)
         {
 
-            // With no network, only a dialog is shown. The spinner that the caller started keeps
-            // running.
+            // With no network, the spinner that the caller started is stopped and a dialog is
+            // shown.
             if (!HelperMethods.IsNetworkConnectionOn(this))
             {
+                SearchFailed(sender);
                 RunOnUiThread(() =>
                    {
                        Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(this);
@@ -218,6 +220,8 @@ namespace DalveTia
             {
                 if (searchEditText.Text != string.Empty)
                 {
+                    int version = ++searchVersion;
+                    string query = searchEditText.Text;
                     Task.Factory.StartNew(() =>
                    {
                        try
@@ -225,7 +229,7 @@ namespace DalveTia
                            ProfileFilter resultFilter = new ProfileFilter()
                            {
                                ExcludedUserID = GlobalBundle.localUser.UserId.Value,
-                               TheString = searchEditText.Text,
+                               TheString = query,
                                CallerApp = 1,
                                WindowSize = windowSize,
                                WindowOffset = offset
@@ -237,12 +241,12 @@ namespace DalveTia
                            // TextView adds the next page.
                            if (resultSearchTemp != null)
                                if(sender.GetType() == typeof(EditText))
-                                   RunOnUiThread(() => UpdateList(resultSearchTemp, true, true));
-                               else RunOnUiThread(() => UpdateList(resultSearchTemp, false, false));
+                                   RunOnUiThread(() => { if (version == searchVersion) UpdateList(resultSearchTemp, true, true); });
+                               else RunOnUiThread(() => { if (version == searchVersion) UpdateList(resultSearchTemp, false, false); });
                        }
                        catch (Exception)
                        {
-
+                           RunOnUiThread(() => { if (version == searchVersion) SearchFailed(sender); });
                        }
                    });
                 }
@@ -384,7 +388,7 @@ namespace DalveTia
             // taps it is 3.
             offset++;
             // Disabled until UpdateList runs, so repeated taps cannot request the same page twice.
-            // A failed request leaves it disabled.
+            // A failed request enables it again.
             loadMoreTextView.Enabled = false;
             SearchProfiles(sender, e);
         }
@@ -400,6 +404,12 @@ namespace DalveTia
         {
             searchSpinner.ClearAnimation();
             loadingRelativeLayout.Visibility = ViewStates.Gone;
+        }
+        private void SearchFailed(object sender)
+        {
+            if (sender.GetType() != typeof(EditText)) offset--;
+            loadMoreTextView.Enabled = true;
+            TurnSpinnerOff();
         }
 
     }
