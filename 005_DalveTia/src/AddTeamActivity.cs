@@ -158,6 +158,9 @@ namespace DalveTia
 									});
 								}
 							} catch (Exception) {
+								RunOnUiThread (() => {
+									TurnSpinnerOff ();
+								});
 
 							}
 						});
@@ -178,10 +181,11 @@ namespace DalveTia
 		/// </summary>
 		private void SearchTeams (object sender, EventArgs e) {
 			if (searchEditText.Text != string.Empty) {
+				string query = searchEditText.Text;
 				Task.Factory.StartNew (() => {
 					try {
 						GroupFilter filter = new GroupFilter ();
-						filter.TheString = this.searchEditText.Text;
+						filter.TheString = query;
 						filter.CallerApp = (byte)GlobalBundle.CallerApp;
 						filter.WindowOffset = this.offset;
 						filter.WindowSize = this.windowSize;
@@ -189,6 +193,8 @@ namespace DalveTia
 						var resultSearchTemp = ServiceHandler.Instance.SearchGroups (GlobalBundle.session.SessionId, filter);
 						if (resultSearchTemp != null) {
 							RunOnUiThread (() => {
+								if (query != searchEditText.Text)
+									return;
 								if (sender.GetType () == typeof(EditText)) {
 									UpdateList (resultSearchTemp, true, true);
 								} else {
@@ -197,6 +203,12 @@ namespace DalveTia
 							});
 						}
 					} catch (Exception) {
+						RunOnUiThread (() => {
+							if (sender.GetType () != typeof(EditText))
+								offset--;
+							loadMoreTextView.Enabled = true;
+							TurnSpinnerOff ();
+						});
 
 					}
 				});
@@ -400,6 +412,12 @@ namespace DalveTia
 			HelperMethods.DisplayImage (item.ImageResource, Resource.Id.teamImageItemSearch, view, false);
 
 			// set the icons depending on the types of goals the team has 
+			view.FindViewById<ImageView> (Resource.Id.imageTimeAddTeamItem).SetImageDrawable (null);
+			view.FindViewById<ImageView> (Resource.Id.imageSmileyFaceAddTeamItem).SetImageDrawable (null);
+			view.FindViewById<ImageView> (Resource.Id.imageSponsorAddTeamItem).SetImageDrawable (null);
+			view.FindViewById<ImageView> (Resource.Id.imageRecurringAddTeamItem).SetImageDrawable (null);
+			view.FindViewById<ImageView> (Resource.Id.imageDonationAddTeamItem).SetImageDrawable (null);
+			view.FindViewById<ImageView> (Resource.Id.imageLiveAddTeamItem).SetImageDrawable (null);
 			if (item.GoalSettings != null) {
 				if (item.GoalSettings.Contains ((byte)GoalType.Time)) {
 					view.FindViewById<ImageView> (Resource.Id.imageTimeAddTeamItem).SetImageResource (Resource.Drawable.StopWatch);
