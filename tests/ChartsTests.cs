@@ -72,6 +72,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AStepsDayAboveTheGoalRaisesTheChartsScaleAboveIt()
+        {
+            using (var session = new PhoneSession())
+            {
+                var phone = LoggedIn(session, null, out _, (Steps, 12500m));
+                try
+                {
+                    string chart = PhoneSession.Run(phone, "tap progress_bar_steps\nwait 3\nscreen");
+                    // 12500 gives a scale of 16000 in quarters; the labelled lines are its lower three.
+                    Assert.Contains("textView3 TextView \"8000\"", chart);
+                    Assert.Contains("textView5 TextView \"12000\"", chart);
+                }
+                finally
+                {
+                    phone.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void DeletingTodaysWaterRemovesItFromTheListTheDatabaseAndTheService()
         {
             using (var session = new PhoneSession())

@@ -68,7 +68,7 @@ namespace DalveTia
                     chartMaxValue = Convert.ToInt32(MaxGoal.ToString().Substring(0, 2));
                 }
                 var closestDivisible = FindClosestDivisible(chartMaxValue);
-                MaxChartValue = MaxValue(closestDivisible, length);
+                MaxChartValue = MaxValue(closestDivisible, length, MaxGoal);
                 // MaxValue keeps MaxChartValue a multiple of DevidedByValue, so this division is
                 // exact. Example: goal 8000 gives 80, divisor 5, max 8000, offset 1600.
                 Offset = MaxChartValue / DevidedByValue;
@@ -92,7 +92,7 @@ namespace DalveTia
                     chartMaxValue = Convert.ToInt32(MaxGoal.ToString().Substring(0, 2));
                 }
                 var closestDivisible = backgroundChartFragment.FindClosestDivisible(chartMaxValue);
-                backgroundChartFragment.MaxChartValue = backgroundChartFragment.MaxValue(closestDivisible, length);
+                backgroundChartFragment.MaxChartValue = backgroundChartFragment.MaxValue(closestDivisible, length, MaxGoal);
                 backgroundChartFragment.Offset = backgroundChartFragment.MaxChartValue / backgroundChartFragment.DevidedByValue;
             }
 
@@ -141,6 +141,7 @@ namespace DalveTia
                 // Layouts are hidden or shown so the visible line count matches the divisor, and
                 // labels climb by Offset from ChartValue. Line 1 is never written here, and line 5
                 // always gets the top value.
+                ChartValue = 0;
                 switch (DevidedByValue)
                 {
                     case 4:
@@ -239,20 +240,24 @@ namespace DalveTia
             return value;
         }
         /// <summary>
-        /// Multiplies by 10 until the digit count matches the goal's. Example: 80 with length 4
-        /// becomes 8000; a value already as long, such as 12 with length 3 from goal 100, is
-        /// returned as is.
+        /// Multiplies by 10 until the digit count matches the goal's, after raising the value by
+        /// the divisor until that is not below the goal, as ChartHelper.GetMaxChartValue does.
+        /// Example: 80 with length 4 becomes 8000; 12 with length 4 from 1234 rises to 16 and
+        /// becomes 1600.
         /// </summary>
-        private int MaxValue(int value, int length)
+        private int MaxValue(int value, int length, int maxGoal)
         {
-            if (value.ToString().Length < length)
+            // A two-digit prefix that rounded up to 100 gained a digit, so the target gains one too.
+            if (value.ToString().Length > 2)
             {
-                while (!(value.ToString().Length == length))
-                {
-                    value = value * 10;
-                }
+                length++;
             }
-            return value;
+            int scale = 1;
+            for (int i = value.ToString().Length; i < length; i++)
+                scale *= 10;
+            while ((long)value * scale < maxGoal)
+                value += DevidedByValue;
+            return value * scale;
         }
 
         /// <summary>
@@ -277,7 +282,7 @@ namespace DalveTia
                     chartMaxValue = Convert.ToInt32(MaxGoal.ToString().Substring(0, 2));
                 }
                 var closestDivisible = FindClosestDivisible(chartMaxValue);
-                MaxChartValue = MaxValue(closestDivisible, length);
+                MaxChartValue = MaxValue(closestDivisible, length, MaxGoal);
                 Offset = MaxChartValue / DevidedByValue;
             }
             try
