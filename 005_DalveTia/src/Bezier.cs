@@ -34,7 +34,7 @@ namespace DalveTia
             Point point1 = new Point(10,20);
             Point point2 = new Point(500,100);
 
-            middle.Set((point1.X + point2.X) / 2 , (point1.Y+point2.X)/2);
+            middle.Set((point1.X + point2.X) / 2 , (point1.Y+point2.Y)/2);
 
             path.Reset();
             path.MoveTo(point1.X , point1.Y);
