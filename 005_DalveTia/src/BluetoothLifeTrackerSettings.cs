@@ -46,7 +46,7 @@ namespace DalveTia
         private bool wroteImperial;
         /// <summary>
         /// Passed to the settings packet when services are found; only ScanAndWrite takes a reset
-        /// argument, and it does not store it here.
+        /// argument, and it stores it here.
         /// </summary>
         private bool reset = false;
 
@@ -159,8 +159,9 @@ namespace DalveTia
         /// </summary>
         public void ScanAndWrite(bool reset = false)
         {
-            // The reset flag comes from the argument, not the field, so the packet built later in
-            // DiscoveredServiceEvent can differ.
+            // The reset flag from the argument is kept in the field, so the packet built later in
+            // DiscoveredServiceEvent uses the same value.
+            this.reset = reset;
             byte[] settingsForLifeTracker = BluetoothHelper.GetSettingsForLifeTracker(Height, Weight, AlarmHour, AlarmMinute, AlarmDays, ActiveAlarmStartHour, ActiveAlarmEndHour, ActiveAlarmDays, ActiveAlarmInterval, IntelligentAwakeInterval, reset, this.DistanceValue);
             byte[] settingsForUnits;
             // The band's clock format follows the phone's 12/24-hour setting.
@@ -293,8 +294,9 @@ namespace DalveTia
             this.connectedFlag = true;
             BluetoothLEManager.Current.StopScanningForDevices();
             System.Console.WriteLine("Device has been connected!");                       
-            // InitializeBLEManager already adds this handler. Adding it again here means each
-            // discovery can run more than once and start more than one write.
+            // InitializeBLEManager already adds this handler. It is removed first so that it is
+            // attached only once.
+            BluetoothLEManager.Current.ServiceDiscovered -= DiscoveredServiceEvent;
             BluetoothLEManager.Current.ServiceDiscovered += DiscoveredServiceEvent;
 
             BluetoothGatt gatt;
@@ -369,8 +371,9 @@ namespace DalveTia
                 handelWriteFailed(1);
                 return;
             }
-            // Added on every service discovery, so a repeated discovery adds a second handler and
-            // writes each packet again.
+            // Removed before it is added on every service discovery, so a repeated discovery keeps
+            // a single handler.
+            BluetoothLEManager.Current.WroteCharacteristicValue -= WroteCharacteristicValueEvent;
             BluetoothLEManager.Current.WroteCharacteristicValue += WroteCharacteristicValueEvent;
             this.settingsCharacteristic = characterisitc;
 
