@@ -41,13 +41,13 @@ namespace DalveTia
 		}
 
 		/// <summary>
-		/// The raw measure specs are passed straight to SetMeasuredDimension, so the view reports
-		/// the packed spec values as its size rather than decoded pixel sizes.
+		/// The measure specs are decoded to pixel sizes before being passed to
+		/// SetMeasuredDimension.
 		/// </summary>
 		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
 		{
 			base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
-			SetMeasuredDimension(widthMeasureSpec, heightMeasureSpec);
+			SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
 		}
 
 		protected override void OnDraw(Canvas canvas)
