@@ -115,11 +115,11 @@ namespace DalveTia
 		}
 
 		/// <summary>
-		/// Rounds the largest goal or value up to a tidy axis maximum with the same digit count.
+		/// Rounds the largest goal or value up to a tidy axis maximum at or above it.
 		/// Uses the first digit, or the first two when the number starts with 1 or has three or
 		/// more digits. 1234 -&gt; 12, divisible by 4 and 3, and 5 is checked first but 12 % 5 is
-		/// 2, so 4 is taken; 12 stays 12 and is scaled to 1200. 87 -&gt; 87, divisible by 3, stays
-		/// 87. Zero or a negative input makes the substring parse fail or throw.
+		/// 2, so 4 is taken; 12 rises to 16 so that it is scaled to 1600. 87 -&gt; 8, divisible by 4,
+		/// rises to 12 and is scaled to 120. Zero or a negative input makes the substring parse fail or throw.
 		/// </summary>
 		public static int GetMaxChartValue(int MaxGoalAndValue)
 		{
@@ -148,19 +148,18 @@ namespace DalveTia
 				divider = divisibles.FirstOrDefault (div => div.Value == maxDivisible).Key;
 			}
 
+			int scale = 1;
+			for (int i = firstNumber.ToString ().Length; i < length; i++)
+				scale *= 10;
+
 			int answer = firstNumber;
 
-			while (answer % divider != 0)
+			while (answer % divider != 0 || (long)answer * scale < MaxGoalAndValue)
 				answer++;
 
-			// Scales back to the input's digit count. 1234 gives 12 and then 1200, which can come
-			// out below the input.
-			if (answer.ToString ().Length < length) {
-
-				while (answer.ToString ().Length != length) {
-					answer = answer * 10;
-				}
-			}
+			// Scales back by the digits dropped from the input. 1234 gives 16 and then 1600, which
+			// is not below the input.
+			answer = answer * scale;
 
 			return answer;		
 		}
