@@ -22,9 +22,10 @@ namespace DalveTia
             if (user == null)
                 return null;
 
+            var birthDate = HelperMethods.StringToDateTime(user.DateOfBirth);
             DBUser result = new DBUser()
             {
-                Age = DateTime.Now.Year - HelperMethods.StringToDateTime(user.DateOfBirth).Year,
+                Age = DateTime.Today.Year - birthDate.Year - (birthDate.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - birthDate.Year)) ? 1 : 0),
                 Email = user.Email,
                 FirstName = user.FirstName,
                 LastName = user.LastName,

@@ -163,11 +163,11 @@ namespace DalveTia
 								DateTime dob;
 								DateTime.TryParse (user.DateOfBirth, out dob);
 								if (dob.Year > 1) {
-									age = DateTime.Now.Year - dob.Year;
+									age = DateTime.Today.Year - dob.Year - (dob.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - dob.Year)) ? 1 : 0);
 								}
 							}
-							// Age counts calendar years only. Someone born in December 1990 is 34
-							// for all of 2024. When the date of birth is missing or cannot be
+							// A birthday later this year is not counted yet. Someone born in December
+							// 1990 is 33 until then in 2024. When the date of birth is missing or cannot be
 							// parsed, age stays 1. A failed TryParse leaves DateTime.MinValue,
 							// whose Year is 1.
 							bool isMetric = UserDefaultsHelper.GetMeasurementUnit () != "Imperial";

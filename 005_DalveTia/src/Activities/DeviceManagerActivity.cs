@@ -975,8 +975,8 @@ namespace DalveTia.Activities
                     User globalUser = GlobalBundle.localUser;
                     // Age defaults to 1 when the birth date is empty or unparsable. A failed
                     // TryParse leaves DateTime.MinValue, whose year is 1, and the check below
-                    // skips it. Age counts calendar years only, so a birth in December 1990 read
-                    // in January 2020 gives 30.
+                    // skips it. A birthday later this year is not counted yet, so a birth in
+                    // December 1990 read in January 2020 gives 29.
                     int currentAge = 1;
 
                     if (!string.IsNullOrEmpty(globalUser.DateOfBirth))
@@ -986,7 +986,7 @@ namespace DalveTia.Activities
 
                         if (birthday.Year > 1)
                         {
-                            currentAge = DateTime.Now.Year - birthday.Year;
+                            currentAge = DateTime.Today.Year - birthday.Year - (birthday.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - birthday.Year)) ? 1 : 0);
                         }
                     }
 

@@ -285,8 +285,8 @@ namespace DalveTia.Fragments
                 {
                     var currentUser = GlobalBundle.localUser;
 
-                    // Age stays 1 when the birth date is missing or will not parse. It is counted
-                    // in calendar years only, so a birthday later this year adds one.
+                    // Age stays 1 when the birth date is missing or will not parse. A birthday
+                    // later this year is not counted yet.
                     var age = 1;
 
                     if (!string.IsNullOrEmpty(currentUser.DateOfBirth))
@@ -296,7 +296,7 @@ namespace DalveTia.Fragments
 
                         if (birthdayDate.Year > 1)
                         {
-                            age = DateTime.Now.Year - birthdayDate.Year;
+                            age = DateTime.Today.Year - birthdayDate.Year - (birthdayDate.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - birthdayDate.Year)) ? 1 : 0);
                         }
                     }
 
@@ -359,7 +359,7 @@ namespace DalveTia.Fragments
 
                                 if (birthdayDate.Year > 1)
                                 {
-                                    age = DateTime.Now.Year - birthdayDate.Year;
+                                    age = DateTime.Today.Year - birthdayDate.Year - (birthdayDate.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - birthdayDate.Year)) ? 1 : 0);
                                 }
                             }
 
