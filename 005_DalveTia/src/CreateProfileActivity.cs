@@ -132,7 +132,7 @@ namespace DalveTia
 
             // The text is read on the UI thread before the task starts, because the background
             // thread must not touch views.
-            var email = emailTextView.Text;
+            var email = emailTextView.Text.Trim();
             
             // A Clear mask blocks touches while the HUD shows; every branch below dismisses it on
             // the UI thread.
