@@ -92,7 +92,7 @@ namespace DalveTia
                     dbUser.Password = GlobalBundle.login.OtherTruth;
                     DatabaseHelper.InsertOrUpdateUser(dbUser);
 
-                    var devices = loginReturn.User.Devices;
+                    var devices = loginReturn.User.Devices ?? new List<GalriVel.Device>();
                     DatabaseHelper.DeleteAllDevices();
                     foreach (var device in devices)
                     {

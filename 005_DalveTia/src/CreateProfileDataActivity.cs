@@ -558,7 +558,7 @@ namespace DalveTia
 							DBUser dbUser = loginReturn.User.ToDBContract();
 							dbUser.Password = GlobalBundle.newUser.Password;
 							DatabaseHelper.InsertOrUpdateUser(dbUser);
-							List<GalriVel.Device> devices = loginReturn.User.Devices;
+							List<GalriVel.Device> devices = loginReturn.User.Devices ?? new List<GalriVel.Device>();
 							foreach (GalriVel.Device device in devices)
 							{
 								DbDevice dbDevice = device.ToDBContract();
