@@ -155,8 +155,9 @@ namespace DalveTia
 							MsgBoardLocked = FindViewById<Switch> (Resource.Id.lockSwitch).Checked
 						};
 						// The return value doubles as an id and a status: -1 is treated as
-						// failure, 409 as a name clash, 403 falls through both branches and ends
-						// with no message and the progress overlay still shown.
+						// failure, 409 as a name clash. 403 falls through both branches, because
+						// the session-expired handler has already dismissed the overlay and told
+						// the user.
 						int populationID = ServiceHandler.Instance.RegisterGroup (GlobalBundle.session.SessionId, population);
 						if (populationID == -1) {
 							throw new Exception ("Service error, team can not saved!");
@@ -332,9 +333,17 @@ namespace DalveTia
 		{
 			if ((requestCode == PickImageId) && (resultCode == Result.Ok) && (data != null)) {
 				Android.Net.Uri uri = data.Data;
-				// The picked image is decoded at full size before resizing; the 1200 limit only
-				// applies after decoding.
-				Bitmap m_bitmap = BitmapFactory.DecodeStream (ContentResolver.OpenInputStream (uri));
+				// The picked image is decoded subsampled, keeping at least 1200 on its longer side,
+				// and then resized to the 1200 limit.
+				var opts = new BitmapFactory.Options { InJustDecodeBounds = true };
+				using (var boundsStream = ContentResolver.OpenInputStream (uri))
+					BitmapFactory.DecodeStream (boundsStream, null, opts);
+				int sample = 1;
+				while (Math.Max (opts.OutWidth, opts.OutHeight) / (sample * 2) >= 1200)
+					sample *= 2;
+				opts.InJustDecodeBounds = false;
+				opts.InSampleSize = sample;
+				Bitmap m_bitmap = BitmapFactory.DecodeStream (ContentResolver.OpenInputStream (uri), null, opts);
 				m_bitmap = HelperMethods.getResizedBitmap (m_bitmap, 1200);
 
 				SetProfileBitmap (m_bitmap);

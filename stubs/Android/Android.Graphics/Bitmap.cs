@@ -85,6 +85,26 @@ namespace Android.Graphics
             }
         }
 
+        public class Options : Java.Lang.Object
+        {
+            public bool InJustDecodeBounds { get; set; }
+            public int InSampleSize { get; set; }
+            public int OutWidth { get; set; }
+            public int OutHeight { get; set; }
+        }
+
+        // Sets the options' full size; with InJustDecodeBounds returns no bitmap, else one InSampleSize times smaller.
+        public static Bitmap DecodeStream(Stream stream, Rect outPadding, Options opts)
+        {
+            var bitmap = DecodeStream(stream);
+            if (bitmap == null || opts == null)
+                return bitmap;
+            opts.OutWidth = bitmap.Width;
+            opts.OutHeight = bitmap.Height;
+            int sample = Math.Max(1, opts.InSampleSize);
+            return opts.InJustDecodeBounds ? null : new Bitmap(bitmap.Width / sample, bitmap.Height / sample, bitmap.Encoded);
+        }
+
         // Finds the app's Resources/drawable*/NAME.* image embedded in the app assembly.
         public static Bitmap DecodeResource(Resources res, int id)
         {
