@@ -271,9 +271,8 @@ namespace DalveTia
             UserAverageData.AvgSleep.VSweekBefore = (int)(sleep2.Where(d => d != 0).ToList().DefaultIfEmpty(0).ToList().Average());
 
             var weight2 = weekBefore.DisplayData.Select(ddd => ddd.Weight.MeasurementValue).ToList().DefaultIfEmpty(0).ToList();
-            // This assigns AvgWeight.WeekAverage from the previous week and replaces the value set
-            // from the current week above.
-            UserAverageData.AvgWeight.WeekAverage = (int)(weight2.Where(d => d != 0).ToList().DefaultIfEmpty(0).ToList().Average());
+            // This assigns AvgWeight.VSweekBefore from the previous week's non-zero days.
+            UserAverageData.AvgWeight.VSweekBefore = (int)(weight2.Where(d => d != 0).ToList().DefaultIfEmpty(0).ToList().Average());
 
             return UserAverageData;
         }
