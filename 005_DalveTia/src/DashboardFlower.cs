@@ -171,6 +171,7 @@ namespace DalveTia
 				progressBarHydration.SetCircleAnimation(progress.HydrationAngle, true);
 				progressBarActivity.SetProgress(progress.ActivityAngle);
 				progressBarActivity.SetCircleAnimation(progress.ActivityAngle, true);
+				progressBarWeight.SetProgress(progress.WeightAngle);
 				progressBarNutrition.SetProgress(progress.NutritionAngle);
 				progressBarNutrition.SetCircleAnimation(progress.NutritionAngle, true);
                 progressBarSteps.SetProgress(progress.StepsAngle);
@@ -209,9 +210,12 @@ namespace DalveTia
                 rootView = inflater.Inflate (Resource.Layout.Flower, container, false);
             }
 
-			// With no progress supplied, today's progress is loaded. dyOfWeek still holds its
-			// default value here unless NewInstance or resetValues ran first.
+			// With no progress supplied, today's progress is loaded. If no day was supplied,
+			// dyOfWeek is set to today so the score below matches the loaded progress.
 			if(progress == null){
+				if (dyOfWeek == default(DateTime)) {
+					dyOfWeek = DateTime.Now;
+				}
 				progress = HelperMethods.getProgress (DateTime.Now);
 			}
 
@@ -309,8 +313,9 @@ namespace DalveTia
 			myResultsNumber = (TextView)rootView.FindViewById(Resource.Id.textViewMyResultsNumber);
             nutritionNumber = (TextView)rootView.FindViewById(Resource.Id.textViewNutritionNumber);
             helpButton = rootView.FindViewById<ImageView>(Resource.Id.tooltip_button);
-            // Subscribed each time the views are initialized. A reused rootView gains another
-            // handler on every OnCreateView.
+            // Subscribed each time the views are initialized. Any earlier subscription is removed
+            // first, so a reused rootView keeps a single handler.
+            helpButton.Click -= OnHelpButtonClick;
             helpButton.Click += OnHelpButtonClick;
 
 			weightLabel = rootView.FindViewById<TextView>(Resource.Id.weight_label);
