@@ -120,10 +120,12 @@ namespace DalveTia
 				var measurementsInDb = connection.Query<DbMeasurement> ("SELECT * FROM DbMeasurement");
 				// Query returns a list, so this check passes even for an empty table; existing
 				// rows are always cleared before the new set is inserted.
-				if (measurementsInDb != null) {
-					connection.DeleteAll<DbMeasurement> ();
-				}
-				connection.InsertAll (measurements);
+				connection.RunInTransaction (() => {
+					if (measurementsInDb != null) {
+						connection.DeleteAll<DbMeasurement> ();
+					}
+					connection.InsertAll (measurements);
+				});
 				connection.Close ();
 			} catch (Exception ex) {
 
