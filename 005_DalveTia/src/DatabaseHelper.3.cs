@@ -419,14 +419,15 @@ namespace DalveTia
         /// <summary>
         /// Bulk merge inside one transaction. An existing row is overwritten only when the incoming
         /// SynchronizationTime is strictly newer, so replaying older data never overwrites newer
-        /// values. It returns false on any error, and in that case the transaction is neither
-        /// committed nor rolled back here.
+        /// values. It returns false on any error, and in that case the transaction is rolled
+        /// back and the connection is closed.
         /// </summary>
         public static bool InsertMeasurements(List<DbMeasurement> newMeasurements)
         {
+            SQLiteConnection db = null;
             try
             {
-                var db = new SQLiteConnection(connectionString, false);
+                db = new SQLiteConnection(connectionString, false);
                 db.BeginTransaction();
                 foreach (DbMeasurement item in newMeasurements)
                 {
@@ -504,6 +505,11 @@ namespace DalveTia
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                if (db != null)
+                {
+                    db.Rollback();
+                    db.Close();
+                }
             }
             return false;
         }
