@@ -92,8 +92,8 @@ namespace DalveTia
 
             DateTime dayBefore = currentDate.AddDays(-1).Date;
             
-            // Only records starting on or after the day before are candidates for the evening run.
-            List<DbMeasurement> sleeps = (measurements.Where((s) => s.MeasurementStart >= dayBefore)).ToList();
+            // Only records starting on the day before are candidates for the evening run.
+            List<DbMeasurement> sleeps = (measurements.Where((s) => s.MeasurementStart >= dayBefore && s.MeasurementStart < currentDate.Date)).ToList();
 
             foreach (DbMeasurement measurement in newMeasurement)
             {
