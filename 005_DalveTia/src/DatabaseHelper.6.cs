@@ -194,11 +194,13 @@ namespace DalveTia
 		public static void InsertOrUpdateStepEntry(DbStepEntry item)
 		{
 			// Failures are swallowed, so the caller cannot tell whether the row was written.
-			// Despite the method name, this path only inserts and never updates.
+			// The table has no primary key, so the row of the item's day, as GetStepEntry finds it,
+			// is updated; when no row matches, the item is inserted.
 			try
 			{
 				var connection = new SQLiteConnection(connectionString, false);
-				connection.Insert(item, typeof(DbStepEntry));
+				if (connection.Execute("UPDATE DbStepEntry SET Steps=? WHERE strftime('%Y-%m-%d',Date)=?", item.Steps, item.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)) == 0)
+					connection.Insert(item, typeof(DbStepEntry));
 				connection.Close ();
 
 			} 
