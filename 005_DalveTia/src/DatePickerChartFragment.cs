@@ -208,8 +208,8 @@ namespace DalveTia
             chartNameView.Text = chartName;
 
             // A render still in progress gets its token cancelled before a new source replaces it.
-            // The task body never reads the token, so the older task can still finish and post its
-            // own chart.
+            // The task body checks its token, so the older task neither stores its data nor posts
+            // its own chart.
             if (t != null 
                 && !t.IsCanceled 
                 && !t.IsCompleted 
@@ -218,14 +218,20 @@ namespace DalveTia
             }
             tokenSource = new CancellationTokenSource ();
             token = tokenSource.Token;
+            var ct = token;
 
             t = Task.Factory.StartNew (() => {
                 try {
-                    weekDisplayData = DatabaseHelper.GetWeeklyDisplayData(week.days[0]);
+                    var data = DatabaseHelper.GetWeeklyDisplayData(week.days[0]);
+                    if (ct.IsCancellationRequested)
+                        return;
+                    weekDisplayData = data;
                     // Checked on the worker thread because the activity may have finished while
                     // the database was being read.
                     if (Activity != null && !Activity.IsFinishing && !Activity.IsDestroyed)
                         Activity.RunOnUiThread (() => {
+                            if (ct.IsCancellationRequested)
+                                return;
                             switch (chartName) {
                                 case "Activity":
                                     DisplayChart (ActivityChartFragment.NewInstance (date, weekDisplayData));

@@ -477,13 +477,16 @@ namespace DalveTia
 					tokenSource = new CancellationTokenSource();
 					token = tokenSource.Token;
 					
-					// The token is passed only to StartNew, so cancelling stops a render that has
-					// not started yet; once the body runs it always finishes and posts its UI
-					// update, which can overwrite a newer date.
+					// The task body checks its token, so an older render neither stores its
+					// progress nor posts its UI update over a newer date.
+					var ct = token;
 					t = Task.Factory.StartNew(() =>
 					{
 						var goals = DatabaseHelper.GetGoalValuesForDate(date);
-						this.dbProgress = DatabaseHelper.GetDailyProgress(date, goals, null);
+						var dailyProgress = DatabaseHelper.GetDailyProgress(date, goals, null);
+						if (ct.IsCancellationRequested)
+							return;
+						this.dbProgress = dailyProgress;
 						
 						this.progress = new FlowerProgress(this.dbProgress);
 						// The fragment or its activity can be gone by the time the background load
@@ -495,7 +498,7 @@ namespace DalveTia
 							{
 								// The fragment may have been detached between posting and running
 								// on the UI thread.
-								if(this.FragmentManager == null) return;
+								if(this.FragmentManager == null || ct.IsCancellationRequested) return;
 
 								// Looking up by tag first lets a fragment that survived recreation
 								// be reused instead of creating a duplicate card.
