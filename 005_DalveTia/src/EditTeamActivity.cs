@@ -66,6 +66,8 @@ namespace DalveTia
             AndHUD.Shared.Show(this, "Loading...", -1, MaskType.Clear, null, null);
             Thread goalSettingThread = new Thread(new ThreadStart(() =>
             {
+                try
+                {
                 // Runs off the UI thread because it is a blocking service call. Until it
                 // completes, editTeamGoalSettings may be null or hold a previous list.
                 GlobalBundle.editTeamGoalSettings = ServiceHandler.Instance.GetPopulationsGoalSettings(GlobalBundle.session.SessionId, GlobalBundle.teamToEditPopulation.PopulationId.ToString());
@@ -73,6 +75,8 @@ namespace DalveTia
                 {
                     teamGoalsTextView.Text = GlobalBundle.editTeamGoalSettings.Count.ToString() + " selected";
                 }));
+                }
+                catch { }
             }));
             goalSettingThread.Start();
             this.RunOnUiThread((() =>
@@ -407,7 +411,16 @@ namespace DalveTia
             if (requestCode != PickImageId || resultCode != Result.Ok || data == null )
                 return;
             Android.Net.Uri uri = data.Data;
-            Bitmap newImageBitmap = BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(uri));
+            // The picked image is decoded subsampled, keeping at least 1200 on its longer side.
+            var opts = new BitmapFactory.Options { InJustDecodeBounds = true };
+            using (var boundsStream = ContentResolver.OpenInputStream(uri))
+                BitmapFactory.DecodeStream(boundsStream, null, opts);
+            int sample = 1;
+            while (Math.Max(opts.OutWidth, opts.OutHeight) / (sample * 2) >= 1200)
+                sample *= 2;
+            opts.InJustDecodeBounds = false;
+            opts.InSampleSize = sample;
+            Bitmap newImageBitmap = BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(uri), null, opts);
 			// Large picked images are passed through getResizedBitmap with 1200 before they are
 			// kept and encoded.
 			newImageBitmap = HelperMethods.getResizedBitmap(newImageBitmap, 1200);
