@@ -106,11 +106,11 @@ namespace DalveTia
 					// the adapter items built in refreshListFriend.
 					friendDetailsIntent.PutExtra ("friendId", friends [e.Position].UserId);
 					friendDetailsIntent.PutExtra ("friendName", friends [e.Position].ProfileName);
-					// Value throws if RelationshipToUser or Score is null; the empty catch then
-					// drops the click without opening anything.
+					// Value throws if RelationshipToUser is null; the empty catch then drops the
+					// click without opening anything. A missing score is sent as 0.
 					friendDetailsIntent.PutExtra ("relationshipToUser", (int)friends [e.Position].RelationshipToUser.Value);
 					friendDetailsIntent.PutExtra ("userPicThumbnail", friends [e.Position].UserPicThumbnail);
-					friendDetailsIntent.PutExtra ("score", (double)friends [e.Position].Score.Value);
+					friendDetailsIntent.PutExtra ("score", (double)(friends [e.Position].Score ?? 0));
 					StartActivity (friendDetailsIntent);
 				} catch {
 				}
@@ -229,7 +229,7 @@ namespace DalveTia
 						Heading = friend.ProfileName,
 						SubHeading = friend.About,
 						ImageResource = friend.UserPicThumbnail,
-						Percent = Math.Round (((decimal)friend.Score * 100), 0).ToString () + "%"
+						Percent = friend.Score.HasValue ? Math.Round (((decimal)friend.Score.Value * 100), 0).ToString () + "%" : ""
 					});
 				}
 
