@@ -99,8 +99,11 @@ namespace DalveTia
 		{			
 			base.OnResume();
 			//Switch the Bluetooth status to listening.
-            BluetoothHelper.GlobalBandBluetoothManager.StopSearchAndKeepConnection();
-			ResetDefaultUI();
+			if (!(mActivity is MainScreenActivity) || !((MainScreenActivity)mActivity).isSyncing)
+			{
+				BluetoothHelper.GlobalBandBluetoothManager.StopSearchAndKeepConnection();
+				ResetDefaultUI();
+			}
             if(!HasBand())
             {
                 synBandButton.Enabled = false;

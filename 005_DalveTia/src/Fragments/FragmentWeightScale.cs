@@ -133,10 +133,12 @@ namespace DalveTia.Fragments
             base.OnResume();
 
             // Stops any scan still running, keeping the connection, so that a sync started here
-            // begins from a known state.
-            BluetoothHelper.GlobalBandBluetoothManager.StopSearchAndKeepConnection();
-
-            ResetUI();
+            // begins from a known state. A sync still running on the dashboard is left to finish.
+            if (!(mActivity is MainScreenActivity) || !((MainScreenActivity)mActivity).isSyncing)
+            {
+                BluetoothHelper.GlobalBandBluetoothManager.StopSearchAndKeepConnection();
+                ResetUI();
+            }
 
             // Drops cached culture data so the float.Parse and "{0:0.0}" formats below use the
             // device's current locale.
