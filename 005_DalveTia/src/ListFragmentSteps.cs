@@ -74,11 +74,11 @@ namespace DalveTia
 			{
 				backgroundChart = BackgroundChartFragment.NewInstance(fragment.MaxStepsPerHour);
 			}
-			// Both replacements target the same container in one transaction; the second replaces
-			// the first, so the steps chart ends up in it.
+			// Both charts target the same container in one transaction; the background chart replaces
+			// its contents and the steps chart is added on top of it.
 			Activity.FragmentManager.BeginTransaction ()
 				.Replace (Resource.Id.fragStepsListChart, backgroundChart)
-				.Replace (Resource.Id.fragStepsListChart, fragment).CommitAllowingStateLoss ();
+				.Add (Resource.Id.fragStepsListChart, fragment).CommitAllowingStateLoss ();
 			View.Click += ListFragmentClick;
 			SetValues ();
 		}
