@@ -182,7 +182,8 @@ namespace DalveTia
 		/// </summary>
 		public void SetNewWeightValue(float newWeightValue)
 		{
-			newValueInMetric = UserDefaultsHelper.GetMeasurementUnit() == "Metric" ? newWeightValue : MeasurementsHelper.GetMetricWeightNumber(newWeightValue);
+			this.newValueInMetric = UserDefaultsHelper.GetMeasurementUnit() == "Metric" ? newWeightValue : MeasurementsHelper.GetMetricWeightNumber(newWeightValue);
+			var newValueInMetric = this.newValueInMetric;
 			wghtListNumber.Text = newWeightValue + measurementUnit;
 			
 			// Each entry spans one second from the moment of the call.
