@@ -64,6 +64,7 @@ namespace DalveTia
 		const string SENDERS = "YOUR_GCM_SENDER_ID";
 
 		public bool IsBound { get; set; }
+		volatile bool pendingServiceLogin = false;
 		static X509Certificate2 x509CertificateClient;
 		private MyGCMBroadcastReceiver receiver;
 
@@ -451,6 +452,13 @@ namespace DalveTia
 						{
 							GoogleAnalyticsHelper.SendUserEmail(this, "Fail", userEmail);
 							GoogleAnalyticsHelper.SendAppView(this);
+
+							RunOnUiThread(() =>
+							{
+								AndHUD.Shared.Dismiss();
+								loginButton.Enabled = true;
+								registerButton.Enabled = true;
+							});
 						}
 						else
 						{
@@ -495,7 +503,10 @@ namespace DalveTia
 							}
 
 							//Save login to BL
-							commSvcBinder.Service.Login();
+							if (commSvcBinder != null)
+								commSvcBinder.Service.Login();
+							else
+								pendingServiceLogin = true;
 
 							RunOnUiThread(() =>
 							{
@@ -631,6 +642,12 @@ namespace DalveTia
 				activity.commSvcBinder = commSvcBinder;
 
 				activity.IsBound = true;
+
+				if (activity.pendingServiceLogin)
+				{
+					activity.pendingServiceLogin = false;
+					commSvcBinder.Service.Login();
+				}
 			}
 
 			public void OnServiceDisconnected(ComponentName name)
