@@ -483,6 +483,18 @@ namespace DalveTia
                 UnbindService(commSvcConn);
                 IsBound = false;
             }
+
+            if (stepSvcConn != null)
+            {
+                try
+                {
+                    UnbindService(stepSvcConn);
+                }
+                catch
+                {
+                }
+                stepSvcConn = null;
+            }
   
             GoogleAnalytics.GetInstance(this).ReportActivityStop(this);
         }
@@ -1303,8 +1315,8 @@ namespace DalveTia
 				        {
                             try
 				            {
-					            // A false return with no exception leaves the progress dialog and
-					            // the auto-sync date as they are.
+					            // A false return with no exception closes the progress dialog and
+					            // leaves the auto-sync date as it is.
 					            if (ServiceHandler.Instance.RegisterMultipleMeasurements(GlobalBundle.session.SessionId, contractMeasurements))
 					            {
                                     SetValueProgressBar(100);
@@ -1323,6 +1335,10 @@ namespace DalveTia
                                         // OnCreate does not resend it.
                                         UserDefaultsHelper.SetAutoServiceSyncDate(string.Empty);
                                     });
+					            }
+					            else if (isShowLoadingIndicator)
+					            {
+					                CloseProgressBar();
 					            }
 					        }
 					        catch (System.Exception exception)
