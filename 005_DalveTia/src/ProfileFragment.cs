@@ -58,14 +58,21 @@ namespace DalveTia
 
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
-			// When no user is cached, it is fetched in the background. The views built below may
-			// still show no details, because the fetch does not refresh them when it finishes.
+			// When no user is cached, it is fetched in the background. The views built below are
+			// filled in again on the UI thread once the fetch finishes.
 			if (GlobalBundle.localUser == null) {
 				if (GlobalBundle.session != null) {
 					Task.Factory.StartNew (() => {
 						try {
 							User tempUser = ServiceHandler.Instance.GetUser (GlobalBundle.session.SessionId);
 							GlobalBundle.localUser = tempUser;
+							Activity activity = Activity;
+							if (activity != null) {
+								activity.RunOnUiThread (() => {
+									if (rootView != null)
+										InitializeComponents ();
+								});
+							}
 						} catch (System.Exception) {
 							// A failed fetch is only written to the console, and localUser stays
 							// null.
