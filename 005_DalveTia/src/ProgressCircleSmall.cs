@@ -133,6 +133,7 @@ namespace DalveTia
                         // The remainder arc is drawn even in value-only mode, so only the lap over
                         // the full ring shows there.
                         canvas.DrawArc(circleBounds, -90, this.progress, false, barPaintDarker);
+                        barPaint.Color = barPaintOrigin.Color;
                     }
                     else
                     {
