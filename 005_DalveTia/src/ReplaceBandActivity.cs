@@ -479,9 +479,12 @@ namespace DalveTia
 						alert.SetIcon (Android.Resource.Drawable.IcDialogAlert);
 						alert.SetMessage (ex.Message);
 						alert.SetPositiveButton ("OK", (ss, ee) => { });
-						// Dismisses the HUD, not the progress dialog; if the exception came after
-						// the dialog opened, it stays shown.
+						// Dismisses the HUD and any progress dialog opened before the exception.
 						AndroidHUD.AndHUD.Shared.Dismiss ();
+						if (progressDialog != null) {
+							progressDialog.Dismiss ();
+							progressDialog = null;
+						}
 						alert.Show ();
 					});
 				}
