@@ -141,6 +141,37 @@ namespace Tests
         }
 
         [Fact]
+        public void ResettingThePasswordOfThePhonesLastUserKeepsTheLocalData()
+        {
+            using (var session = new PhoneSession())
+            {
+                session.Register(Ann, "secret1", "ann");
+                string dir = NewDir();
+                var phone = session.StartPhone(dir);
+                try
+                {
+                    LogIn(phone, Ann, "secret1");
+                    PhoneSession.Run(phone, "wait 2\ntap profileButton\ntap logoutButton\nwait");
+                    // The steps the phone itself counted are kept only in its database.
+                    Db<int>(dir, "insert into DbStepEntry (StepEntryId, Steps, Date) values (1, 4200, '" + DateTime.Today.AddDays(-1).ToString("yyyy-MM-ddTHH:mm:ss") + "')");
+                    var console = Console.Out;
+                    var mail = new StringWriter();
+                    Console.SetOut(mail);
+                    new ServiceHandler().ResetPasswordViaMail(Ann, "2");
+                    Console.SetOut(console);
+                    string temp = Regex.Match(mail.ToString(), "temporary password is (\\S+)").Groups[1].Value;
+                    Assert.Contains("activity: ResetPasswordActivity", LogIn(phone, Ann, temp));
+                    PhoneSession.Run(phone, "type newPassword secret9\ntype newPassword2 secret9\ntap resetButton\nwait 2\ndialog positive\nwait 1");
+                    Assert.Equal(4200, Db<int>(dir, "select sum(Steps) from DbStepEntry"));
+                }
+                finally
+                {
+                    phone.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void StartingAgainLogsTheStoredUserInThroughTheCommunicationService()
         {
             using (var session = new PhoneSession())

@@ -150,8 +150,8 @@ namespace DalveTia
 					builder.Show ();
 				});
 			} else {
-				AndHUD.Shared.Show (this, "Loading...");
 				if (userEmail != string.Empty) {
+					AndHUD.Shared.Show (this, "Loading...");
 					Task.Factory.StartNew (() => {
 						try {
 							LoginReturn loginResponse = ServiceHandler.Instance.ResetPassword (this.userEmail, this.userToken, this.newPassword.Text.Trim(), ((int)GlobalBundle.CallerApp).ToString (), UserDefaultsHelper.GetDeviceToken (), "2");
@@ -182,7 +182,7 @@ namespace DalveTia
 							var isLastUser = false;
 
 							var localUser = DatabaseHelper.GetCurrentUser ();
-							if (localUser != null && localUser.Email == loginDetail.Email && localUser.Password == loginDetail.OtherTruth) {
+							if (localUser != null && localUser.Email == loginDetail.Email) {
 								GlobalBundle.isLastUser = true;
 								isLastUser = true;
 							}
@@ -196,9 +196,6 @@ namespace DalveTia
 
 							GlobalBundle.localUser = loginResponse.User;
 
-							GlobalBundle.dbAllGoalSettings = DatabaseHelper.GetGoalSettings ();
-
-							GlobalBundle.dbAllGoals = DatabaseHelper.GetAllGoals ();
 							//saving email in user defauls
 							UserDefaultsHelper.SetUserEmail (this.userEmail);
 							//saving password in user defauls
@@ -215,6 +212,10 @@ namespace DalveTia
 								MeasurementsHelper.SaveGoals (loginResponse.GoalSettings);
 								GlobalBundle.goalSettings = loginResponse.GoalSettings;
 							}
+
+							GlobalBundle.dbAllGoalSettings = DatabaseHelper.GetGoalSettings ();
+
+							GlobalBundle.dbAllGoals = DatabaseHelper.GetAllGoals ();
 
 							//save user 
 							var user = Converter.ToDBContract (loginResponse.User);
