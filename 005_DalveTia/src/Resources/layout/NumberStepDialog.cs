@@ -87,11 +87,11 @@ namespace DalveTia.Resources.layout
 							valueList.Add(string.Format("{0}' {1}\"", foot, inch));
 						}
 					}
-					// Centimetres map to a foot and inch index. For example, 180 cm gives 5 feet
-					// (152.4 cm) with 27.6 cm left over. That leftover truncates to 27, and 27 /
-					// 2.54 + 1 gives 11, so the index is 71, labelled 5' 11".
+					// Centimetres map to a foot and inch index by rounding to the nearest whole
+					// inch. For example, 180 cm is about 70.87 inches, which rounds to 71, so the
+					// index is 71, labelled 5' 11".
 					if (currentValue >= 0 && currentValue <= MeasurementsHelper.MAX_METRIC_HEIGHT) {
-						defaultPosition = 12 * (int)(currentValue / 30.48F) + (int)((int)(currentValue % 30.48) / 2.54 + 1);
+						defaultPosition = (int)Math.Round(currentValue / 2.54F);
 					}
 				} else {
 					for (int i = 0; i <= MeasurementsHelper.MAX_METRIC_HEIGHT; i++) {
