@@ -256,7 +256,7 @@ namespace DalveTia
 			// SAVE CHANGES TO CURRENT USER
 			int value = e.SeekBar.Progress;
 			ageTextView.Text = value.ToString ();				
-			GlobalBundle.newUser.DateOfBirth = new DateTime (DateTime.Now.Year - value, 1, 1).ToString ("MM/dd/yyyy");		
+			GlobalBundle.newUser.DateOfBirth = new DateTime (DateTime.Now.Year - value, 1, 1).ToString ("MM/dd/yyyy", CultureInfo.InvariantCulture);		
 		}
 
 		void WeightSeekBarProgressChangedEvent (object sender, SeekBar.ProgressChangedEventArgs e)
@@ -268,8 +268,8 @@ namespace DalveTia
 			GlobalBundle.newUser.WeightImperial = value;
 
 			// Any weight that differs from the stored rounded weight turns off automatic weight.
-			// Here localUser is dereferenced without the null check that SetWeightScaleValue uses.
-			if (GlobalBundle.localUser.WeightImperial.HasValue && value != (int)Math.Round(GlobalBundle.localUser.WeightImperial.Value))
+			// Here localUser is checked for null the same way SetWeightScaleValue does.
+			if (GlobalBundle.localUser != null && GlobalBundle.localUser.WeightImperial.HasValue && value != (int)Math.Round(GlobalBundle.localUser.WeightImperial.Value))
 			{
 				GlobalBundle.IsGetWeightAuto = false;
 			}
