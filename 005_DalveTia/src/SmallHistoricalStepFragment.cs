@@ -274,10 +274,10 @@ namespace DalveTia
 						// For example, a phone value of 300, a scale of 1200 and a height of 300
 						// give an offset of 75. The top margin is then |290 - 75| = 215.
 						if (chart.PhoneDataValue < chart.PercentageValue)
-							rParams.TopMargin = (chart.PercentageLayout.LayoutParameters.Height < 300) ? 
-							Math.Abs (290 - Convert.ToInt32 (chart.PhoneDataValue / MaxStepsPerHour  * MaxBarHeight)) : Math.Abs (chart.PercentageLayout.LayoutParameters.Height - Convert.ToInt32 (chart.PhoneDataValue / MaxStepsPerHour * MaxBarHeight));
+							rParams.TopMargin = (chart.PercentageLayout.LayoutParameters.Height < MaxBarHeight) ? 
+							Math.Abs ((Convert.ToInt32 (MaxBarHeight) - 10) - Convert.ToInt32 (chart.PhoneDataValue / MaxStepsPerHour  * MaxBarHeight)) : Math.Abs (chart.PercentageLayout.LayoutParameters.Height - Convert.ToInt32 (chart.PhoneDataValue / MaxStepsPerHour * MaxBarHeight));
 						else {
-							rParams.TopMargin = Math.Abs (290 - Convert.ToInt32 (chart.PhoneDataValue / MaxStepsPerHour  * MaxBarHeight));
+							rParams.TopMargin = Math.Abs ((Convert.ToInt32 (MaxBarHeight) - 10) - Convert.ToInt32 (chart.PhoneDataValue / MaxStepsPerHour  * MaxBarHeight));
 						}
 
 						chart.PhoneDataLayout.LayoutParameters = rParams;
