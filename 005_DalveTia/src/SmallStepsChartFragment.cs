@@ -74,7 +74,8 @@ namespace DalveTia
 				foreach (var m in measurements) 
 					phoneStepsLevels [m.Date.Hour] = m.Steps;
 			}
-			phoneStepsLevels [DateTime.Now.Hour] = StepCounterSettingsHelper.CurrentDaySteps;
+			if (date.Date == DateTime.Today)
+				phoneStepsLevels [DateTime.Now.Hour] = StepCounterSettingsHelper.CurrentDaySteps;
 		}
 
 		/// <summary>
@@ -122,7 +123,8 @@ namespace DalveTia
 				foreach (var m in measurements) 
 					phoneStepsLevels [m.Date.Hour] = m.Steps;
 			}
-			phoneStepsLevels [DateTime.Now.Hour] = StepCounterSettingsHelper.CurrentDaySteps;
+			if (date.Date == DateTime.Today)
+				phoneStepsLevels [DateTime.Now.Hour] = StepCounterSettingsHelper.CurrentDaySteps;
 			if (smallBarChart == null) {
 				smallBarChart = new SmallBarChart (View, stepsLevels,phoneStepsLevels);
 			}
