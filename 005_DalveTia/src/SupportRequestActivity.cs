@@ -131,6 +131,11 @@ namespace DalveTia
                 pivotalTrackerIdentifier = null;
                 AndroidHUD.AndHUD.Shared.Dismiss(null);
             }
+            if (timer != null)
+            {
+                timer.Dispose();
+                timer = null;
+            }
         }
 
         protected override void OnStart()
