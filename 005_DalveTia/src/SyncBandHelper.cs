@@ -294,6 +294,7 @@ namespace DalveTia
                         alert.SetTitle("Band Verification");
                         alert.SetIcon(Android.Resource.Drawable.IcDialogAlert);
                         alert.SetMessage("Please tap the button on your band and confirm Yes if you see the bluetooth icon on your Band. If not, please select No so that we will look for another Band or Cancel to go back to Settings screen?");
+                        alert.SetCancelable(false);
                         // Yes is on the negative button, No on the neutral and Cancel on the
                         // positive, so the order on screen differs from Android's usual meaning of
                         // the buttons.
@@ -347,7 +348,7 @@ namespace DalveTia
                 else
                 {
                     // An excluded band: the connection is dropped and the scan restarts. The
-                    // identifier is kept, so ScanningDevice restarts scanning on it.
+                    // identifier is released, so ScanningDevice builds a new one and scans on it.
                     if (pivotalTrackerIdentifier != null)
                     {
                         try
@@ -355,6 +356,7 @@ namespace DalveTia
                             pivotalTrackerIdentifier.StopScanning();
                             pivotalTrackerIdentifier.Disconnect();
                             pivotalTrackerIdentifier.Close();
+                            pivotalTrackerIdentifier = null;
                             ScanningDevice();
                         }
                         catch (System.Exception ex)
