@@ -138,8 +138,11 @@ namespace Tests
                     Assert.Contains("teamMembersTextView TextView \"2 members\"", details);
                     Assert.Contains("adminNicknameTextView TextView \"ann\"", details);
                     Assert.Contains("homeStepsNumber TextView \"8000\"", details);
-                    PhoneSession.Run(phone, "check receiveNotificationsSwitch off\nwait 1");
+                    // A resume fills the details again; one flip after it still toggles the server once.
+                    const string Resume = "tap inviteFriendsLayout\nwait 1\nback\nwait 1\n";
+                    PhoneSession.Run(phone, Resume + "check receiveNotificationsSwitch off\nwait 1");
                     Assert.False(Service.GetPopulationData(Sid(ann), team.ToString()).UsersReceiveMsgNotfFlag);
+                    Assert.Contains("receiveNotificationsSwitch Switch [ ]", PhoneSession.Run(phone, Resume + "screen"));
 
                     string members = PhoneSession.Run(phone, "tap tab:1\nwait 2\nscreen");
                     Assert.Contains("list ListView rows=2", members);

@@ -270,31 +270,39 @@ namespace DalveTia
             }
 
             // A null flag leaves the switch in its layout default.
+            notificationsSwitch.CheckedChange -= OnNotificationsCheckedChange;
             if (GlobalBundle.teamToEditPopulation.UsersReceiveMsgNotfFlag != null)
                 notificationsSwitch.Checked = (bool)GlobalBundle.teamToEditPopulation.UsersReceiveMsgNotfFlag;
 
             // The service call toggles the setting rather than setting it, so each change in the
             // UI is meant to flip the server state once. Failures are ignored and the switch is
             // not reverted.
-            notificationsSwitch.CheckedChange += (sender, e) =>
-            {
-                ThreadPool.QueueUserWorkItem(v =>
-                {
-                    try
-                    {
-                        ServiceHandler.Instance.ToggleReceiveNotifications(GlobalBundle.session.SessionId, group.PopulationId.ToString());
-                    }
-                    catch { }
-                });
-            };
+            notificationsSwitch.CheckedChange += OnNotificationsCheckedChange;
 
             // Only the team admin sees and can use the delete action.
-            if (group.Admin.UserId != GlobalBundle.localUser.UserId)
+            if (group.Admin == null || group.Admin.UserId != GlobalBundle.localUser.UserId)
                 deleteTeamLayout.Visibility = ViewStates.Gone;
             else
+            {
+                deleteTeamImageView.Click -= OnDeleteGroupClick;
                 deleteTeamImageView.Click += OnDeleteGroupClick;
+            }
 
             HelperMethods.DisplayImage(GlobalBundle.teamToEditPopulation.PopulationPic, teamPictureImageView, false);
+        }
+
+        void OnNotificationsCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
+        {
+            // Kept in the bundle, so the switch shows the new state when FillData runs again.
+            GlobalBundle.teamToEditPopulation.UsersReceiveMsgNotfFlag = e.IsChecked;
+            ThreadPool.QueueUserWorkItem(v =>
+            {
+                try
+                {
+                    ServiceHandler.Instance.ToggleReceiveNotifications(GlobalBundle.session.SessionId, group.PopulationId.ToString());
+                }
+                catch { }
+            });
         }
 
         public void FillGoals()
@@ -528,7 +536,7 @@ namespace DalveTia
                 return;
             }
 
-            // The HUD stays up until a successful acceptance dismisses it on the UI thread.
+            // The HUD stays up until the acceptance call finishes and dismisses it on the UI thread.
             AndHUD.Shared.Show(Activity, "Loading...", -1, MaskType.Clear);
             // The service call blocks, so it runs on a dedicated thread.
             var loadingThread = new Thread(AcceptInvitationAsync);
@@ -572,6 +580,8 @@ namespace DalveTia
                     IsMsgBoardLocked = group.MsgBoardLocked
                 });
             }
+            else
+                Activity.RunOnUiThread(() => AndHUD.Shared.Dismiss());
 
             // This cleanup runs whether or not the acceptance succeeded.
             var notifications = DatabaseHelper.GetNotifications();
@@ -632,8 +642,8 @@ namespace DalveTia
                 return;
             }
 
-            // This mirrors the accept flow. The HUD is dismissed and the button is switched to
-            // leave only on success.
+            // This mirrors the accept flow. The HUD is dismissed when the call finishes, and the
+            // button is switched to leave only on success.
             AndHUD.Shared.Show(Activity, "Loading...", -1, MaskType.Clear);
             ThreadStart job = new ThreadStart(() =>
             {
@@ -666,6 +676,8 @@ namespace DalveTia
                         leaveGroup.Click += OnLeaveGroupClick;
                     });
                 }
+                else
+                    Activity.RunOnUiThread(() => AndHUD.Shared.Dismiss());
             });
             var thread = new Thread(job);
             thread.Start();
@@ -740,6 +752,7 @@ namespace DalveTia
                         }
                         catch (Exception)
                         {
+                            AndHUD.Shared.Dismiss(Activity);
                             Activity.RunOnUiThread(() =>
                             {
                                 AlertDialog.Builder builder2 = new AlertDialog.Builder(Activity);
