@@ -99,7 +99,7 @@ namespace DalveTia
 				NoWindowFilter = true
 			};
 			// If the network, session or status check fails, the "Loading..." HUD shown by
-			// ReloadData is never dismissed.
+			// ReloadData is dismissed without reloading.
 			if (GlobalBundle.session != null && (isPublic || userStatus == (int)DBEnums.MembershipStatus.Admin || userStatus == (int)DBEnums.MembershipStatus.Confirmed || userStatus == (int)DBEnums.MembershipStatus.Creator)) {
 				try {
 					// On an exception the previous messages stay in place, and the finally block
@@ -111,7 +111,11 @@ namespace DalveTia
 				{
 					this.Activity.RunOnUiThread (() => ReloadUIData ());
 				}
+				} else {
+					this.Activity.RunOnUiThread (() => AndHUD.Shared.Dismiss (this.Activity));
 				}
+			} else {
+				this.Activity.RunOnUiThread (() => AndHUD.Shared.Dismiss (this.Activity));
 			}
 		}
 
@@ -162,12 +166,14 @@ namespace DalveTia
 						UserId = GlobalBundle.localUser.UserId.Value
 					});
 
-				// A null result leaves the "Posting message..." HUD on screen, because only
-				// ReloadData leads to it being dismissed.
+				// A null result is turned into an exception so the HUD is dismissed and the
+				// alert is shown.
 				if (boardPost != null)
 				{
 					// ReloadData shows the HUD from this background thread.
 					ReloadData ();
+				} else {
+					throw new Exception ("Unable to post a message");
 				}
 			} catch (Exception ex) {
 				this.Activity.RunOnUiThread (() => {
