@@ -385,7 +385,7 @@ namespace DalveTia
 				{
 				    // Share of the distance from the start to the goal that has been covered. For
 				    // example, start 90, goal 80 and last 85 give |85−90|/10·100 = 50.
-				    percentageLevel = (int)Math.Round((float)Math.Abs(lastWeight - startingWeight) / differ * 100);
+				    percentageLevel = differ == 0 ? 0 : (int)Math.Round((float)Math.Abs(lastWeight - startingWeight) / differ * 100);
 				    // Movement away from the goal counts as no progress. Gaining while trying to
 				    // lose, or losing while trying to gain, gives 0.
 				    if (isGoalHasNegativeValue)
