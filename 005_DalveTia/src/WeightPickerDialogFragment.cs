@@ -56,6 +56,16 @@ namespace DalveTia
         {
             this.context = context;
             this.isGoalSettings = isGoalSettings;
+            var args = new Bundle();
+            args.PutBoolean("isGoalSettings", isGoalSettings);
+            Arguments = args;
+        }
+
+        /// <summary>
+        /// Initializes a new instance of WeightPickerDialogFragment when recreated by the framework
+        /// </summary>
+        public WeightPickerDialogFragment()
+        {
         }
         /// <summary>
         /// Creates New dialog fragment
@@ -64,6 +74,10 @@ namespace DalveTia
         /// <returns>Created Dialog</returns>
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
+            if (context == null)
+                context = Activity;
+            if (Arguments != null)
+                isGoalSettings = Arguments.GetBoolean("isGoalSettings", isGoalSettings);
             var inflater = (LayoutInflater)context.GetSystemService(Context.LayoutInflaterService);
             var rootView = inflater.Inflate(Resource.Layout.fragment_weight_loss_picker, null);
             this.rootView = rootView;
