@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>History charts (issue 7): each metric's week chart, deleting today's water, the help overlays.</summary>
+    /// <summary>History charts: each metric's week chart, deleting today's water, the help overlays.</summary>
     public class ChartsTests
     {
         // The service's measurement types (Converter.ToMeasurementType of the app's stored types).

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Friends (issue 10): the phone plays one account; the others act through the service.</summary>
+    /// <summary>Friends: the phone plays one account; the others act through the service.</summary>
     public class FriendsTests
     {
         // Made after the session sets the endpoint (ServiceHandler reads it when built).

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Personal goals (issue 9): GoalSettingsActivity, its pickers, the local goals and the service's.</summary>
+    /// <summary>Personal goals: GoalSettingsActivity, its pickers, the local goals and the service's.</summary>
     public class GoalsTests
     {
         /// <summary>Logs ann in on a phone with that data folder and opens Goals from the drawer.</summary>

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Nutrition (issue 8): NutritionActivity's slider cards, the stored servings and the bar chart.</summary>
+    /// <summary>Nutrition: NutritionActivity's slider cards, the stored servings and the bar chart.</summary>
     public class NutritionTests
     {
         const string OpenNutrition = "tap drawer\nitem right_drawer 2\nwait 2";

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Settings, about pages and support request (issue 14), through the app's screens.</summary>
+    /// <summary>Settings, about pages and support request, through the app's screens.</summary>
     public class SettingsTests
     {
         const string Email = "sue@example.com", Password = "secret1";

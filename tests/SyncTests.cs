@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Background sync (issue 15): what one phone logs reaches the service and comes back on another.</summary>
+    /// <summary>Background sync: what one phone logs reaches the service and comes back on another.</summary>
     public class SyncTests
     {
         const string LogIn = "tap btnLogin\ntype emailEditText sy@example.com\ntype passwordEditText secret1\ntap loginButton\nwait";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Teams (issue 11): the phone plays one account at a time; the others act through the service.</summary>
+    /// <summary>Teams: the phone plays one account at a time; the others act through the service.</summary>
     public class TeamsTests
     {
         // Made after the session sets the endpoint (ServiceHandler reads it when built).
