@@ -81,7 +81,7 @@ namespace DalveTia
         /// starts at 23:xx, the sleep began before midnight, so the unbroken slot run from the
         /// evening before is put in front.
         /// </summary>
-        public static List<DbDailyMeasurement> GetSomething(List<DbMeasurement> measurements, List<DbMeasurement> todaysMeasurements, DateTime currentDate, bool useStartTime = true)
+        public static List<DbDailyMeasurement> GetDailyMeasurementsWithEveningRun(List<DbMeasurement> measurements, List<DbMeasurement> todaysMeasurements, DateTime currentDate, bool useStartTime = true)
         {
             List<DbDailyMeasurement> result = new List<DbDailyMeasurement>();
 
