@@ -138,7 +138,7 @@ namespace DalveTia
 
 			// Showing a dialog on a finishing Activity is skipped.
 			if (Activity != null && !Activity.IsFinishing) {
-				var hasBond = GlobalBundle.loginReturn.User.Devices.FirstOrDefault (i => i.DeviceTypeId == 1);
+				var hasBond = GlobalBundle.loginReturn.User.Devices.FirstOrDefault (i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band);
 				// The offer appears only when no device with type id 1 is found and the stored
 				// flag equals exactly "true".
 				if (hasBond == null && UserDefaultsHelper.GetStringForKey (UserDefaultsHelper.NeedToShowActivityDialog).Equals ("true")) {

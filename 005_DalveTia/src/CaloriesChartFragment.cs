@@ -126,7 +126,7 @@ namespace DalveTia
 			if(Activity != null && !Activity.IsFinishing){
 				// DeviceTypeId 1 is the band type. The dialog shows only when the user has no band
 				// and the flag is still "true".
-				GalriVel.Device device = GlobalBundle.loginReturn.User.Devices.FirstOrDefault (i => i.DeviceTypeId == 1);//1-band
+				GalriVel.Device device = GlobalBundle.loginReturn.User.Devices.FirstOrDefault (i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band);
 				if(device == null && UserDefaultsHelper.GetStringForKey(UserDefaultsHelper.NeedToShowActivityDialog).Equals("true")){
 					dialog.Show();
 				}

@@ -355,7 +355,7 @@ namespace DalveTia
 				//find scale device
 				if (devices != null && devices.Count > 0) {
 					foreach (GalriVel.Device device in devices) {
-						if(device != null && device.DeviceTypeId == 2) {
+						if(device != null && device.DeviceTypeId == (int)DBEnums.DeviceType.Scale) {
 							//setting needed value
 							GalriVel.User user = GlobalBundle.localUser;
 							int userAge = 1;

@@ -98,7 +98,7 @@ namespace DalveTia
 				var connection = new SQLiteConnection (connectionString, false);
 				var records = connection.Query<DbDevice> ("SELECT * FROM DbDevice");
 				if (records.Count > 0) {
-					result = records.Where (d => d.DeviceTypeId == 2).ToList ();
+					result = records.Where (d => d.DeviceTypeId == (int)DBEnums.DeviceType.Scale).ToList ();
 				}
 				connection.Close ();
 			} catch (Exception ex) {

@@ -25,7 +25,7 @@ namespace DalveTia
 
             view.FindViewById<TextView>(Android.Resource.Id.Text1).Text = "Device number: " + items[position].DeviceId;
             // Type id 1 shows as "Band"; every other id shows as "Other".
-            view.FindViewById<TextView>(Android.Resource.Id.Text2).Text = "Device type: " + (items[position].DeviceTypeId == 1 ? "Band" : "Other");
+            view.FindViewById<TextView>(Android.Resource.Id.Text2).Text = "Device type: " + (items[position].DeviceTypeId == (int)DBEnums.DeviceType.Band ? "Band" : "Other");
 
             view.FindViewById<TextView>(Android.Resource.Id.Text1).Gravity = GravityFlags.CenterHorizontal;
             view.FindViewById<TextView>(Android.Resource.Id.Text2).Gravity = GravityFlags.CenterHorizontal;

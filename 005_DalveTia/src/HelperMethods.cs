@@ -435,7 +435,7 @@ namespace DalveTia
 			DateTime endDate = MeasurementsHelper.GetEndTime(DateTime.Now);
 			// Takes the last device with DeviceTypeId 2. When there is none, the local entry is
 			// stored without a device code.
-			var tempScale = GlobalBundle.localUser.Devices.LastOrDefault(i => i.DeviceTypeId == 2);
+			var tempScale = GlobalBundle.localUser.Devices.LastOrDefault(i => i.DeviceTypeId == (int)DBEnums.DeviceType.Scale);
 			List<Measurement> PBLmeasurements = new List<Measurement>();
 
 			if (GlobalBundle.localUser.WeightMetric != null)

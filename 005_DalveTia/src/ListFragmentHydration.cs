@@ -193,7 +193,7 @@ namespace DalveTia
             var end = DateTime.Now.AddSeconds(count);
 			
 			var userId = 0;
-			var device = GlobalBundle.localUser.Devices.LastOrDefault(i => i.DeviceTypeId == 1);
+			var device = GlobalBundle.localUser.Devices.LastOrDefault(i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band);
 			
 			var addedValueMetric = UserDefaultsHelper.GetMeasurementUnit() == "Imperial" ? Math.Round((double)MeasurementsHelper.GetMetricHydrationNumber(newValue)) : Math.Round((double)newValue);
 			

@@ -191,7 +191,7 @@ namespace DalveTia
             var end = DateTime.Now.AddSeconds(1);
 			
 			var userId = 0;
-			var device = GlobalBundle.localUser.Devices.LastOrDefault(i => i.DeviceTypeId == 2);
+			var device = GlobalBundle.localUser.Devices.LastOrDefault(i => i.DeviceTypeId == (int)DBEnums.DeviceType.Scale);
 			
 			// Matching timestamps with the previous call update that entry instead of inserting
 			// another.

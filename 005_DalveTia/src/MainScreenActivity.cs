@@ -634,7 +634,7 @@ namespace DalveTia
 
                     // When several devices have type 1, the last one in the list supplies the
                     // device code.
-                    var device = GlobalBundle.loginReturn.User.Devices.LastOrDefault(i => i.DeviceTypeId == 1);
+                    var device = GlobalBundle.loginReturn.User.Devices.LastOrDefault(i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band);
                     if (device != null)
                     {
                         ownDeviceCode = device.DeviceCode;

@@ -420,9 +420,9 @@ namespace DalveTia
 
 							// Keeps only type-2 devices, dropping every stored type-1 band so the
 							// new one replaces it. ToList never returns null.
-							foreach (var oldBand in GlobalBundle.localUser.Devices.Where (i => i.DeviceTypeId == 1).ToList ())
+							foreach (var oldBand in GlobalBundle.localUser.Devices.Where (i => i.DeviceTypeId == (int)DBEnums.DeviceType.Band).ToList ())
 								DatabaseHelper.DeleteDevice (Converter.ToDBContract (oldBand));
-							List<Device> devices = GlobalBundle.localUser.Devices.Where (i => i.DeviceTypeId == 2).ToList ();
+							List<Device> devices = GlobalBundle.localUser.Devices.Where (i => i.DeviceTypeId == (int)DBEnums.DeviceType.Scale).ToList ();
 							if (devices == null) {
 								devices = new List<Device> ();
 							}

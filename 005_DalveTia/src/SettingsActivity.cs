@@ -156,7 +156,7 @@ namespace DalveTia
 						// Only the first device with type id 2 is configured, because of the break
 						// below. It runs on the UI thread because SaveNotifications calls it from
 						// a thread-pool thread.
-						if (device != null && device.DeviceTypeId == 2) {
+						if (device != null && device.DeviceTypeId == (int)DBEnums.DeviceType.Scale) {
 							User user = GlobalBundle.localUser;
 							int age = 1;
 							if (!string.IsNullOrEmpty (user.DateOfBirth)) {

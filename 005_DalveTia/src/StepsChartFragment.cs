@@ -153,7 +153,7 @@ namespace DalveTia
 
             if (Activity != null && !Activity.IsFinishing)
             {
-                var device = GlobalBundle.loginReturn.User.Devices.FirstOrDefault(i => (i.DeviceTypeId == 1));
+                var device = GlobalBundle.loginReturn.User.Devices.FirstOrDefault(i => (i.DeviceTypeId == (int)DBEnums.DeviceType.Band));
                 // The offer is shown only when the user has no device with type id 1 and the
                 // stored flag is exactly "true"; DismissButton_Click writes "false", which stops
                 // it for later visits. Equals is called on the stored value, so a missing key must

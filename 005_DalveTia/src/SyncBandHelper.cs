@@ -408,7 +408,7 @@ namespace DalveTia
                 {
                     // The last device of type 1 is updated in place. If there is none, a new
                     // device with DeviceId 0 is created.
-                    devices = devicesLst.LastOrDefault((i => { return i.DeviceTypeId == 1; }));
+                    devices = devicesLst.LastOrDefault((i => { return i.DeviceTypeId == (int)DBEnums.DeviceType.Band; }));
                     if (devices != null)
                     {
                         devices.DeviceCode = systemId;
