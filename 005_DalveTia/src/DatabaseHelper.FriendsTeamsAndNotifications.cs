@@ -728,23 +728,23 @@ namespace DalveTia
 					if ( def.Any () )
 					{
 						//get Activity data
-						dailyData.Activity = new DailyActivity ( activityGoals [ i ], def.Where ( m => m.MeasurementTypeId == 4 && m.Value > 0 ).Count () * 20f );
+						dailyData.Activity = new DailyActivity ( activityGoals [ i ], def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Steps && m.Value > 0 ).Count () * 20f );
 
 
 						//get CaloriesBurned Data
-						dailyData.Calories = new DailyCalories ( calorieGoals [ i ], ( float ) def.Where ( m => m.MeasurementTypeId == 6 ).Select ( m => m.Value ).Sum () );
+						dailyData.Calories = new DailyCalories ( calorieGoals [ i ], ( float ) def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Calories ).Select ( m => m.Value ).Sum () );
 
 
 						//get Hydration Data
-						dailyData.Hydration = new DailyHydration ( hydrationGoals [ i ], ( float ) def.Where ( m => m.MeasurementTypeId == 2 ).Select ( m => m.Value ).Sum () );
+						dailyData.Hydration = new DailyHydration ( hydrationGoals [ i ], ( float ) def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Hydration ).Select ( m => m.Value ).Sum () );
 
 
 						// Get Sleep Data
-						dailyData.Sleep = new DailySleep ( sleepGoals [ i ], def.Where ( m => m.MeasurementTypeId == 3 && m.Value > 0 ).Count () * 20f );
+						dailyData.Sleep = new DailySleep ( sleepGoals [ i ], def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Sleep && m.Value > 0 ).Count () * 20f );
 
 
 						// Get Steps Data
-						dailyData.Steps = new DailySteps ( stepGoals [ i ], ( float ) def.Where ( m => m.MeasurementTypeId == 4 ).Select ( m => m.Value ).Sum () );
+						dailyData.Steps = new DailySteps ( stepGoals [ i ], ( float ) def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Steps ).Select ( m => m.Value ).Sum () );
 
 
 					}
@@ -799,23 +799,23 @@ namespace DalveTia
 					if ( def.Any () )
 					{
 						//get Activity data
-						dailyData.Activity = new DailyActivity ( activityGoals [ i ], ( float ) ( def.Where ( m => m.MeasurementTypeId == 4 && m.Value > 0 ).Count () * 20 ) );
+						dailyData.Activity = new DailyActivity ( activityGoals [ i ], ( float ) ( def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Steps && m.Value > 0 ).Count () * 20 ) );
 
 
 						//get CaloriesBurned Data
-						dailyData.Calories = new DailyCalories ( calorieGoals [ i ], ( float ) ( int ) ( def.Where ( m => m.MeasurementTypeId == 6 ).Sum ( m => m.Value ) ) );
+						dailyData.Calories = new DailyCalories ( calorieGoals [ i ], ( float ) ( int ) ( def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Calories ).Sum ( m => m.Value ) ) );
 
 
 						//get Hydration Data
-						dailyData.Hydration = new DailyHydration ( hydrationGoals [ i ], ( float ) ( int ) ( def.Where ( m => m.MeasurementTypeId == 2 ).Sum ( m => m.Value ) ) );
+						dailyData.Hydration = new DailyHydration ( hydrationGoals [ i ], ( float ) ( int ) ( def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Hydration ).Sum ( m => m.Value ) ) );
 
 
 						// Get Sleep Data
-						dailyData.Sleep = new DailySleep ( sleepGoals [ i ], ( float ) ( def.Where ( m => m.MeasurementTypeId == 3 && m.Value > 0 ).Count () * 20 ) );
+						dailyData.Sleep = new DailySleep ( sleepGoals [ i ], ( float ) ( def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Sleep && m.Value > 0 ).Count () * 20 ) );
 
 
 						// Get Steps Data
-						dailyData.Steps = new DailySteps ( stepGoals [ i ], ( float ) ( int ) ( def.Where ( m => m.MeasurementTypeId == 4 ).Sum ( m => m.Value ) ) );
+						dailyData.Steps = new DailySteps ( stepGoals [ i ], ( float ) ( int ) ( def.Where ( m => m.MeasurementTypeId == (int)DBEnums.MeasurementType.Steps ).Sum ( m => m.Value ) ) );
 
 						// Get the latest weight from the logged measurements
 						DbMeasurement weight = GetLastWeightForDate ( day );

@@ -143,7 +143,7 @@ namespace DalveTia
 
             // A sleep value of 255 is dropped before anything is written. The epoch importer below
             // stores sleep only when the value is below 255, so both paths skip it the same way.
-            if ((Int32)newMeasurement.MeasurementTypeId == 3 && newMeasurement.Value == 255)
+            if (newMeasurement.MeasurementTypeId == (int)DBEnums.MeasurementType.Sleep && newMeasurement.Value == 255)
             {
                 return;
             }
@@ -176,7 +176,7 @@ namespace DalveTia
 
                     // Type 4 is steps. A qualifying step epoch also changes the derived Activity
                     // total for its day, so that total is refreshed here.
-                    if ((byte)newMeasurement.MeasurementTypeId == 4)
+                    if (newMeasurement.MeasurementTypeId == (int)DBEnums.MeasurementType.Steps)
                     {
 
                         if (newMeasurement.Value >= (decimal)GalriVel.Global.MigStepsPerTimeEpoch)
@@ -187,7 +187,7 @@ namespace DalveTia
                 }
                 // Sleep totals are always refreshed. Other types are refreshed only when the
                 // caller asks, so bulk callers can recompute once at the end.
-                if (setDailyScore || (byte)newMeasurement.MeasurementTypeId == 3)
+                if (setDailyScore || newMeasurement.MeasurementTypeId == (int)DBEnums.MeasurementType.Sleep)
                 {
                     SetDailyTotal(newMeasurement.MeasurementEnd, (DBEnums.MeasurementType)newMeasurement.MeasurementTypeId, db);
                 }
@@ -215,7 +215,7 @@ namespace DalveTia
                 throw new Exception("Not valid measurement!");
             }
 
-            if ((Int32)newMeasurement.MeasurementTypeId == 3 && newMeasurement.Value == 255)
+            if (newMeasurement.MeasurementTypeId == (int)DBEnums.MeasurementType.Sleep && newMeasurement.Value == 255)
             {
                 return;
             }
@@ -263,7 +263,7 @@ namespace DalveTia
                 throw new Exception("Not valid measurement!");
             }
 
-            if ((Int32)newMeasurement.MeasurementTypeId == 3 && newMeasurement.Value == 255)
+            if (newMeasurement.MeasurementTypeId == (int)DBEnums.MeasurementType.Sleep && newMeasurement.Value == 255)
             {
                 return;
             }
@@ -277,7 +277,7 @@ namespace DalveTia
                     db.Update(newMeasurement, typeof(DbMeasurement));
                 }
 
-                if ((byte)newMeasurement.MeasurementTypeId == 4)
+                if (newMeasurement.MeasurementTypeId == (int)DBEnums.MeasurementType.Steps)
                 {
                     if (newMeasurement.Value >= (decimal)GalriVel.Global.MigStepsPerTimeEpoch)
                      {
@@ -285,7 +285,7 @@ namespace DalveTia
                      }
                 }
 
-                if (setDailyScore || (byte)newMeasurement.MeasurementTypeId == 3)
+                if (setDailyScore || newMeasurement.MeasurementTypeId == (int)DBEnums.MeasurementType.Sleep)
                 {
                     SetDailyTotal(newMeasurement.MeasurementEnd, (DBEnums.MeasurementType)newMeasurement.MeasurementTypeId, db);
                 }
