@@ -1,4 +1,4 @@
-// Stands in for Android.Content.Res.AssetManager: files under 005_DalveTia/Assets, embedded in the app
+// Stands in for Android.Content.Res.AssetManager: files under DalveTia/Assets, embedded in the app
 // assembly as "Assets/<path>".
 using System.IO;
 using Android.App;
