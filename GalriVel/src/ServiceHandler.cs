@@ -415,10 +415,10 @@ namespace GalriVel
 
 
                 var serializedDevice = JsonConvert.SerializeObject(device);
-                var test = "{ \"pSessionId\": \"" + sessionId + "\", \"pDevice\" : " + serializedDevice + "}";
+                var requestBody = "{ \"pSessionId\": \"" + sessionId + "\", \"pDevice\" : " + serializedDevice + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
 
                 HttpResponseMessage hResp = client.PostAsync("devices/register", content).Result;
 
@@ -457,11 +457,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 // Both values are escaped here, unlike RegisterDevice.
-                var test = "{ \"pSessionId\": " + JsonString(sessionId) + ", \"pDeviceCode\" : " + JsonString(deviceCode) + "}";
+                var requestBody = "{ \"pSessionId\": " + JsonString(sessionId) + ", \"pDeviceCode\" : " + JsonString(deviceCode) + "}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("devices/unregister", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -499,11 +499,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var serializedCinf = JsonConvert.SerializeObject(contactInfo);
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pCinf\": " + serializedCinf + "}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pCinf\": " + serializedCinf + "}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("users/updateContactInfo", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -578,11 +578,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var serializedUser = JsonConvert.SerializeObject(pUser);
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUser\": " + serializedUser + "}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUser\": " + serializedUser + "}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("users/updateProfile", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -624,11 +624,11 @@ namespace GalriVel
             try
             {
                 var client = new HttpClient();
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\"}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("Users/delete", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -749,11 +749,11 @@ namespace GalriVel
                 // must not be null, or ToBase64String throws, and the catch wraps that as an
                 // upload failure.
                 string pictureBytes = Convert.ToBase64String(picture);
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pictureBytes\": \"" + pictureBytes + "\"}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pictureBytes\": \"" + pictureBytes + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("Users/setProfilePicture", content).Result;
                 if (hResp.IsSuccessStatusCode)
                 {
@@ -795,11 +795,11 @@ namespace GalriVel
 
                 // Both ids go between literal quotes, so they are sent as JSON strings even when
                 // numeric.
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pDestinationUserId + "\" }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pDestinationUserId + "\" }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("friends/add", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -841,11 +841,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pDestinationUserId + "\" }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pDestinationUserId + "\" }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("friends/unfriend", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -890,11 +890,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pUserId + "\", \"pNotid\" : \"" + notificationId + "\"}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pUserId + "\", \"pNotid\" : \"" + notificationId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("friends/accept", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -938,11 +938,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pUserId + "\", \"pNotid\" : \"" + notificationId + "\"}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pUserId + "\", \"pNotid\" : \"" + notificationId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("friends/decline", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -988,11 +988,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\"}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("users/getFriends", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1032,10 +1032,10 @@ namespace GalriVel
             {
                 var client = new HttpClient();
                 var serializedPopulation = JsonConvert.SerializeObject(group);
-                var test = "{ \"pSessionId\" : \"" + pSessionId + "\",  \"pGroup\": " + serializedPopulation + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + pSessionId + "\",  \"pGroup\": " + serializedPopulation + " }";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage httpResp = client.PostAsync("groups/register", content).Result;
 
                 if (httpResp.IsSuccessStatusCode)
@@ -1081,11 +1081,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
                 var serializedPopulation = JsonConvert.SerializeObject(population);
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroup\": " + serializedPopulation + "}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroup\": " + serializedPopulation + "}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/update", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1125,11 +1125,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pUserId + "\",  \"pGroupId\": \"" + pGroupId + "\" }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pUserId + "\",  \"pGroupId\": \"" + pGroupId + "\" }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/join", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1173,11 +1173,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupId\": \"" + pGroupId + "\" }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupId\": \"" + pGroupId + "\" }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/delete", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1221,11 +1221,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pUserId + "\",  \"pGroupId\": \"" + pGroupId + "\" }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pUserId\": \"" + pUserId + "\",  \"pGroupId\": \"" + pGroupId + "\" }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/removeMember", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1272,11 +1272,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupId\": " + pGroupId + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupId\": " + pGroupId + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/leave", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1324,11 +1324,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\", \"pGroupId\": \"" + groupId + "\"}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\", \"pGroupId\": \"" + groupId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("statistics/groups/members/avg", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1378,11 +1378,11 @@ namespace GalriVel
 
                 // The keys here are pPopId and fetchDate, not pGroupId. All values are escaped.
                 // fetchDate is passed through in whatever text format the caller uses.
-                var test = "{ \"pSessionId\" : " + JsonString(sessionId) + ", \"pPopId\": " + JsonString(groupId) + ", \"fetchDate\": " + JsonString(fetchDate) + "}";
+                var requestBody = "{ \"pSessionId\" : " + JsonString(sessionId) + ", \"pPopId\": " + JsonString(groupId) + ", \"fetchDate\": " + JsonString(fetchDate) + "}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/getAllGoalData", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1430,11 +1430,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\", \"pPopId\": \"" + groupId + "\"}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\", \"pPopId\": \"" + groupId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/getGoalSettings", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1471,11 +1471,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\"}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("users/getMyJoined", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1551,11 +1551,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var serializedFilter = JsonConvert.SerializeObject(groupFilter);
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupFilter\": " + serializedFilter + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupFilter\": " + serializedFilter + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/filtered", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1589,11 +1589,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var serializedFilter = JsonConvert.SerializeObject(msg);
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pMsg\": " + serializedFilter + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pMsg\": " + serializedFilter + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/postMessage", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1627,11 +1627,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pMsgId\" : \"" + msgId + "\" }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pMsgId\" : \"" + msgId + "\" }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/deleteMessage", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1672,11 +1672,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var serializedFilter = JsonConvert.SerializeObject(msgFilter);
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pMsgFilter\": " + serializedFilter + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pMsgFilter\": " + serializedFilter + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/getMessages", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1712,11 +1712,11 @@ namespace GalriVel
                 var serializedGoal = JsonConvert.SerializeObject(pGoal);
                 // The verbatim string keeps a line break and tabs inside the body. JSON allows
                 // whitespace between tokens, so this still parses.
-                var test = @"{""pSessionId"" : """ + pSessionId + @""", 
+                var requestBody = @"{""pSessionId"" : """ + pSessionId + @""", 
 					""pGoal"" : " + serializedGoal + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("goals/register", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1750,10 +1750,10 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{\"pSessionId\": \"" + sessionId + "\", \"pGoalId\":\"" + goalId.ToString() + "\"}";
+                var requestBody = "{\"pSessionId\": \"" + sessionId + "\", \"pGoalId\":\"" + goalId.ToString() + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("goals/delete", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1795,10 +1795,10 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                string test = "{\"pSessionId\": \"" + sessionId + "\", \"pUserId\":\"" + userId + "\"}";
+                string requestBody = "{\"pSessionId\": \"" + sessionId + "\", \"pUserId\":\"" + userId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("goals/forUser", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -1834,10 +1834,10 @@ namespace GalriVel
 
                 // goalId is sent as a bare JSON number. The value fields are escaped strings, one
                 // imperial and one metric, so the service receives both unit systems.
-                var test = "{\"pSessionId\": " + JsonString(pSessionId) + ", \"goalId\":" + goalId.ToString() + ", \"valueImperial\": " + JsonString(valueImperial) + ", \"valueMetric\": " + JsonString(valueMetric) + ", \"goalTrackingStart\": " + JsonString(goalTrackingStart) + "}";
+                var requestBody = "{\"pSessionId\": " + JsonString(pSessionId) + ", \"goalId\":" + goalId.ToString() + ", \"valueImperial\": " + JsonString(valueImperial) + ", \"valueMetric\": " + JsonString(valueMetric) + ", \"goalTrackingStart\": " + JsonString(goalTrackingStart) + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
 
                 HttpResponseMessage hResp = client.PostAsync("goals/updateTargetWeight", content).Result;
 
@@ -1872,10 +1872,10 @@ namespace GalriVel
 
                 // The key is goalDefaultsId even though the parameter is named gid. It is sent as
                 // a bare number.
-                var test = "{\"pSessionId\": " + JsonString(pSessionId) + ", \"goalDefaultsId\":" + gid.ToString() + ", \"valueImperial\": " + JsonString(valueImperial) + ", \"valueMetric\": " + JsonString(valueMetric) + ", \"goalTrackingStart\": " + JsonString(goalTrackingStart) + "}";
+                var requestBody = "{\"pSessionId\": " + JsonString(pSessionId) + ", \"goalDefaultsId\":" + gid.ToString() + ", \"valueImperial\": " + JsonString(valueImperial) + ", \"valueMetric\": " + JsonString(valueMetric) + ", \"goalTrackingStart\": " + JsonString(goalTrackingStart) + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
 
                 HttpResponseMessage hResp = client.PostAsync("goals/updateAll", content).Result;
 
@@ -1913,10 +1913,10 @@ namespace GalriVel
 
                 var serializedValueImperial = JsonConvert.SerializeObject(valueImperial);
                 var serializedValueMetric = JsonConvert.SerializeObject(valueMetric);
-                var test = "{\"pSessionId\": " + JsonString(pSessionId) + ", \"goalDefaultsId\":" + goalDefaultsId.ToString() + ", \"valueImperial\": " + serializedValueImperial + ", \"valueMetric\": " + serializedValueMetric + ", \"goalTrackingStart\": " + JsonString(goalTrackingStart) + "}";
+                var requestBody = "{\"pSessionId\": " + JsonString(pSessionId) + ", \"goalDefaultsId\":" + goalDefaultsId.ToString() + ", \"valueImperial\": " + serializedValueImperial + ", \"valueMetric\": " + serializedValueMetric + ", \"goalTrackingStart\": " + JsonString(goalTrackingStart) + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
 
 
                 HttpResponseMessage hResp = client.PostAsync("goals/updatePerDay", content).Result;
@@ -2096,11 +2096,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var serializedFilter = JsonConvert.SerializeObject(profileFilter);
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pPfilter\": " + serializedFilter + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pPfilter\": " + serializedFilter + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("users/filtered", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -2138,11 +2138,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var serializedNotificationWrite = JsonConvert.SerializeObject(pFilter);
-                var test = "{ \"pSessionId\" : \"" + pSessionId + "\",  \"pFilter\": " + serializedNotificationWrite + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + pSessionId + "\",  \"pFilter\": " + serializedNotificationWrite + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("notifications/filtered", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -2178,11 +2178,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{\"pSessionId\" : \"" + pSessionId + "\"}";
+                var requestBody = "{\"pSessionId\" : \"" + pSessionId + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("inbox/all", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -2215,11 +2215,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 // pNotId is inserted unquoted, so it must be a JSON literal such as a number.
-                var test = "{ \"pSessionId\" : \"" + pSessionId + "\",  \"pNotId\": " + pNotId + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + pSessionId + "\",  \"pNotId\": " + pNotId + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("notifications/delete", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -2270,10 +2270,10 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var userIdsSerialized = JsonConvert.SerializeObject(pUserIds);
-                var test = "{\"pSessionId\": \"" + pSessionId + "\", \"pUserIds\":" + userIdsSerialized + ", \"pGroupId\": " + pGroupId + "}";
+                var requestBody = "{\"pSessionId\": \"" + pSessionId + "\", \"pUserIds\":" + userIdsSerialized + ", \"pGroupId\": " + pGroupId + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent inviteContent = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent inviteContent = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/inviteMultiple", inviteContent).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -2311,10 +2311,10 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{\"pSessionId\": \"" + pSessionId + "\", \"pUserId\":" + pUserId + ", \"pGroupId\": " + pGroupId + "}";
+                var requestBody = "{\"pSessionId\": \"" + pSessionId + "\", \"pUserId\":" + pUserId + ", \"pGroupId\": " + pGroupId + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/confirmMembership", content).Result;
                 if (hResp.IsSuccessStatusCode)
                 {
@@ -2342,10 +2342,10 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{\"pSessionId\": \"" + pSessionId + "\", \"pUserId\":" + pUserId + ", \"pGroupId\": " + pGroupId + "}";
+                var requestBody = "{\"pSessionId\": \"" + pSessionId + "\", \"pUserId\":" + pUserId + ", \"pGroupId\": " + pGroupId + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/declineMembership", content).Result;
                 if (hResp.IsSuccessStatusCode)
                 {
@@ -2375,11 +2375,11 @@ namespace GalriVel
                 var client = new HttpClient();
 
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupId\": " + pGroupId + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupId\": " + pGroupId + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/acceptInvitation", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -2423,11 +2423,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupId\": " + pGroupId + " }";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"pGroupId\": " + pGroupId + " }";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/declineInvitation", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -2473,13 +2473,13 @@ namespace GalriVel
             {
                 var client = new HttpClient();
                 string pictureBytes = Convert.ToBase64String(picture);
-                var test = "{\"pSessionId\": \"" + pSessionId + "\", \"pGroupId\":" + pGroupId + ", \"pictureBytes\": \"" + pictureBytes + "\"}";
+                var requestBody = "{\"pSessionId\": \"" + pSessionId + "\", \"pGroupId\":" + pGroupId + ", \"pictureBytes\": \"" + pictureBytes + "\"}";
 
                 client.BaseAddress = new Uri(endpoint);
 
 
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/setPicture", content).Result;
                 if (hResp.IsSuccessStatusCode)
                 {
@@ -2514,11 +2514,11 @@ namespace GalriVel
             {
                 var client = new HttpClient();
 
-                var test = "{ \"pSessionId\" : \"" + pSessionId + "\",  \"pGid\": " + pGid + "}";
+                var requestBody = "{ \"pSessionId\" : \"" + pSessionId + "\",  \"pGid\": " + pGid + "}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("groups/toggleReceiveNotifications", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
@@ -2631,12 +2631,12 @@ namespace GalriVel
                 var serializedAlarm = JsonConvert.SerializeObject(alarm);
                 // Same verbatim layout as RegisterGoal. The line break inside the literal is JSON
                 // whitespace.
-                var test = @"{""pSessionId"" : """ + pSessionId + @""", 
+                var requestBody = @"{""pSessionId"" : """ + pSessionId + @""", 
 					""alarmSetting"" : " + serializedAlarm + "}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("users/saveAlarmSetting", content).Result;
 
                 // Any 2xx status counts as saved, and the body is ignored. The returned value is
@@ -2679,10 +2679,10 @@ namespace GalriVel
             try
             {
                 var client = new HttpClient();
-                var test = "{ \"pSessionId\" : " + JsonString(sessionId) + ",  \"deviceCode\": " + JsonString(deviceCode) + " }";
+                var requestBody = "{ \"pSessionId\" : " + JsonString(sessionId) + ",  \"deviceCode\": " + JsonString(deviceCode) + " }";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
 
                 HttpResponseMessage hResp = client.PostAsync("users/replaceBand", content).Result;
 
@@ -2730,10 +2730,10 @@ namespace GalriVel
 
                 // The measurements to delete are sent in full under listHydrations, not as ids
                 // only.
-                var test = "{ \"pSessionId\" : \"" + sessionId + "\",  \"listHydrations\": " + serializedMeasurements + "}";
+                var requestBody = "{ \"pSessionId\" : \"" + sessionId + "\",  \"listHydrations\": " + serializedMeasurements + "}";
 
                 client.BaseAddress = new Uri(endpoint);
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
 
                 HttpResponseMessage hResp = client.PostAsync("measurements/deleteHydration", content).Result;
 
@@ -2784,12 +2784,12 @@ namespace GalriVel
                 var client = new HttpClient();
 
                 var serializedAlarm = JsonConvert.SerializeObject(notificationSetting);
-                var test = @"{""pSessionId"" : """ + pSessionId + @""", 
+                var requestBody = @"{""pSessionId"" : """ + pSessionId + @""", 
 					""notificationSetting"" : " + serializedAlarm + "}";
 
                 client.BaseAddress = new Uri(endpoint);
 
-                HttpContent content = new System.Net.Http.StringContent(test, Encoding.UTF8, "text/json");
+                HttpContent content = new System.Net.Http.StringContent(requestBody, Encoding.UTF8, "text/json");
                 HttpResponseMessage hResp = client.PostAsync("notifications/saveNotificationSetting", content).Result;
 
                 if (hResp.IsSuccessStatusCode)
