@@ -155,8 +155,8 @@ namespace DalveTia
 				NoWindowFilter = true
 			};
 
-			var pb4Type = ServiceHandler.Instance.GetFilteredNotifications (GlobalBundle.session.SessionId, filter).First();
-			DatabaseHelper.InsertNotification (Converter.ToDbNotification (pb4Type));
+			var latestNotification = ServiceHandler.Instance.GetFilteredNotifications (GlobalBundle.session.SessionId, filter).First();
+			DatabaseHelper.InsertNotification (Converter.ToDbNotification (latestNotification));
 		}
 
 		static EventHandler<DialogClickEventArgs> ask;

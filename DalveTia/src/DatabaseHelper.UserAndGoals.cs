@@ -32,7 +32,7 @@ namespace DalveTia
 		{
 			try {
 				var connection = new SQLiteConnection (connectionString, false);
-				var students = connection.DeleteAll<DbLifeTrackerSettings> ();
+				var deletedRows = connection.DeleteAll<DbLifeTrackerSettings> ();
 				connection.Close ();
 			} catch (Exception ex) {
 
@@ -43,7 +43,7 @@ namespace DalveTia
 		{
 			try {
 				var connection = new SQLiteConnection (connectionString, false);
-				var students = connection.DeleteAll<DbLifeTracker> ();
+				var deletedRows = connection.DeleteAll<DbLifeTracker> ();
 				connection.Close ();
 			} catch (Exception ex) {
 

@@ -109,11 +109,11 @@ namespace DalveTia
 			try{
 				return Convert.ToDateTime(date.Trim()); 
 			}
-			catch(System.Exception deter){
+			catch(System.Exception ex){
 				try{
 					return DateTime.ParseExact(date.Trim(),UserDefaultsHelper.DATE_FORMAT_SAVE_TO_LOCAL_DB1,CultureInfo.InvariantCulture);
 				}
-				catch(System.Exception deter1){
+				catch(System.Exception ex2){
 					return DateTime.ParseExact(date.Trim(),UserDefaultsHelper.DATE_FORMAT_SAVE_TO_LOCAL_DB2,CultureInfo.InvariantCulture);
 				}
 			}
@@ -185,8 +185,8 @@ namespace DalveTia
 		/// </summary>
 		public static bool IsKitKatWithStepCounter(PackageManager pm)
 		{
-			int number2check = ((int)global::Android.OS.Build.VERSION.SdkInt);
-			return number2check >= 19
+			int sdkVersion = ((int)global::Android.OS.Build.VERSION.SdkInt);
+			return sdkVersion >= 19
 			&& pm.HasSystemFeature(Android.Content.PM.PackageManager.FeatureSensorStepCounter)
 			&& pm.HasSystemFeature(Android.Content.PM.PackageManager.FeatureSensorStepDetector);
 		}
@@ -289,8 +289,8 @@ namespace DalveTia
 					return false;
 				}
 			}
-			catch(System.Exception deter){
-				System.Console.WriteLine (deter.ToString ());
+			catch(System.Exception ex){
+				System.Console.WriteLine (ex.ToString ());
 			}
 			return false;
 

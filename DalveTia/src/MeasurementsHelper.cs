@@ -1115,9 +1115,9 @@ namespace DalveTia
 		/// </summary>
 		public static string GetImperialHeight(float cm)
 		{
-			double inches = cm / 2.54 / 12;
-			int feetNotRounded = (int)inches;
-			double inchesNotRounded = (inches - feetNotRounded) * 12;
+			double totalFeet = cm / 2.54 / 12;
+			int feetNotRounded = (int)totalFeet;
+			double inchesNotRounded = (totalFeet - feetNotRounded) * 12;
 
 			return feetNotRounded.ToString ("0") + "'" + inchesNotRounded.ToString ("0") + "\"";
 		}
@@ -1193,21 +1193,18 @@ namespace DalveTia
 			return (0.03381f * ml);
 		}
 
-		/// <summary>
-		/// The variable is named lbs but holds fluid ounces.
-		/// </summary>
 		public static float GetImperialHydrationRound(float ml)
 		{
-			float lbs = (0.03381f * ml);
+			float fluidOunces = (0.03381f * ml);
 
-			return (float)Math.Round(lbs);
+			return (float)Math.Round(fluidOunces);
 		}
 
 		public static float GetImperialHydrationRound(float ml, int digits)
 		{
-			float lbs = (0.03381f * ml);
+			float fluidOunces = (0.03381f * ml);
 
-			return (float)Math.Round (lbs, digits);
+			return (float)Math.Round (fluidOunces, digits);
 		}
 
 		public static string GetMetricHydration(float oz)

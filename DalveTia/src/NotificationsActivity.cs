@@ -167,7 +167,7 @@ namespace DalveTia
 			ClearLists ();
 
 			var dbNoticiations = DatabaseHelper.GetNotifications ();
-			string ss = UserDefaultsHelper.GetStringForKey (UserDefaultsHelper.Delete_Notifications_Key + GlobalBundle.localUser.UserId.ToString ());
+			string deletedNotificationIds = UserDefaultsHelper.GetStringForKey (UserDefaultsHelper.Delete_Notifications_Key + GlobalBundle.localUser.UserId.ToString ());
 
 			foreach (var item in dbNoticiations) 
 			{
@@ -175,7 +175,7 @@ namespace DalveTia
 
 				// The dismissed IDs are held as one string and matched by substring. An ID that
 				// appears inside a longer dismissed ID is hidden too, for example 12 inside "123".
-				if (!ss.Contains (item.NotificationID.ToString ()))
+				if (!deletedNotificationIds.Contains (item.NotificationID.ToString ()))
 				{
 					notificationsCurrent.Add (Converter.ToServiceContract (item));
 

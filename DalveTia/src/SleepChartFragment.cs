@@ -110,9 +110,9 @@ namespace DalveTia
 
             // The bar chart's scale is the larger of the highest goal and the highest daily value,
             // so no bar rises above the top.
-            var NewAverageGoal = Math.Max(MaxGoal, MaxDaily);
+            var barMaxValue = Math.Max(MaxGoal, MaxDaily);
 
-            ChartHelper.ShowBarChartFragment(Activity, barFragment, NewAverageGoal);
+            ChartHelper.ShowBarChartFragment(Activity, barFragment, barMaxValue);
             ChartHelper.AddDaysToCalendar(View, WeekDisplayData);
 
             chart_progressBarMain = (ProgressCircleSmall)View.FindViewById(Resource.Id.chart_progressBarMain);
@@ -452,7 +452,7 @@ namespace DalveTia
                 textView1.Text = "";
             }
 
-            var steps = this.WeeklyProgress.Select(item => item.Value).ToList();
+            var sleepValues = this.WeeklyProgress.Select(item => item.Value).ToList();
 
             var goalSettings = DatabaseHelper.GetGoals(DBEnums.GoalType.Sleep);
 
@@ -471,27 +471,27 @@ namespace DalveTia
             // that have data.
             var averageGoal = goalTimes.Sum(item => item) / 7;
 
-            var thisWeekData = DatabaseHelper.GetWeeklyProgress(SelectedDate.AddDays(-7), DBEnums.MeasurementType.Sleep).Select(item => item.Value).ToList();
+            var lastWeekData = DatabaseHelper.GetWeeklyProgress(SelectedDate.AddDays(-7), DBEnums.MeasurementType.Sleep).Select(item => item.Value).ToList();
 
-            // steps holds this week's values, taken from WeeklyProgress. thisWeekData is the week
-            // before SelectedDate, despite its name.
-            var stepValueInThisWeek = steps.Where(item => item != 0);
-            var stepValueInLastWeek = thisWeekData.Where(item => item != 0);
+            // sleepValues holds this week's values, taken from WeeklyProgress, and lastWeekData the week
+            // before SelectedDate.
+            var sleepValuesThisWeek = sleepValues.Where(item => item != 0);
+            var sleepValuesLastWeek = lastWeekData.Where(item => item != 0);
 
             float averageThisWeek = 0;
 
-            if (stepValueInThisWeek.Count() != 0)
+            if (sleepValuesThisWeek.Count() != 0)
             {
                 // Days with a value of 0 are left out, so a night with no data does not pull the
                 // average down. For example, 420, 0 and 480 give 900 / 2 = 450, not 300.
-                averageThisWeek = stepValueInThisWeek.Sum(item => item) / stepValueInThisWeek.Count();
+                averageThisWeek = sleepValuesThisWeek.Sum(item => item) / sleepValuesThisWeek.Count();
             }
 
             float averageLastWeek = 0;
 
-            if (stepValueInLastWeek.Count() != 0)
+            if (sleepValuesLastWeek.Count() != 0)
             {
-                averageLastWeek = stepValueInLastWeek.Sum(item => item) / stepValueInLastWeek.Count();
+                averageLastWeek = sleepValuesLastWeek.Sum(item => item) / sleepValuesLastWeek.Count();
             }
 
             float thisWeekValueAverage = 0;

@@ -375,7 +375,7 @@ namespace DalveTia
 				var goalC = goal.MondayValue;
 				// True when the goal is below the starting weight, meaning the user is trying to
 				// lose weight.
-				var isGoalHasNegativeValue = goalC < (float) startingWeight;
+				var isWeightLossGoal = goalC < (float) startingWeight;
 				var differ = Math.Abs(goalC - (float)startingWeight);
 
 				var goalSettings = GlobalBundle.dbAllGoalSettings;
@@ -388,7 +388,7 @@ namespace DalveTia
 				    percentageLevel = differ == 0 ? 0 : (int)Math.Round((float)Math.Abs(lastWeight - startingWeight) / differ * 100);
 				    // Movement away from the goal counts as no progress. Gaining while trying to
 				    // lose, or losing while trying to gain, gives 0.
-				    if (isGoalHasNegativeValue)
+				    if (isWeightLossGoal)
 				    {
 				        if (lastWeight > startingWeight)
 				        {

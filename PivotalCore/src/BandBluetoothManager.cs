@@ -180,16 +180,16 @@ namespace Pivotal.Core
         {
             if (_actionResult != null)
             {
-                var gotoastInformation = new BluetoothResponse();
+                var response = new BluetoothResponse();
                 // The powered-off state is recognised only by this exact message text, so the
                 // platform must send it word for word.
                 if (message == "Bluetooth is currently powered off, please turn on it and try again.")
                 {
-                    gotoastInformation.StatusCode = BluetoothConstant.BluetoothStatus.BLUETOOTH_OFF;
+                    response.StatusCode = BluetoothConstant.BluetoothStatus.BLUETOOTH_OFF;
                 }
-                else gotoastInformation.StatusCode = BluetoothConstant.BluetoothStatus.FAILED;
-                gotoastInformation.StringMessage = message;
-                _actionResult(gotoastInformation);
+                else response.StatusCode = BluetoothConstant.BluetoothStatus.FAILED;
+                response.StringMessage = message;
+                _actionResult(response);
             }
             deviceBluetooth.SetWorkingTask(BluetoothConstant.BluetoothTask.NONE);
             deviceBluetooth.StopScanningForDevices();
@@ -206,12 +206,12 @@ namespace Pivotal.Core
             {
                 if (_actionResult != null)
                 {
-                    var gotoastInformation = new BluetoothResponse
+                    var response = new BluetoothResponse
                     {
                         StatusCode = BluetoothConstant.BluetoothStatus.STATE_CHANGE,
                         MeasurementData = listData
                     };
-                    _actionResult(gotoastInformation);
+                    _actionResult(response);
                 }
             }
             else
@@ -219,12 +219,12 @@ namespace Pivotal.Core
                 deviceBluetooth.StopScanningForDevices();
                 if (_actionResult != null)
                 {
-                    var gotoastInformation = new BluetoothResponse
+                    var response = new BluetoothResponse
                     {
                         StatusCode = BluetoothConstant.BluetoothStatus.SUCCESS,
                         MeasurementData = listData
                     };
-                    _actionResult(gotoastInformation);
+                    _actionResult(response);
                     _actionResult = null;
                 }
             }

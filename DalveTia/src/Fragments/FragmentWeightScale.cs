@@ -467,12 +467,12 @@ namespace DalveTia.Fragments
                                 if (ServiceHandler.Instance.RegisterMultipleMeasurements(GlobalBundle.session.SessionId,
                                                                                          measurementsToRegister))
                                 {
-                                    var AnyOtherDeviceExcludeMeasurement =
+                                    var scaleDevice =
                                     GlobalBundle.loginReturn.User.Devices.LastOrDefault(d => d.DeviceTypeId == (int)DBEnums.DeviceType.Scale);
 
                                     // The sync date moves forward only when the user has no
                                     // ScaleMeasurement device.
-                                    if (AnyOtherDeviceExcludeMeasurement == null)
+                                    if (scaleDevice == null)
                                     {
                                         UserDefaultsHelper.SetServiceSyncDate(DateTime.Now.ToString(UserDefaultsHelper.DATA_FORMAT_IN_DASHBOADD));
                                     }
