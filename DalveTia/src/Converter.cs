@@ -22,10 +22,9 @@ namespace DalveTia
             if (user == null)
                 return null;
 
-            var birthDate = HelperMethods.StringToDateTime(user.DateOfBirth);
             DBUser result = new DBUser()
             {
-                Age = DateTime.Today.Year - birthDate.Year - (birthDate.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - birthDate.Year)) ? 1 : 0),
+                Age = HelperMethods.GetAge(HelperMethods.StringToDateTime(user.DateOfBirth)),
                 Email = user.Email,
                 FirstName = user.FirstName,
                 LastName = user.LastName,

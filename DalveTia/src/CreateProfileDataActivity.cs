@@ -363,7 +363,7 @@ namespace DalveTia
 								DateTime dateOfBirth = new DateTime(1, 1, 1);
 								DateTime.TryParse(user.DateOfBirth, out dateOfBirth);
 								if(dateOfBirth.Year > 1) {
-									userAge = DateTime.Today.Year - dateOfBirth.Year - (dateOfBirth.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - dateOfBirth.Year)) ? 1 : 0);
+									userAge = HelperMethods.GetAge(dateOfBirth);
 								}
 							}
 

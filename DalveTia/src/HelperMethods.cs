@@ -100,6 +100,16 @@ namespace DalveTia
 		}
 
 		/// <summary>
+		/// Whole years since the date of birth; a birthday later this year is not counted yet.
+		/// </summary>
+		public static int GetAge(System.DateTime dateOfBirth)
+		{
+			var today = System.DateTime.Today;
+			int age = today.Year - dateOfBirth.Year;
+			return dateOfBirth.Date > today.AddYears(-age) ? age - 1 : age;
+		}
+
+		/// <summary>
 		/// Tries the current culture's general parse first, then DATE_FORMAT_SAVE_TO_LOCAL_DB1,
 		/// then DATE_FORMAT_SAVE_TO_LOCAL_DB2 with the invariant culture. If all three fail, the
 		/// last exception reaches the caller.

@@ -163,7 +163,7 @@ namespace DalveTia
 								DateTime dob;
 								DateTime.TryParse (user.DateOfBirth, out dob);
 								if (dob.Year > 1) {
-									age = DateTime.Today.Year - dob.Year - (dob.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - dob.Year)) ? 1 : 0);
+									age = HelperMethods.GetAge(dob);
 								}
 							}
 							// A birthday later this year is not counted yet. Someone born in December

@@ -986,7 +986,7 @@ namespace DalveTia.Activities
 
                         if (birthday.Year > 1)
                         {
-                            currentAge = DateTime.Today.Year - birthday.Year - (birthday.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - birthday.Year)) ? 1 : 0);
+                            currentAge = HelperMethods.GetAge(birthday);
                         }
                     }
 

@@ -298,7 +298,7 @@ namespace DalveTia.Fragments
 
                         if (birthdayDate.Year > 1)
                         {
-                            age = DateTime.Today.Year - birthdayDate.Year - (birthdayDate.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - birthdayDate.Year)) ? 1 : 0);
+                            age = HelperMethods.GetAge(birthdayDate);
                         }
                     }
 
@@ -361,7 +361,7 @@ namespace DalveTia.Fragments
 
                                 if (birthdayDate.Year > 1)
                                 {
-                                    age = DateTime.Today.Year - birthdayDate.Year - (birthdayDate.Date > DateTime.Today.AddYears(-(DateTime.Today.Year - birthdayDate.Year)) ? 1 : 0);
+                                    age = HelperMethods.GetAge(birthdayDate);
                                 }
                             }
 
