@@ -333,17 +333,8 @@ namespace DalveTia
 		{
 			if ((requestCode == PickImageId) && (resultCode == Result.Ok) && (data != null)) {
 				Android.Net.Uri uri = data.Data;
-				// The picked image is decoded subsampled, keeping at least 1200 on its longer side,
-				// and then resized to the 1200 limit.
-				var opts = new BitmapFactory.Options { InJustDecodeBounds = true };
-				using (var boundsStream = ContentResolver.OpenInputStream (uri))
-					BitmapFactory.DecodeStream (boundsStream, null, opts);
-				int sample = 1;
-				while (Math.Max (opts.OutWidth, opts.OutHeight) / (sample * 2) >= 1200)
-					sample *= 2;
-				opts.InJustDecodeBounds = false;
-				opts.InSampleSize = sample;
-				Bitmap m_bitmap = BitmapFactory.DecodeStream (ContentResolver.OpenInputStream (uri), null, opts);
+				// The picked image is decoded subsampled and then resized to the 1200 limit.
+				Bitmap m_bitmap = HelperMethods.DecodeSubsampled (ContentResolver, uri, 1200);
 				m_bitmap = HelperMethods.getResizedBitmap (m_bitmap, 1200);
 
 				SetProfileBitmap (m_bitmap);

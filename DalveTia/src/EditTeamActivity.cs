@@ -411,16 +411,7 @@ namespace DalveTia
             if (requestCode != PickImageId || resultCode != Result.Ok || data == null )
                 return;
             Android.Net.Uri uri = data.Data;
-            // The picked image is decoded subsampled, keeping at least 1200 on its longer side.
-            var opts = new BitmapFactory.Options { InJustDecodeBounds = true };
-            using (var boundsStream = ContentResolver.OpenInputStream(uri))
-                BitmapFactory.DecodeStream(boundsStream, null, opts);
-            int sample = 1;
-            while (Math.Max(opts.OutWidth, opts.OutHeight) / (sample * 2) >= 1200)
-                sample *= 2;
-            opts.InJustDecodeBounds = false;
-            opts.InSampleSize = sample;
-            Bitmap newImageBitmap = BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(uri), null, opts);
+            Bitmap newImageBitmap = HelperMethods.DecodeSubsampled(ContentResolver, uri, 1200);
 			// Large picked images are passed through getResizedBitmap with 1200 before they are
 			// kept and encoded.
 			newImageBitmap = HelperMethods.getResizedBitmap(newImageBitmap, 1200);

@@ -374,6 +374,22 @@ namespace DalveTia
 		}
 
 		/// <summary>
+		/// Decodes a picked image subsampled by powers of two, keeping at least maxSize on its
+		/// longer side, so a large photo is never decoded at full size.
+		/// </summary>
+		public static Android.Graphics.Bitmap DecodeSubsampled (ContentResolver resolver, Android.Net.Uri uri, int maxSize) {
+			var opts = new BitmapFactory.Options { InJustDecodeBounds = true };
+			using (var boundsStream = resolver.OpenInputStream (uri))
+				BitmapFactory.DecodeStream (boundsStream, null, opts);
+			int sample = 1;
+			while (System.Math.Max (opts.OutWidth, opts.OutHeight) / (sample * 2) >= maxSize)
+				sample *= 2;
+			opts.InJustDecodeBounds = false;
+			opts.InSampleSize = sample;
+			return BitmapFactory.DecodeStream (resolver.OpenInputStream (uri), null, opts);
+		}
+
+		/// <summary>
 		/// Scales the longer side down to maxSize and keeps the aspect ratio. It never enlarges.
 		/// Example: 2000x1000 with maxSize 500 gives a ratio of 0.25, so the result is 500x250. A
 		/// square image takes the height branch.
