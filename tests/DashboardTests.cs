@@ -153,6 +153,12 @@ namespace Tests
                 Assert.Contains("UserLocation TextView \"Eagle, TX\"", profile);
                 Assert.Contains("activity: MainActivity", app.Do("tap logoutButton\nwait\nscreen"));
                 Assert.Contains("activity: MainActivity", app.Restart());
+                // A private profile is labelled so.
+                var user = app.Login.User;
+                user.IsPublic = false;
+                new ServiceHandler().UpdateProfile(app.Login.Session.SessionId, user);
+                profile = app.Do("tap btnLogin\ntype emailEditText " + app.Name + "@example.com\ntype passwordEditText secret1\ntap loginButton\nwait 3\ntap profileButton\nscreen");
+                Assert.Contains("UserPrivacy TextView \"Private\"", profile);
             }
         }
 

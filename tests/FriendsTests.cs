@@ -154,7 +154,14 @@ namespace Tests
                 var phone = LogIn(session, "ann@example.com");
                 try
                 {
-                    string list = PhoneSession.Run(phone, "item listView1 0\nwait 2\ntap FriendDetailsUnfriendButton\nwait 2\nscreen");
+                    // Bob unfriends Ann first: the service refuses her removal, and the screen says so and stays.
+                    PhoneSession.Run(phone, "item listView1 0\nwait 2");
+                    Service.RemoveFriend(Sid(bob), Id(ann));
+                    string failed = PhoneSession.Run(phone, "tap FriendDetailsUnfriendButton\nwait 2\nscreen");
+                    Assert.Contains("activity: FriendDetailsActivity", failed);
+                    Assert.Contains("Failed to remove friend!", failed);
+                    MakeFriends(bob, ann);
+                    string list = PhoneSession.Run(phone, "dialog positive\ntap FriendDetailsUnfriendButton\nwait 2\nscreen");
                     Assert.Contains("activity: MainScreenActivity", list);
                     Assert.DoesNotContain("\"bob\"", list);
                     Assert.Empty(Service.GetFriends(Sid(bob)));

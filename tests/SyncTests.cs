@@ -40,6 +40,14 @@ namespace Tests
             }
         }
 
+        /// <summary>The sync starts one hour before the 20-minute slot (from :59, :19 or :39) of its start time.</summary>
+        [Fact]
+        public void TheSyncStartsAnHourBeforeTheSlotOfItsStart()
+        {
+            Assert.Equal(new DateTime(2026, 3, 5, 9, 19, 0), MeasurementsHelper.GetStartTime(new DateTime(2026, 3, 5, 10, 25, 0)));
+            Assert.Equal(new DateTime(2026, 3, 5, 8, 59, 0), MeasurementsHelper.GetStartTime(new DateTime(2026, 3, 5, 10, 5, 0)));
+        }
+
         /// <summary>
         /// Each type and subtype the app stores (DBEnums codes) goes to the service under the id the service knows
         /// (Converter.ToMeasurementType) and comes back from it as the same type and subtype.

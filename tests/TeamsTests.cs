@@ -213,6 +213,7 @@ namespace Tests
                 var ann = session.Register("ann@example.com", "secret1", "ann");
                 var bob = session.Register("bob@example.com", "secret1", "bob");
                 int team = Team(ann, "Walkers", steps: 9000);
+                Service.RegisterGoal(Sid(ann), new Goal { GoalTypeId = 5 /* weight */, PopulationId = team, ValueMetric = 75 });
                 Service.JoinGroup(Sid(bob), Id(bob), team.ToString());
                 var phone = Teams(session, "ann@example.com", WithPicture());
                 try
@@ -226,7 +227,10 @@ namespace Tests
                     var saved = Service.GetPopulationData(Sid(ann), team.ToString());
                     Assert.Equal("Striders", saved.Name);
                     Assert.False(string.IsNullOrEmpty(saved.PopulationPic));
-                    Assert.Equal(10000m, Service.GetPopulationsGoalSettings(Sid(ann), team.ToString()).Single().ValMetric[0]);
+                    var goals = Service.GetPopulationsGoalSettings(Sid(ann), team.ToString());
+                    Assert.Equal(10000m, goals.Single(g => g.GoalTypeID == 4).ValMetric[0]);
+                    // The weight goal, not opened in the picker, keeps its target.
+                    Assert.Equal(75m, goals.Single(g => g.GoalTypeID == 5).ValMetric[0]);
                     Assert.Equal(new[] { "ann" }, Members(ann, team));
                 }
                 finally

@@ -602,16 +602,17 @@ namespace DalveTia
 
 		#region Measurements Database Methods
 		/// <summary>
-		/// Takes the row with the highest MeasurementId, not the smallest MeasurementStart. With no
-		/// rows or an error, it returns defaultResult or the current time.
+		/// Takes the row with the smallest MeasurementStart. With no rows or an error, it returns
+		/// defaultResult or the current time.
 		/// </summary>
 		public static DateTime GetEarliestMeasurementTime ( DateTime? defaultResult = null )
 		{
 			try
 			{
-				SQLiteConnection myDB = new SQLiteConnection ( connectionString );
+				// Measurements are stored as date text, not ticks, so they are read back the same way.
+				SQLiteConnection myDB = new SQLiteConnection ( connectionString, false );
 
-				List<DbMeasurement> loggedMeasurements = myDB.Query<DbMeasurement> ( "SELECT * FROM DbMeasurement ORDER BY MeasurementId DESC LIMIT 1" );
+				List<DbMeasurement> loggedMeasurements = myDB.Query<DbMeasurement> ( "SELECT * FROM DbMeasurement ORDER BY MeasurementStart LIMIT 1" );
 				if ( loggedMeasurements != null && loggedMeasurements.Count != 0 )
 				{
 					myDB.Close ();

@@ -644,15 +644,13 @@ namespace DalveTia
         {
             DateTime date1 = date.Date;
             DateTime date2 = date1.AddDays(1).Date;
-            // This deletes readings of this type whose MeasurementEnd falls on the day before, the
-            // day itself or the day after, which is three calendar days in all, and it does not
-            // refresh any daily total.
-            DateTime date3 = date1.AddDays(-1).Date;
+            // This deletes readings of this type whose MeasurementEnd falls on that calendar day
+            // only, and it does not refresh any daily total.
 
             try
             {
                 var db = new SQLiteConnection(connectionString, false);
-                List<DbMeasurement> rowToDelete = db.Query<DbMeasurement>("SELECT * FROM DbMeasurement Where MeasurementTypeId=? and strftime('%Y-%m-%d',MeasurementEnd)>=? and strftime('%Y-%m-%d',MeasurementEnd)<=?", ((Int32)measurementType).ToString(), date3.ToString("yyyy-MM-dd"), date2.ToString("yyyy-MM-dd"));
+                List<DbMeasurement> rowToDelete = db.Query<DbMeasurement>("SELECT * FROM DbMeasurement Where MeasurementTypeId=? and strftime('%Y-%m-%d',MeasurementEnd)>=? and strftime('%Y-%m-%d',MeasurementEnd)<?", ((Int32)measurementType).ToString(), date1.ToString("yyyy-MM-dd"), date2.ToString("yyyy-MM-dd"));
                 if (rowToDelete != null)
                 {
                     foreach (DbMeasurement row in rowToDelete)

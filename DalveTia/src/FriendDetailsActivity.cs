@@ -40,6 +40,8 @@ namespace DalveTia
 
 		const int MSG_FRIEND_ACCEPTED = 1009;
 
+		const int MSG_REMOVE_FRIEND_FAILED = 1010;
+
 		private int friendId;
 
 		private int relationshipToUser;
@@ -328,16 +330,17 @@ namespace DalveTia
 
 		private void RemoveFriend()
 		{
+            bool isSuccess = false;
             try
             {
-                // If the server call throws, it is swallowed and the local row is kept. Either
-                // way, LOADING_DONE and then FRIENDS_UPDATED still run, and the screen closes.
-                bool isSuccess = ServiceHandler.Instance.RemoveFriend(GlobalBundle.session.SessionId, friendId.ToString());
+                // A failed or throwing server call keeps the local row and this screen open, and
+                // REMOVE_FRIEND_FAILED tells the user; only a removal closes the screen.
+                isSuccess = ServiceHandler.Instance.RemoveFriend(GlobalBundle.session.SessionId, friendId.ToString());
                 if (isSuccess)
                 {
-                    // The local row is deleted by the loaded profile's UserId, not friendId, so
-                    // this needs profile to be loaded and UserId to have a value.
-                    DatabaseHelper.DeleteFriendWithServiceId(profile.UserId.Value);
+                    // The local row is deleted by friendId, so this does not need the profile to
+                    // have loaded.
+                    DatabaseHelper.DeleteFriendWithServiceId(friendId);
                 }
             }
             catch
@@ -346,7 +349,7 @@ namespace DalveTia
             }
 
 			handler.SendEmptyMessage(MSG_LOADING_DONE);
-			handler.SendEmptyMessage(MSG_FRIENDS_UPDATED);
+			handler.SendEmptyMessage(isSuccess ? MSG_FRIENDS_UPDATED : MSG_REMOVE_FRIEND_FAILED);
 		}
 
 		void SendFriendRequestButtonClick (object sender, EventArgs e)
@@ -693,6 +696,10 @@ namespace DalveTia
 					unfriendButton.SetImageResource(Resource.Drawable.friends_color_selector);
 					unfriendButton.SetColorFilter(new Color(189, 189, 195));
                     unfriendButton.Click += (s1, e1) => {};
+					break;
+
+				case MSG_REMOVE_FRIEND_FAILED:
+					HelperMethods.BuildAlertDialog(this, "Failed to remove friend", "Failed to remove friend!").Show();
 					break;
 
 				case MSG_ADD_FRIEND_FAILED:

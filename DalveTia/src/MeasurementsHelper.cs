@@ -157,7 +157,7 @@ namespace DalveTia
 		}
 
 		/// <summary>
-		/// Removes any weight already stored for this start time before inserting. Because the
+		/// Removes any weight already stored on the day of this start before inserting. Because the
 		/// delete runs before the zero check, a weight of 0 clears the entry and adds nothing.
 		/// </summary>
 		public static void InsertWeightWithSubtype(
@@ -943,7 +943,7 @@ namespace DalveTia
 		/// <summary>
 		/// Rounds down to the start of the current 20-minute slot (:59, :19 or :39) and then steps
 		/// back one hour. For example, 10:25 becomes 10:19 and then 09:19. 10:05 falls in the slot
-		/// that began at 09:59, gives 10:59 and then 09:59. 10:59 gives 09:59.
+		/// that began at 09:59, so it gives 08:59. 10:59 gives 09:59.
 		/// </summary>
 		public static DateTime GetStartTime(this DateTime currentTime)
 		{
@@ -959,6 +959,9 @@ namespace DalveTia
 		    }
 
 			DateTime finalTime = new DateTime(currentTime.Year, currentTime.Month, currentTime.Day, currentTime.Hour, minute, 0);
+			// Before minute 19 the slot began at :59 of the hour before.
+			if (currentTime.Minute < 19)
+				finalTime = finalTime.Subtract (TimeSpan.FromHours (1));
 			finalTime = finalTime.Subtract (TimeSpan.FromHours (1));
 			
 			return finalTime;

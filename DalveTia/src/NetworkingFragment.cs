@@ -12,6 +12,7 @@ using Android.InputMethodServices;
 using AndroidHUD;
 using Pivotal.Core.Droid;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 
 namespace DalveTia
@@ -167,8 +168,8 @@ namespace DalveTia
 			string notifString = UserDefaultsHelper.GetStringForKey (UserDefaultsHelper.Delete_Notifications_Key + GlobalBundle.localUser.UserId.ToString ());
 			if (notifications != null) {
 				foreach (DbNotification item in notifications) {
-					// This is a substring match, so ID 1 counts as deleted when "12" is stored.
-					if(!notifString.Contains(item.NotificationID.ToString()))
+					// IDs are matched whole, so ID 1 does not count as deleted when "12" is stored.
+					if(!notifString.Split(';').Contains(item.NotificationID.ToString()))
 					{
 						++count;
 

@@ -173,9 +173,9 @@ namespace DalveTia
 			{
 				string dateString = item.AddedOn;
 
-				// The dismissed IDs are held as one string and matched by substring. An ID that
-				// appears inside a longer dismissed ID is hidden too, for example 12 inside "123".
-				if (!deletedNotificationIds.Contains (item.NotificationID.ToString ()))
+				// The dismissed IDs are held as one string, each ID followed by ';', and matched
+				// whole, so 12 is not hidden by a dismissed 123.
+				if (!deletedNotificationIds.Split (';').Contains (item.NotificationID.ToString ()))
 				{
 					notificationsCurrent.Add (Converter.ToServiceContract (item));
 

@@ -133,11 +133,14 @@ namespace DalveTia
 
 				HelperMethods.DisplayImage (GlobalBundle.localUser.UserPic, userPictureImageView, false);
 
-				// The privacy label and icon change only for a public user. Otherwise the layout's
-				// defaults stay in place.
+				// A null IsPublic is shown as Private; both states are set, because OnResume
+				// refills the same views.
 				if(GlobalBundle.localUser.IsPublic.HasValue && GlobalBundle.localUser.IsPublic.Value ){
 					UserPrivacy.Text = "Public";
 					UserPrivacyImage.SetImageResource(Resource.Drawable.public_icon);
+				} else {
+					UserPrivacy.Text = "Private";
+					UserPrivacyImage.SetImageResource(Resource.Drawable.Private);
 				}
 			}
 

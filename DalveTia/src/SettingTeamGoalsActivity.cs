@@ -609,7 +609,8 @@ namespace DalveTia
                     // show settings
                     this.weightSwitch.Checked = true;
 
-                    // set settings
+                    // set settings; the stored target is kept unless the picker sets a new one
+                    this.targetMetricWeight = (float)g.ValMetric[0];
                     this.weightGoalValue.Text = UserDefaultsHelper.GetMeasurementUnit() == "Metric" ? g.ValMetric[0].ToString("#.#") + " kg" : MeasurementsHelper.GetImperialWeightNumber((float)g.ValMetric[0]).ToString("#.#") + " lbs";
                     this.weightStartDate.Text = Convert.ToDateTime(g.GoalTrackingStart).ToString("yyyy-MM-dd");
                     this.weightGoalChange.Text = "";

@@ -235,7 +235,8 @@ namespace DalveTia.Activities
                     });
                 });
 
-                builder.SetNeutralButton("No", delegate { });
+                // No ends the removal, so the scale's button is enabled again as after a removal.
+                builder.SetNeutralButton("No", delegate { removeScaleButton.Enabled = true; });
 
                 // Dialogs are shown only while the activity is not finishing, because a dialog
                 // needs a live window.
@@ -346,7 +347,7 @@ namespace DalveTia.Activities
                     });
                 });
 
-                builder.SetNeutralButton("No", delegate { });
+                builder.SetNeutralButton("No", delegate { removeBandButton.Enabled = true; });
 
                 if (!IsFinishing)
                     builder.Show();

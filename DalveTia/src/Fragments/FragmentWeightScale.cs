@@ -618,8 +618,8 @@ namespace DalveTia.Fragments
 
                 mHandler.PostDelayed(ResetUI, 5000);
 
-                // Goes back to the last stored weight for the selected date. .Value throws when
-                // that date has no weight.
+                // Goes back to the last stored weight for the selected date. A date with no weight
+                // gives the profile weight or 0, never null.
                 var value = (float)DatabaseHelper.GetLastWeightForDate(MeasurementsHelper.selectingDate).Value;
 
                 var displayValue = UserDefaultsHelper.GetMeasurementUnit() == "Metric" ? value : MeasurementsHelper.GetImperialWeightNumber(value);
