@@ -135,6 +135,12 @@ namespace Tests
                     Assert.Contains("txtDailyTitle TextView \"Friends\"", friends);
                     Assert.Contains("heading TextView \"ann\"", friends);
                     Assert.Contains("heading TextView \"Walkers\"", PhoneSession.Run(phone, "back\ntap FriendDetailsTeamLayout\nwait 1\nscreen"));
+
+                    // Bob's account is gone: his details can't be loaded, and tapping his teams does nothing.
+                    PhoneSession.Run(phone, "back\nback\nwait 2");
+                    Service.DeleteUser(Sid(bob));
+                    Assert.Contains("Couldn't get user!", PhoneSession.Run(phone, "item listView1 0\nwait 2\nscreen"));
+                    Assert.Equal("ok", PhoneSession.Run(phone, "dialog positive\ntap FriendDetailsTeamLayout").Trim());
                 }
                 finally
                 {

@@ -87,6 +87,16 @@ namespace Tests
                     var filter = new Filters.NotificationsFilter { CallerApp = 1, UserId = bob.User.UserId.Value, NoWindowFilter = true };
                     Assert.Single(service.GetFilteredNotifications(bob.Session.SessionId, filter));
                     Assert.Contains("notificationsButton Button \"1\"", PhoneSession.Run(phone, "tap gps_back_button\nwait 2\nscreen"));
+
+                    // A dismissal the service cannot take is reported, and the loading overlay goes.
+                    var dee = session.Register("dee@example.com", "secret1", "dee");
+                    service.AddFriend(bob.Session.SessionId, dee.User.UserId.ToString());
+                    service.AcceptFriend(dee.Session.SessionId, bob.User.UserId.ToString());
+                    Assert.Contains("\"dee accepted your friend request.\"", PhoneSession.Run(phone, "tap notificationsButton\nwait 3\nscreen"));
+                    session.Dispose();
+                    string refused = PhoneSession.Run(phone, "tap declineButton#0\nwait 3\nscreen");
+                    Assert.Contains("dialog: AlertDialog \"Could not delete notification\"", refused);
+                    Assert.DoesNotContain("hud: Loading...", refused);
                 }
                 finally
                 {

@@ -584,10 +584,13 @@ namespace DalveTia
 			}
 
 			// Handlers are attached every time this runs. If it runs twice, one tap opens the list
-			// twice. LayoutOnClick also reads profile without a null check, so with no profile a
-			// tap throws.
-			teamsLayout.Click += LayoutOnClick;
-			friendsLayout.Click += LayoutOnClick;
+			// twice. LayoutOnClick reads the profile's lists, so with no profile the layouts get no
+			// handler.
+			if (profile != null)
+			{
+				teamsLayout.Click += LayoutOnClick;
+				friendsLayout.Click += LayoutOnClick;
+			}
 
 			if (goals != null)
 			{

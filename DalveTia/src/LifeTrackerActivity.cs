@@ -223,7 +223,11 @@ namespace DalveTia
                 ObjectWrapper<Alarm> wrapper = new ObjectWrapper<Alarm>(alarm);
                 mHandler.ObtainMessage(MSG_UPDATE_LAYOUT_ON_ALARM, wrapper).SendToTarget();
             }
-            catch { }
+            catch
+            {
+                // A failed fetch shows the same warning, which also closes the progress dialog.
+                mHandler.SendEmptyMessage(MSG_NETWORK_NOT_AVAILABLE);
+            }
         }
         protected override void OnStart()
         {
@@ -925,10 +929,10 @@ namespace DalveTia
             //Check overlapping of wake-up and inactivity days
             int wakeUpTimePickerHour = (int)wakeUpTimePicker.CurrentHour;
 
-            bool isNotOverlapping = false;
-            // The overlap result starts false and is only set inside this branch. A window whose
-            // end hour is before its start hour, such as 22 to 6, is therefore always refused with
-            // the "no overlapping" dialog.
+            // The overlap result starts true unless both features are on, and is set inside this
+            // branch. A window whose end hour is before its start hour, such as 22 to 6, is
+            // therefore refused with the "no overlapping" dialog only while both are on.
+            bool isNotOverlapping = !(wakeUpSwitch.Checked && activityReminderSwitch.Checked);
             if (endTime >= fromTime)
             {
                 // A clash is only possible when both features are on and the alarm hour falls
@@ -936,17 +940,17 @@ namespace DalveTia
                 if (wakeUpTimePickerHour >= fromTime && wakeUpTimePickerHour <= endTime
                     && wakeUpSwitch.Checked && activityReminderSwitch.Checked)
                 {
-                    // When the alarm hour is inside the window, saving needs two things. Exactly
-                    // one of the two every-day switches must be on, and no weekday may be on for
-                    // both the alarm and the reminder.
-                    isNotOverlapping = everyDaySwitch.Checked != everyDayActivitySwitch.Checked
-                        && !(mondaySwitch.Checked && mondayActivitySwitch.Checked)
-                        && !(tuesdaySwitch.Checked && tuesdayActivitySwitch.Checked)
-                        && !(wednesdaySwitch.Checked && wednesdayActivitySwitch.Checked)
-                        && !(thursdaySwitch.Checked && thursdayActivitySwitch.Checked)
-                        && !(fridaySwitch.Checked && fridayActivitySwitch.Checked)
-                        && !(saturdaySwitch.Checked && saturdayActivitySwitch.Checked)
-                        && !(sundaySwitch.Checked && sundayActivitySwitch.Checked);
+                    // When the alarm hour is inside the window, saving needs two things. The two
+                    // every-day switches may not both be on, and no alarm weekday may be a
+                    // reminder day, where every day counts as each weekday of the reminder.
+                    isNotOverlapping = !(everyDaySwitch.Checked && everyDayActivitySwitch.Checked)
+                        && !(mondaySwitch.Checked && (mondayActivitySwitch.Checked || everyDayActivitySwitch.Checked))
+                        && !(tuesdaySwitch.Checked && (tuesdayActivitySwitch.Checked || everyDayActivitySwitch.Checked))
+                        && !(wednesdaySwitch.Checked && (wednesdayActivitySwitch.Checked || everyDayActivitySwitch.Checked))
+                        && !(thursdaySwitch.Checked && (thursdayActivitySwitch.Checked || everyDayActivitySwitch.Checked))
+                        && !(fridaySwitch.Checked && (fridayActivitySwitch.Checked || everyDayActivitySwitch.Checked))
+                        && !(saturdaySwitch.Checked && (saturdayActivitySwitch.Checked || everyDayActivitySwitch.Checked))
+                        && !(sundaySwitch.Checked && (sundayActivitySwitch.Checked || everyDayActivitySwitch.Checked));
                 }
                 else
                 {
@@ -974,7 +978,7 @@ namespace DalveTia
             if ((int)wakeUpTimePicker.CurrentHour >= fromTime && (int)wakeUpTimePicker.CurrentHour <= endTime
                 && wakeUpSwitch.Checked && activityReminderSwitch.Checked)
             {
-                isExceptActiveInterval = everyDaySwitch.Checked != everyDayActivitySwitch.Checked
+                isExceptActiveInterval = !(everyDaySwitch.Checked && everyDayActivitySwitch.Checked)
                     && !(everyDaySwitch.Checked && mondayActivitySwitch.Checked)
                     && !(everyDaySwitch.Checked && tuesdayActivitySwitch.Checked)
                     && !(everyDaySwitch.Checked && wednesdayActivitySwitch.Checked)
@@ -1461,6 +1465,10 @@ namespace DalveTia
             else
             {
                 Toast.MakeText(this, "Can not get the alarm settings information from server!", ToastLength.Long).Show();
+                if (progressDialog != null)
+                {
+                    progressDialog.Dismiss();
+                }
             }
         }
         #endregion

@@ -493,7 +493,10 @@ namespace DalveTia
                             }
                             AndroidHUD.AndHUD.Shared.Dismiss(null);
                         }
-                        catch { }
+                        catch (System.Exception ex)
+                        {
+                            notifyActivity.HandleFailedEvent("Could not delete notification", ex.Message);
+                        }
                     });
             }
 

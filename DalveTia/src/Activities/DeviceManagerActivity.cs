@@ -656,8 +656,9 @@ namespace DalveTia.Activities
                             RunOnUiThread(showMessageFailTextView);
 
                             // After "band not found", the add button is restored five seconds
-                            // later.
+                            // later. The scan is over, so adding a scale is allowed again.
                             mHandler.PostDelayed(ResetUIWhenAddBandFail, 5000);
+                            isScaningBand = false;
                         }
                         else if (response.DeviceType.Equals(BluetoothConstant.DeviceType.INVALID))
                         {
@@ -996,11 +997,11 @@ namespace DalveTia.Activities
                     int userHeight = (int)globalUser.HeightMetric.Value;
                     // The scale receives weight in hundredths. A last recorded weight of 72.5
                     // becomes 7250. A weight of 0 for today falls back to the weight from the
-                    // login response, again times 100.
+                    // login response, again times 100, or 0 when the profile has no weight.
                     int userWeight = (int)(DatabaseHelper.GetLastWeightForDate(DateTime.Now).Value * 100);
                     if (userWeight == 0)
                     {
-                        userWeight = (int)(GlobalBundle.loginReturn.User.WeightMetric.HasValue ? GlobalBundle.loginReturn.User.WeightMetric * 100 : (decimal?)null).Value;
+                        userWeight = (int)(GlobalBundle.loginReturn.User.WeightMetric.HasValue ? GlobalBundle.loginReturn.User.WeightMetric * 100 : 0).Value;
                     }
 
                     DBUser dbUser = DatabaseHelper.GetCurrentUser();

@@ -307,12 +307,13 @@ namespace DalveTia.Fragments
                     var height = (int)currentUser.HeightMetric;
 
                     // The weight is sent in hundredths, for example 72.35 becomes 7235. Today's
-                    // last reading is used, or the profile weight when that is 0.
+                    // last reading is used, or the profile weight when that is 0 (0 when the
+                    // profile has none).
                     var weight = (int)(DatabaseHelper.GetLastWeightForDate(DateTime.Now).Value * 100);
 
                     if (weight == 0)
                     {
-                        weight = (int)((GlobalBundle.loginReturn.User.WeightMetric) * 100);
+                        weight = (int)((GlobalBundle.loginReturn.User.WeightMetric ?? 0) * 100);
                     }
 
                     var localUser = DatabaseHelper.GetCurrentUser();
